@@ -1,7 +1,6 @@
 namespace CALBEREL.Atlas.Telephony
 {
 	using System.Text;
-	using CALBEREL.Atlas.Report;
 	using CALBEREL.Atlas.Resource;
 	using System.Runtime.CompilerServices;
 
