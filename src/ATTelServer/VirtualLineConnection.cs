@@ -541,7 +541,7 @@ namespace CALBEREL.Atlas.Telephony
 			}
 			catch (Exception exc)
 			{
-				Log.Module.LOG_INFO(Log.ATLogEventType.InternalError, LogContext("FireOnPhoneSnapShot"), exc);
+				Log.Module.LOG_INFO(Atlas.Log.ATLogEventType.InternalError, LogContext("FireOnPhoneSnapShot"), exc);
 			}
 		}
 

@@ -8,6 +8,7 @@ namespace CALBEREL.Atlas.Telephony
     public enum IdleTime
     {
         Off = 0,
+        None = Off,
         Normal = 1,
         Short = 2,
         Urgent = 3
@@ -17,6 +18,7 @@ namespace CALBEREL.Atlas.Telephony
     public enum LineStateFlags
     {
         Empty = 0x0000,
+        NONE = Empty,
 
         ReopenNormal = 0x0001,
         ReopenError = 0x0002,
@@ -53,6 +55,11 @@ namespace CALBEREL.Atlas.Telephony
         /// close by normal close
         /// </summary>
         Close,
+
+        /// <summary>
+        /// close after the delay; unregisters the line from its PBX
+        /// </summary>
+        CloseWait,
 
         /// <summary>
         /// close by remove

@@ -9,6 +9,7 @@ namespace CALBEREL.Atlas.Telephony
     public enum ConferenceChange
     {
         Invalid = 0x00,
+        None = Invalid,
         Empty = 0x01,
         NoUpdate = 0x02,
 

@@ -11,11 +11,11 @@ using CALBEREL.Atlas.Telephony.Fmc;
 using CALBEREL.Atlas.Telephony.PBX;
 using CALBEREL.Atlas.Telephony.Satellite;
 using CALBEREL.Atlas.Telephony.ScreenSharing;
-using CALBEREL.Atlas.Telephony.Services;
 using CALBEREL.Atlas.Telephony.WebRTC;
 using CALBEREL.Atlas.UMS.Config.User;
 using CALBEREL.Atlas.UserPresence;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -443,7 +443,7 @@ namespace CALBEREL.Atlas.Telephony
                 CallInfoService.Instance.Shutdown();
                 NameSearch.Instance.Shutdown();
                 AuxSrvEvents.Instance.Shutdown();
-                JobQueue.Instance.Shutdown(true);
+                JobQueue.Instance.Shutdown(true, true);
                 ClientThreadPool.Instance.Shutdown();
 
                 m_stateError = ex;
@@ -478,13 +478,13 @@ namespace CALBEREL.Atlas.Telephony
 
                 Interlocked.Exchange(ref m_lastIsAlive, m_lastKeepAlive);
 
-                var job = new Job_Stop();
+                var job = new Job_Stop(null);
                 JobQueue.Instance.AddJob(job);
                 
                 // Wait until all remaining ControllingClients have called ScOnLeave
                 JobQueue.Instance.AddJob(new Job_TelephonySimpleShutdown());
                 
-                JobQueue.Instance.Shutdown();
+                JobQueue.Instance.Shutdown(false, true);
 
                 ConfigServices.Reset();
                 LicenseManager.Instance.Reset();
@@ -1027,7 +1027,7 @@ namespace CALBEREL.Atlas.Telephony
                 case ATTConfigObject.PBX:
                     if (a_nReason == ATTConfigChangeReason.DELETED)
                     {
-                        job = new Job_PBXStop(a_guid);
+                        job = new Job_PBXStop(a_guid, enumServiceChangeReason.ADMIN, false);
                         JobQueue.Instance.AddJob(job);
                         job = new Job_PBXRemove(a_guid);
                         JobQueue.Instance.AddJob(job);
@@ -1069,7 +1069,7 @@ namespace CALBEREL.Atlas.Telephony
                 case ATTConfigObject.PBX_LINE:
                     if (a_nReason == ATTConfigChangeReason.DELETED)
                     {
-                        job = new Job_LineClose(a_guid, enumServiceChangeReason.ADMIN);
+                        job = new Job_LineClose(a_guid, enumServiceChangeReason.ADMIN, false);
                         JobQueue.Instance.AddJob(job);
                         job = new Job_LineRemove(a_guid);
                         JobQueue.Instance.AddJob(job);
@@ -1094,14 +1094,14 @@ namespace CALBEREL.Atlas.Telephony
                 case ATTConfigObject.VIRTUAL_LINE:
                     if (a_nReason == ATTConfigChangeReason.DELETED)
                     {
-                        job = new Job_VirtualLineRemove(a_guid, enumServiceChangeReason.ADMIN);
+                        job = new Job_VirtualLineRemove(a_guid, enumServiceChangeReason.ADMIN, true);
                         JobQueue.Instance.AddJob(job);
                         return;
                     }
 
                     if (a_nReason == ATTConfigChangeReason.ADDED)
                     {
-                        job = new Job_VirtualLineAdd(a_guid);
+                        job = new Job_VirtualLineAdd(a_guid, enumServiceChangeReason.ADMIN);
                         JobQueue.Instance.AddJob(job);
                         return;
                     }

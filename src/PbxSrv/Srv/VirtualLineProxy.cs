@@ -1542,7 +1542,7 @@ namespace CALBEREL.Atlas.Telephony
 				Log.Module.LOG_DEBUGHIGH(LogContext("RemoveLine"), "ReaderWriterLock failed");
 			}
 
-			LicenseManager.Instance.FreeLicense(this.Guid);
+			LicenseManager.Instance.FreeLicense(this.Guid, null, false);
 			return nIdx;
 		}
 
@@ -1729,7 +1729,7 @@ namespace CALBEREL.Atlas.Telephony
 
                     if (a_PhoneSnapShotEvent != null)
                     {
-                        a_PhoneSnapShotEvent = a_PhoneSnapShotEvent.Clone();
+                        a_PhoneSnapShotEvent = a_PhoneSnapShotEvent.Clone(false);
                         arrayActiveSnapShots.Add(a_PhoneSnapShotEvent);
                     }
 				}

@@ -420,7 +420,7 @@ namespace CALBEREL.Atlas.Telephony
         }
         else
         {
-          foreach (var line in m_lines.Values)
+          foreach (LineProxy line in m_lines.Values)
           {
             if (line != null)
               if (line.FindStaticUserLines(a_guidUser, listLines, a_forceOneUser) == null) return null;

@@ -13,7 +13,6 @@ using CALBEREL.Atlas.Telephony.PBX.Rtcp.FreeSwitch;
 using CALBEREL.Atlas.Telephony.PBX.Rtcp.MXP;
 using CALBEREL.Atlas.Telephony.PBX.Sip;
 using CALBEREL.Atlas.Tools.CltExport;
-using Microsoft.Practices.ObjectBuilder2;
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -682,7 +681,7 @@ namespace CALBEREL.Atlas.Telephony
                 bool open = m_phoneCmdProxy.IsLineOpen(LineID);
                 if (open)
                 {
-                    Module.LOG_ERROR(LogContext(a_caller), ex);
+                    Log.Module.LOG_ERROR(LogContext(a_caller), ex);
                 }
 
                 if (!open || !(IsInService && m_phoneCmdProxy.IsInService))

@@ -90,7 +90,7 @@ namespace CALBEREL.Atlas.Telephony
 			if ((m_jobThread == null) || !m_jobThread.IsAlive)
 			{
 				m_jobThread = new Thread(JobThreadProc);
-				m_jobThread.SetApartmentState(ApartmentState.MTA);
+				m_jobThread.TrySetApartmentState(ApartmentState.MTA);
 				m_jobThread.IsBackground = true;
 				m_jobThread.Start();
 				Log.PBXControl.LOG_INFO(ATLogEventType.Diagnostic, LogContext(nameof(Start)), "Thread ManagedThreadId={0} started", m_jobThread.ManagedThreadId);
@@ -140,7 +140,7 @@ namespace CALBEREL.Atlas.Telephony
 
 				m_bShutDownSuccess = false;
 				shutdownThread = new Thread(ShutdownThreadProc);
-				shutdownThread.SetApartmentState(ApartmentState.MTA);
+				shutdownThread.TrySetApartmentState(ApartmentState.MTA);
 				shutdownThread.IsBackground = true;
 				m_shutdownThreadEvent.Reset();
 				shutdownThread.Start();
@@ -169,7 +169,7 @@ namespace CALBEREL.Atlas.Telephony
 		private int InternalAddJob(Job2 a_job, int a_idxInsert)
 		{
 			Log.PBXControl.Assert(a_job != null, LogContext(nameof(InternalAddJob)));
-			Log.PBXControl.LOG_DEBUGHIGH(LogContext(nameof(InternalAddJob)), "adding {0}: count={1}", a_job.LogContext(), m_jobs.Count.ToString());
+			Log.PBXControl.LOG_DEBUGHIGH(LogContext(nameof(InternalAddJob)), "adding {0}: count={1}", a_job.LogContext(nameof(InternalAddJob)), m_jobs.Count.ToString());
 
 			a_job.m_root  = m_root;
 			a_job.m_root2 = m_root2;
@@ -382,7 +382,7 @@ namespace CALBEREL.Atlas.Telephony
 					m_sumJobs++;
 
 					if (elapsed > 10 * 1000)
-						Log.PBXControl.LOG_DEBUGHIGH(LogContext(nameof(AddJobTicks)), "job2-time: {0}, ticks={1}", a_job.LogContext(), elapsed);
+						Log.PBXControl.LOG_DEBUGHIGH(LogContext(nameof(AddJobTicks)), "job2-time: {0}, ticks={1}", a_job.LogContext(nameof(AddJobTicks)), elapsed);
 
 					if (m_maxTicks < elapsed)
 						m_maxTicks = elapsed;
@@ -460,7 +460,7 @@ namespace CALBEREL.Atlas.Telephony
 
 			long timeoutTicks = 0;
 			Log.PBXControl.LOG_INFO(ATLogEventType.Diagnostic, LogContext(nameof(JobThreadProc)), "Thread ManagedThreadId={0}, NativeThreadId=0x{1}, ApartmentState={2} started",
-								   Thread.CurrentThread.ManagedThreadId, GetCurrentThreadId().ToString("X"), Thread.CurrentThread.GetApartmentState());
+								   Thread.CurrentThread.ManagedThreadId, Environment.CurrentManagedThreadId.ToString("X"), Thread.CurrentThread.GetApartmentState());
 
 			while (m_bRun)
 			{
@@ -503,7 +503,7 @@ namespace CALBEREL.Atlas.Telephony
 							m_activeJob = job;
 							SetStateInfo(ResX.Ids_State_Job(job.ID, job.TimeExecuteString, ResX.Ids_State_JobExecute), false);
 							if (!job.LongRunning)
-								ThreadWatch.Instance.ThreadTaskBegin(LogContext(nameof(JobThreadProc)) + ": " + job.LogContext());
+								ThreadWatch.Instance.ThreadTaskBegin(LogContext(nameof(JobThreadProc)) + ": " + job.LogContext(nameof(JobThreadProc)));
 							job.Execute();
 						}
 						catch (Exception e)

@@ -59,7 +59,7 @@ namespace CALBEREL.Atlas.Telephony
         public void Job_PBXStart()
         {
             System.Threading.Thread.CurrentThread.TrySetApartmentState(System.Threading.ApartmentState.MTA);
-            if (System.Threading.Thread.CurrentThread.GetApartmentState() != System.Threading.ApartmentState.MTA)
+            if (System.Threading.Thread.CurrentThread.GetApartmentState() == System.Threading.ApartmentState.STA)
             {
                 throw new ATTSrvException(ResX.Ids_Ex_InvalidOperationObj("CALBEREL.Atlas.Telephony.PhoneCmdProxy.Job_PBXStart:MTA"));
             }
@@ -277,7 +277,7 @@ namespace CALBEREL.Atlas.Telephony
                         ATTCltRoot.AddOptionInt(ref strOptions, "LineOpen", 0); // called by Job_PBXStart
                         if (!m_jobQueue.AddJob(new Job2_PhoneCmdStart(strOptions))) { throw new ATTSrvException(ResX.Ids_Ex_ThreadAbortObj); }
 
-                        Job_PBXIdle.StartIdle(this, Job_PBXIdle.IdleTime.Short);
+                        Telephony.Job_PBXIdle.StartIdle(this, IdleTime.Short);
                     } //try
                     catch (Exception x)
                     {
@@ -451,12 +451,12 @@ namespace CALBEREL.Atlas.Telephony
                                     // add user
                                     Log.Module.WriteLine(LogContext("Job_UserAccountUpdate"), "adding user {0} to line {1}", guidUser, a_line.TraceName);
                                     m_pbxMXP.MXPAuthenticationManager.AddAuthentication(
-                                        new MXP.MXPAuthentication(
+                                        new PBX.MXP.MXPAuthentication(
                                         guidUser.ToString(),
                                         user.AccountName,
                                         ConfigServices.UserManager.UserGetPasswordHash(guidUser, 0),
-                                        MXP.EnCryptoVersion.AdvancedMerge_Type1_MD5SHA256,
-                                        this.Caps.GetVarConfigInt("MXPMinCryptoVersion", (int)MXP.EnCryptoVersion.AdvancedMerge)));
+                                        PBX.MXP.EnCryptoVersion.AdvancedMerge_Type1_MD5SHA256,
+                                        this.Caps.GetVarConfigInt("MXPMinCryptoVersion", (int)PBX.MXP.EnCryptoVersion.AdvancedMerge)));
                                 }
                             }
                         }
@@ -530,12 +530,12 @@ namespace CALBEREL.Atlas.Telephony
                     {
                         Log.Module.WriteLine(LogContext("Job_UserAccountUpdate"), "adding user {0}", a_guidUser);
                         m_pbxMXP.MXPAuthenticationManager.AddAuthentication(
-                            new MXP.MXPAuthentication(
+                            new PBX.MXP.MXPAuthentication(
                             a_guidUser.ToString(),
                             a_account,
                             a_pwdHash,
-                            MXP.EnCryptoVersion.AdvancedMerge_Type1_MD5SHA256,
-                            Caps.GetVarConfigInt("MXPMinCryptoVersion", (int)MXP.EnCryptoVersion.AdvancedMerge)));
+                            PBX.MXP.EnCryptoVersion.AdvancedMerge_Type1_MD5SHA256,
+                            Caps.GetVarConfigInt("MXPMinCryptoVersion", (int)PBX.MXP.EnCryptoVersion.AdvancedMerge)));
                     } //else if
                 } //if
                 else if (PbxBroadsoft != null)

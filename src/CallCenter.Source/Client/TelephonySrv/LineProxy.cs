@@ -113,7 +113,7 @@ private void  EvtOnMXPLog(MXPLine a_line, PBX.MXP.EnLogLevel a_level, PBX.MXP.En
     foreach (var  deadKey in DeadKeys.ToArray())
       m_traceInfo.Remove(deadKey);
 
-    if (m_traceInfo.Values.Count(x => (x.Watch & enAccessMode.VIEW_LINELOG) != 0) == 0) // any one in the list?
+    if (m_traceInfo.Values.Count(x => (x.Watch & ATTAdminObjectWatch.DebugTrace) != 0) == 0) // any one in the list?
     {
       m_traceData = null;
       a_line.MXPReopen(EnRegisterRequestReason.LogReset, (PBX.MXP.EnLogLevel)(-1));

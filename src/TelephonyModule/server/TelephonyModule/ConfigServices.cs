@@ -52,7 +52,7 @@ namespace CALBEREL.Atlas.Telephony
         static private IATNetAuthentication m_NetAuthentication = null;
         static private IATUserLanguageManager m_languageManager = null;
         static private ATContractWrapper<IUSMUserSearchService> m_userSearchService = null;
-		static private Satellite.ISatelliteManager m_satelliteManager;
+		static private Atlas.Satellite.ISatelliteManager m_satelliteManager;
 
         /// <summary>
         /// init
@@ -236,13 +236,13 @@ namespace CALBEREL.Atlas.Telephony
         /// <summary>
         /// SatelliteManager
         /// </summary>
-        public static Satellite.ISatelliteManager SatelliteManager
+        public static Atlas.Satellite.ISatelliteManager SatelliteManager
         {
             get
             {
                 var manager = m_satelliteManager;
                 if (manager is null)
-                    m_satelliteManager = manager = ATLoaderServices.GetObject("SatelliteManagement", "SatelliteManagementManager") as Satellite.ISatelliteManager;
+                    m_satelliteManager = manager = ATLoaderServices.GetObject("SatelliteManagement", "SatelliteManagementManager") as Atlas.Satellite.ISatelliteManager;
                 return m_satelliteManager;
             }
         }

@@ -3,15 +3,6 @@ using System.Runtime.InteropServices;
 
 namespace CALBEREL.Atlas.Telephony
 {
-    /// <summary>
-    /// delegate OnPreExecuteJobEventHandler.
-    /// </summary>
-    public delegate bool OnPreExecuteJobEventHandler(Job a_job);
-    /// <summary>
-    /// delegate OnShutdownFinishedEventHandler.
-    /// </summary>
-    public delegate void OnShutdownFinishedEventHandler(Exception a_ex);
-
     [Guid("CC5366EF-CA62-11D3-AD69-0000E86AC553")]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [TypeLibType(TypeLibTypeFlags.FDispatchable)]

@@ -33,7 +33,7 @@ namespace CALBEREL.Atlas.Telephony.Satellite
             _stunTurnSettingsManager = stunTurnSettingsManager ?? throw new ArgumentNullException(nameof(stunTurnSettingsManager));
         }
 
-        internal bool TryGetFreeSwitch(out ATTConfigPBX.FreeSwitch freeSwitch)
+        internal bool TryGetFreeSwitch(out Config.ATTConfigPBX.FreeSwitch freeSwitch)
         {
             freeSwitch = null;
 
@@ -45,7 +45,7 @@ namespace CALBEREL.Atlas.Telephony.Satellite
             {
                 return false;
             }
-            freeSwitch = new ATTConfigPBX.FreeSwitch(pbxObjectSerial);
+            freeSwitch = new Config.ATTConfigPBX.FreeSwitch(pbxObjectSerial);
             return true;
         }
 

@@ -86,7 +86,7 @@ namespace CALBEREL.Atlas.Telephony.Satellite
                 return Task.FromResult((NfTableBuilderBase)nfTableBuilder);
             }
 
-            bool gotFreeSwitch = InfoProvider.TryGetFreeSwitch(out ATTConfigPBX.FreeSwitch freeSwitch);
+            bool gotFreeSwitch = InfoProvider.TryGetFreeSwitch(out Config.ATTConfigPBX.FreeSwitch freeSwitch);
             if (!gotFreeSwitch || !freeSwitch.Enabled || freeSwitch.SatelliteID != satelliteGuid)
             {
                 _logger.TRACE("Cannot configure firewall rule set gotFreeSwitch: {0}, FreeSwitch is enabled: {1}, FreeSwitch satelliteGuid: {2}, satelliteGuid to configure: {3}", gotFreeSwitch, freeSwitch?.Enabled, freeSwitch?.SatelliteID, satelliteGuid);
@@ -101,7 +101,7 @@ namespace CALBEREL.Atlas.Telephony.Satellite
             
             ConfigureFsSipPbxFirewallRules(satelliteInfo, nfTableBuilder);
             
-            if (!InfoProvider.TryGetFreeSwitch(out ATTConfigPBX.FreeSwitch fsPbxObject))
+            if (!InfoProvider.TryGetFreeSwitch(out Config.ATTConfigPBX.FreeSwitch fsPbxObject))
             {
                 throw new Exception("XCC Gateway not found");
             }

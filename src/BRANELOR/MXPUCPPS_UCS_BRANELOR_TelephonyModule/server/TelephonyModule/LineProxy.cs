@@ -151,7 +151,7 @@ namespace CALBEREL.Atlas.Telephony
                     return;
                 }
 
-                VirtualLineProxy fmcLine = FmcFindUserMainLineFromFmcLine();
+                VirtualLineProxy fmcLine = FmcFindUserMainLineFromFmcLine(enumVirtualLineType.FMC);
 
                 if (fmcLine == null)
                 {
@@ -275,7 +275,7 @@ namespace CALBEREL.Atlas.Telephony
                 // ALSO the settings could be different, in which case they would not
                 // be set at all. Now we are pushing settings again always, which
                 // could fix things.
-                SetFeature(enumFeatures.FEATURE_FORWARDDATA, expectedState, newFmcData);
+                SetFeature(enumFeatures.FEATURE_FORWARDDATA, expectedState, newFmcData, null);
                 this.m_fmcSyncCounter = fmcSyncCounter;
             }
             catch (Exception ex)

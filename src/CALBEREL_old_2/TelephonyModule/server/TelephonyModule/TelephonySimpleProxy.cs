@@ -60,7 +60,7 @@ namespace CALBEREL.Atlas.Telephony
                 }
                 else
                 {
-                    if (m_lic.IsValid(TelephonySimple.Instance.FindVirtualLineGuid(a_lineID, a_guidUser, a_sLineAddress, out string sLine)))
+                    if (m_lic.IsValid(TelephonySimple.Instance.FindVirtualLineGuid(a_lineID, a_guidUser, a_sLineAddress, out string sLine), null, null))
                         return true;
                     if (a_bThrow)
                         throw LicenseManager.LicenseException(sLine, m_lic);

@@ -85,7 +85,7 @@ namespace CALBEREL.Atlas.Telephony
                 m_bSearchInVDir = true;
 
             m_searchThread = new Thread(SearchThreadProc);
-            m_searchThread.SetApartmentState(ApartmentState.MTA);
+            m_searchThread.TrySetApartmentState(ApartmentState.MTA);
             m_searchThread.IsBackground = true;
             m_searchThread.Start();
         }

@@ -54,7 +54,7 @@ namespace CALBEREL.Atlas.Telephony
 
 			m_serviceThreadEvent.Reset();
 			m_serviceThread = new Thread(ThreadProc);
-			m_serviceThread.SetApartmentState(ApartmentState.MTA);
+			m_serviceThread.TrySetApartmentState(ApartmentState.MTA);
 			m_serviceThread.IsBackground = true;
 			m_serviceThread.Start();
 

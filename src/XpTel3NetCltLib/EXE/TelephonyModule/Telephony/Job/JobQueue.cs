@@ -113,7 +113,7 @@ namespace CALBEREL.Atlas.Telephony
             if (m_jobThread == null || !m_jobThread.IsAlive)
             {
                 m_jobThread = new Thread(JobThreadProc);
-                m_jobThread.SetApartmentState(ApartmentState.MTA);
+                m_jobThread.TrySetApartmentState(ApartmentState.MTA);
                 m_jobThread.IsBackground = true;
                 m_jobThread.Priority = ThreadPriority.AboveNormal;
                 m_jobThread.Start();
@@ -153,7 +153,7 @@ namespace CALBEREL.Atlas.Telephony
 
                 m_bShutDownSuccess = false;
                 Thread thread = new Thread(ShutdownThreadProc);
-                thread.SetApartmentState(ApartmentState.MTA);
+                thread.TrySetApartmentState(ApartmentState.MTA);
                 thread.IsBackground = true;
                 m_shutdownThreadEvent.Reset();
                 thread.Start();
@@ -567,7 +567,7 @@ namespace CALBEREL.Atlas.Telephony
 
             Log.Module.LOG_INFO(ATLogEventType.General, LogContext("JobThreadProc"), 
                 "Thread ManagedThreadId={0}, NativeThreadId=0x{1}, ApartmentState={2} started", 
-                Thread.CurrentThread.ManagedThreadId, GetCurrentThreadId().ToString("X"), Thread.CurrentThread.GetApartmentState());
+                Thread.CurrentThread.ManagedThreadId, Environment.CurrentManagedThreadId.ToString("X"), Thread.CurrentThread.GetApartmentState());
 
             ArrayList insertJobs = new ArrayList();
             long ticksWait = 0;
