@@ -8,12 +8,9 @@ namespace CALBEREL.Atlas.Telephony
     using CALBEREL.Atlas;
     using CALBEREL.Atlas.Log;
     using CALBEREL.Atlas.Security;
-    using CALBEREL.Atlas.SatelliteManagement;
     using CALBEREL.Atlas.User.AuthorisationLookup;
-    using CALBEREL.AtlasUserNet;
     
     using CALBEREL.Atlas.Telephony.Config;
-    using CALBEREL.Atlas.Telephony.Config.Services;
 
     public class SecurityGroupLookup : ATAuthorisationSingleLookup, IDebugObject
     {

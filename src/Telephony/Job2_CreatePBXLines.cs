@@ -902,7 +902,7 @@ namespace CALBEREL.Atlas.Telephony
                     var phoneLine = AgentCfg.PhoneLines.Lines.FirstOrDefault(line => ATGuid.Equals(line.DialParamGuid, ci.m_ci.DialParamGuid) &&
                                                                                      string.Equals(line.Number, li.Address));
 
-                    ATTCallNumber cno = TelephonyConfigManager.Instance.DialParamManager.GetCnoService(ci.m_ci.DialParamGuid);
+                    var cno = TelephonyConfigManager.Instance.DialParamManager.GetCnoService(ci.m_ci.DialParamGuid);
                     string idExludeNumbers = FormatDialingRules(phoneLine?.ExcludeNumberRegex);
                     string idDID = FormatDialingRules(phoneLine?.DialNumberAdditional);
                     string idLKZ = cno.FormatPnoRules(cno.CountryPrefix, cno.NationalPrefix);

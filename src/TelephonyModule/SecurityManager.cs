@@ -627,7 +627,7 @@ namespace CALBEREL.Atlas.Telephony
                   {
                      Telephony.PBX.CB.ConferenceBaseCall konfCall = line != null ? line.FindCall(callHandle) as Telephony.PBX.CB.ConferenceBaseCall : null;
                      enumTransferModes transferMode = 0;
-                     if (konfCall == null || konfCall.GetUserAccess(m_acConferenceUser.Value, true, ref transferMode) == false)
+                     if (konfCall == null || konfCall.GetUserAccess(m_acConferenceUser.Value, true, out transferMode) == false)
                      {
                         // viewer does not participate in konferenz or get this call ..
                         if (a_snapShot.GetOldState(callHandle) > enumCallStates.Offering)

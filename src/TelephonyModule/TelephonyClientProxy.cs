@@ -8,6 +8,7 @@ using CALBEREL.Atlas.Loader;
 using CALBEREL.Atlas.Security;
 using CALBEREL.Atlas.Telephony.Config;
 using CALBEREL.Atlas.Telephony.Fmc;
+using CALBEREL.Atlas.Telephony.Softphone;
 
 namespace CALBEREL.Atlas.Telephony
 {

@@ -21,7 +21,7 @@ namespace CALBEREL.Atlas.Resource
                     if (s_texts == null)
                     {
                         s_texts = new Dictionary<string, string>(StringComparer.Ordinal);
-                        foreach (string file in Directory.GetFiles(AppContext.BaseDirectory, "*.texts"))
+                        foreach (string file in System.IO.Directory.GetFiles(AppContext.BaseDirectory, "*.texts"))
                             Load(file, s_texts);
                     }
                     return s_texts;

@@ -11,12 +11,9 @@ using System.IO.Compression;
 using CALBEREL.Atlas;
 using CALBEREL.Atlas.Security;
 using CALBEREL.Atlas.Log;
-using CALBEREL.Atlas.Config;
-using CALBEREL.Atlas.Customization;
 using CALBEREL.Atlas.User;
 using CALBEREL.Atlas.Telephony;
 using CALBEREL.Atlas.Telephony.Config;
-using CALBEREL.Atlas.Config.AdminObject;
 using CALBEREL.Atlas.Telephony.Fmc;
 using CALBEREL.Atlas.Telephony.Softphone;
 

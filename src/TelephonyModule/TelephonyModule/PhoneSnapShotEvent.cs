@@ -11,7 +11,6 @@ using System.Runtime.InteropServices.ComTypes;
 using System.Text;
 
 using CALBEREL.Atlas.Log;
-using CALBEREL.Atlas.Factory;
 
 namespace CALBEREL.Atlas.Telephony
 {

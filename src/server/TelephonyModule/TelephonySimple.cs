@@ -11,7 +11,6 @@ using System.Timers;
 using CALBEREL.Atlas;
 using CALBEREL.Atlas.Log;
 using CALBEREL.Atlas.Security;
-using CALBEREL.Atlas.Client.Config;
 using Telephony = CALBEREL.Atlas.Telephony;
 using Conf = CALBEREL.Atlas.Telephony.Conference;
 

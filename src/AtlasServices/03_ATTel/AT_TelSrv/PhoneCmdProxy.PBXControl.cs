@@ -18,22 +18,12 @@ namespace CALBEREL.Atlas.Telephony
   using System.Runtime.InteropServices;
   using System.ServiceModel;
   using System.Collections.Generic;
-  using Atlas.Data;
   using Loader;
-  using Diagnostics;
-  using Comparers;
   using User;
-  using PBX.OpenCTI;
-  using RestSdk;
-  using PBX.Innovaphone;
-  using PBX.Innovaphone.IPPhone;
-  using PBX.Innovaphone.IPPhone.PhonGUI;
-  using PBX.Innovaphone.IPPhone.CTI;
   using static PBX.Broadsoft.BSUserAuthentication;
   using Newtonsoft.Json;
   using System.Linq;
   using PBX.Broadsoft;
-  using CALBEREL.Atlas.Telephony.ErrrorCorrector;
 
   #endregion
 

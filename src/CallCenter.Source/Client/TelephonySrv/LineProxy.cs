@@ -1,8 +1,3 @@
-using Atlas.Common.Interface;
-using Atlas.Core;
-using AtlasCallLog;
-using CALBEREL.Atlas.Message;
-using CALBEREL.Atlas.PackageService;
 using CALBEREL.Atlas.Telephony.Config;
 using CALBEREL.Atlas.Telephony.Config.MXP;
 using CALBEREL.Atlas.Telephony.PBX;

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
 using CALBEREL.Atlas.CallCenter.Info;
-using CALBEREL.Atlas.Diagnostics;
 
 namespace CALBEREL.Atlas.Telephony {
 	public class CallInfo

@@ -13,12 +13,8 @@ using System.Xml;
 using Microsoft.Win32;
 
 using CALBEREL.Atlas;
-using CALBEREL.Atlas.Broker;
-using CALBEREL.Atlas.Call;
 using CALBEREL.Atlas.ClientConfig;
 using CALBEREL.Atlas.Connection;
-using CALBEREL.Atlas.External;
-using CALBEREL.Atlas.Intern;
 using CALBEREL.Atlas.Loader;
 using CALBEREL.Atlas.Net;
 using CALBEREL.Atlas.Satellite;
@@ -29,8 +25,6 @@ using CALBEREL.Atlas.Telephony.Config;
 using CALBEREL.Atlas.UMS;
 using CALBEREL.Atlas.User;
 using CALBEREL.Atlas.User.Language;
-using CALBEREL.Atlas.UserMessage;
-using CALBEREL.Atlas.UserService.Language;
 using CALBEREL.Atlas.UserService.Search;
 using CALBEREL.Atlas.Log;
 

@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Threading;
 using CALBEREL.Atlas;
 using CALBEREL.Atlas.Log;
-using CALBEREL.Atlas.Configuration;
 using CALBEREL.Atlas.Security;
 using CALBEREL.Atlas.User.AuthorisationLookup;
 using CALBEREL.Atlas.Telephony.Debugging;

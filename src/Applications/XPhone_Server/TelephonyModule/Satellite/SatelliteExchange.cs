@@ -1,4 +1,3 @@
-using CALBEREL.Atlas.ConfigServices.SatelliteManagement;
 using CALBEREL.Atlas.Log;
 using CALBEREL.Atlas.Telephony.PBX.Interfaces;
 using Grpc.Core;

@@ -1,15 +1,9 @@
 using CALBEREL.Atlas.Log;
 using CALBEREL.Atlas.Satellite.Firewall;
 using CALBEREL.Atlas.Satellite.Firewall.NFTables.Builder;
-using CALBEREL.Atlas.Satellite.Firewall.TableType;
 using CALBEREL.Atlas.StunTurn;
-using CALBEREL.Atlas.Telephony.CallRouting;
 using CALBEREL.Atlas.Telephony.Config;
 using CALBEREL.Atlas.Telephony.Config.ATTConfigPBX;
-using CALBEREL.Atlas.Telephony.Media.Logic;
-using CALBEREL.Atlas.Telephony.VoIP;
-using CALBEREL.Atlas.Telephony.VoIP.Logic.VoIPSessionLogic;
-using CALBEREL.Atlas.Telephony.VoIP.NetworkObjects;
 using System;
 using System.Collections.Generic;
 using System.Linq;

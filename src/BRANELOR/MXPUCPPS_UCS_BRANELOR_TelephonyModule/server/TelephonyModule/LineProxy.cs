@@ -6,34 +6,19 @@ using System.ServiceModel;
 
 using CALBEREL.Atlas;
 using CALBEREL.Atlas.TPL;
-using CALBEREL.Atlas.Config;
 using CALBEREL.Atlas.Loader;
 using CALBEREL.Atlas.Log;
 using CALBEREL.Atlas.Connection;
 using CALBEREL.Atlas.User;
 using CALBEREL.Atlas.Telephony.Config;
 using CALBEREL.Atlas.Resource;
-using CALBEREL.Atlas.Structures;
-using CALBEREL.Atlas.Exceptions;
-using CALBEREL.Atlas.Agent.OND;
 using CALBEREL.Atlas.Telephony;
 using CALBEREL.Atlas.Telephony.Fmc;
 
-using CALBEREL.CmnDirectory.Config;
-using CALBEREL.CmnDirectory.Service.UMS;
-using CALBEREL.Atlas.Service.UserService;
-using CALBEREL.Atlas.Service.Conference;
-using CALBEREL.Atlas.Service.CallCenter;
 
-using Sip = CALBEREL.FsSip.Proxy;
 
 namespace CALBEREL.Atlas.Telephony
 {
-    using CALBEREL.Atlas.Agent.AgentInformation;
-    using CALBEREL.Atlas.Service.Recording;
-    using CALBEREL.Atlas.Service.Satellite;
-    using CALBEREL.Atlas.Service.UserPresence;
-    using CALBEREL.Atlas.Service.VoiceMailBox;
 
     public partial class LineProxy : IDebugObject
     {

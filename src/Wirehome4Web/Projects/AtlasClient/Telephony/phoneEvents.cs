@@ -6,13 +6,6 @@ using Newtonsoft.Json;
 
 namespace CALBEREL.Atlas.Telephony
 {
-    [ComVisible(true)]
-    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
-    [Guid("7D3C152A-BD41-49A9-A34C-E1D24704F361")]
-    public interface IPhoneCmdEventsProxy : ITelExports
-    {
-    }
-
     [ClassInterface(ClassInterfaceType.None)]
     [TypeLibType(TypeLibTypeFlags.FHidden)]
     public class PhoneCmdEventsProxy : IPhoneCmdEventsProxy
@@ -29,6 +22,30 @@ namespace CALBEREL.Atlas.Telephony
         public bool IsValid
         {
             get { return m_cookie != 0; }
+        }
+
+        // attaches this sink to the driver's connection point for IPhoneCmdEventsProxy
+        public void Advise(IPhoneCmd3 a_phoneCmd)
+        {
+            Unadvise();
+            var guid = typeof(IPhoneCmdEventsProxy).GUID;
+            ((System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)a_phoneCmd).FindConnectionPoint(ref guid, out m_cp);
+            m_cp.Advise(this, out m_cookie);
+        }
+
+        public void Unadvise()
+        {
+            if (m_cp == null)
+                return;
+            try
+            {
+                m_cp.Unadvise(m_cookie);
+            }
+            finally
+            {
+                m_cp = null;
+                m_cookie = 0;
+            }
         }
 
         // interface events (called from PBX)

@@ -7,17 +7,10 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Net.Sockets;
 
-using CALBEREL.Atlas.Logging;
 using CALBEREL.Atlas.Security;
 using CALBEREL.Atlas.Loader;
-using CALBEREL.Atlas.Json;
-using CALBEREL.Atlas.Telephony.OpenStageXmlApis;
-using CALBEREL.Atlas.Telephony.ClientInformation;
-using CALBEREL.Atlas.CALBERELSatelliteManagement;
 using CALBEREL.Atlas.VDir;
-using CALBEREL.Atlas.VDir.Mapping;
 using CALBEREL.Atlas.VDir.Extensions;
-using CALBEREL.Atlas.IM;
 
 namespace CALBEREL.Atlas.Telephony
 {

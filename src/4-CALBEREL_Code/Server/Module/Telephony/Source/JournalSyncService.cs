@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using CALBEREL.Atlas;
 using CALBEREL.Atlas.Loader;
-using CALBEREL.Atlas.Module;
 using CALBEREL.Atlas.Telephony;
 using CALBEREL.Atlas.Telephony.Config;
 using System.Linq;

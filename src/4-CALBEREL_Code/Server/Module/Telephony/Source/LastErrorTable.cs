@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using CALBEREL.Atlas;
-using CALBEREL.Atlas.Services;
 using CALBEREL.Atlas.Telephony.PBX;
-using CALBEREL.Atlas.Telephony.PBX.FreeSwitch;
 using AuthenticationCallContext = CALBEREL.Atlas.Security.AuthenticationCallContext;
 using System.Runtime.InteropServices;
 

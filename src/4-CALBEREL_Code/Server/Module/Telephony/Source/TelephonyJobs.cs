@@ -2,35 +2,18 @@ using System;
 
 
 using System.Runtime.InteropServices;
-using UMS = CALBEREL.Airlite.Satellite.UMSService;
-using UMSComposites = CALBEREL.Airlite.Satellite.UMSService.Composites;
-using UMSContracts = CALBEREL.Airlite.Satellite.UMSService.Contracts;
 using CALBEREL.Atlas;
 using CALBEREL.Atlas.CallCenter;
 using CALBEREL.Atlas.Loader;
-using CALBEREL.Atlas.Module;
 using CALBEREL.Atlas.Security;
-using CALBEREL.Atlas.Services;
 using CALBEREL.Atlas.Telephony;
 using CALBEREL.Atlas.Telephony.Config;
 using CALBEREL.Atlas.Telephony.PBX;
-using CALBEREL.Atlas.Telephony.PBX.FreeSwitch;
-using SubscribeInfo = CALBEREL.Airlite.Satellite.UMSService.Contracts.SubscribeInfo;
 using System.Collections;
 using System.Collections.Generic;
-using B4T.SQL;
 using FreeSwitch.EventSocket;
-using FreeSwitch.EventSocket.Command;
 using System.Timers;
-using CALBEREL.Atlas.Security.Crypto;
 using CALBEREL.Atlas.UMS;
-using CALBEREL.Atlas.Telephony.Config.PbxRealtimeAdapters;
-using CALBEREL.Atlas.Telephony.Config.ConfigConverter;
-using TextLocalization;
-using AC4B.Atlas.Telephony.Pbx.Settings;
-using AC4B.Atlas.Telephony.Pbx.Contracts.Settings;
-using CALBEREL.Airlite.Satellite.SatelliteManagement;
-using CALBEREL.Airlite.Satellite.SatelliteManagement.Contracts.PeerStatusModels;
 
 #pragma warning disable S2933 // Fields that are only assigned in the constructor should be "readonly"
 

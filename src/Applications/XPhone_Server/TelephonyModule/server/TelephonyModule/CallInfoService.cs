@@ -121,7 +121,7 @@ namespace CALBEREL.Atlas.Telephony
 				cs = snapshot.get_CallState(a_info.hCall);
 				csf = snapshot.get_CallFlags(a_info.hCall);
 
-				snapshot.GetCallChange(a_info.hCall, ref cc, ref cn, ref ci);
+				snapshot.GetCallChange(a_info.hCall, out cc, out cn, out ci);
 			}
 			catch (Exception e)
 			{

@@ -8,7 +8,6 @@ using CALBEREL.Atlas.Connection;
 using CALBEREL.Atlas.Log;
 using CALBEREL.Atlas.StunTurn;
 using CALBEREL.Atlas.Telephony.Config;
-using CALBEREL.Atlas.Telephony.Deprecated;
 using CALBEREL.Atlas.Telephony.Fmc;
 using CALBEREL.Atlas.Telephony.PBX;
 using CALBEREL.Atlas.Telephony.Softphone;

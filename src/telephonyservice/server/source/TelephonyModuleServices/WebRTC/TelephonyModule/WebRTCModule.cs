@@ -1,4 +1,3 @@
-using CALBEREL.Atlas.ATTP;
 using CALBEREL.Atlas.Log;
 using CALBEREL.Atlas.User;
 using CALBEREL.Atlas.TPL;
