@@ -6,14 +6,19 @@ using System.Threading.Tasks;
 using CALBEREL.Atlas.Connection;
 using CALBEREL.Atlas.Satellite.Firewall;
 using CALBEREL.Atlas.Satellite.Firewall.NFTables.Builder;
+using CALBEREL.Atlas.Satellite.PackageUpdates;
 using CALBEREL.Atlas.Telephony;
 
-namespace CALBEREL.Atlas.Satellite
+namespace CALBEREL.Atlas.Satellite.PackageUpdates
 {
     public enum SatelliteComponentType
     {
         Xcc
     }
+}
+
+namespace CALBEREL.Atlas.Satellite
+{
 
     public class SMSatelliteInfoBase
     {

@@ -2,6 +2,7 @@ using CALBEREL.Atlas;
 using CALBEREL.Atlas.Loader;
 using CALBEREL.Atlas.Loader.Management;
 using CALBEREL.Atlas.Log;
+using CALBEREL.Atlas.Satellite.PackageUpdates;
 using CALBEREL.Atlas.StunTurn;
 using CALBEREL.Atlas.Telephony.Config;
 using CALBEREL.Atlas.Telephony.Fmc;

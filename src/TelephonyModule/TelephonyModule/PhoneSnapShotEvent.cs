@@ -857,7 +857,7 @@ namespace CALBEREL.Atlas.Telephony
 				}
 				catch (Exception e)
 				{
-					CALBEREL.Atlas.Log.Security.LOG_DEBUG("CALBEREL.Atlas.Telephony.PhoneSnapShotEvent.ClearCallInfos", e);
+					Log.Security.LOG_DEBUG("CALBEREL.Atlas.Telephony.PhoneSnapShotEvent.ClearCallInfos", e);
 				}
 			}
 		}

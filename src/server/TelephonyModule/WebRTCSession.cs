@@ -406,6 +406,29 @@ namespace CALBEREL.Atlas.Telephony
       }
     }
 
+    internal async Task AddLocalCandidatesAsync(ATGuid a_connectionId, string a_sdp)
+    {
+      try
+      {
+        // hand the client's local candidates on to FS; its answer carries no new media
+        await m_tasks.EnqueueFunc(async () =>
+        {
+          var connectionId = ValidateConnection(a_connectionId);
+          if (State.Item1 != ATTWebRTCSessionState.Connecting && State.Item1 != ATTWebRTCSessionState.Connected)
+            throw new InvalidOperationException($"{ m_logContext }: Adding candidates failed, session is not connecting or connected");
+
+          Log.WebRTC.TRACE(() => $"{ m_logContext }: Adding local candidates");
+          var sessionManager = ValidateSessionManager();
+          await sessionManager.MediaUpdateAsync(connectionId.Guid, a_sdp, Interlocked.Increment(ref s_nextTransactionId)).ConfigureAwait(false);
+        });
+      }
+      catch (Exception ex)
+      {
+        Log.WebRTC.ERROR(() => $"{ m_logContext }: {ex}");
+        throw; // rethrow
+      }
+    }
+
     internal async Task<string> UpdateSessionAsync(ATGuid a_connectionId, string a_sdp)
     {
       try

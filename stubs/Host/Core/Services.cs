@@ -175,11 +175,10 @@ namespace CALBEREL.Atlas
 
         public void ReleaseLocalObject(object a_object)
         {
-            int i;
             IDisposable wrapper = null;
             lock (m_localObjects)
             {
-                i = m_localObjects.FindIndex(e => ReferenceEquals(e.Object, a_object));
+                int i = m_localObjects.FindIndex(e => ReferenceEquals(e.Object, a_object));
                 if (i >= 0)
                 {
                     wrapper = m_localObjects[i].Wrapper;

@@ -20,6 +20,12 @@ namespace CALBEREL.Atlas.CallCenter.Info
 {
     using CALBEREL.Atlas.CallCenter;
 
+    // reason of a call's call-centre data
+    public enum Reason
+    {
+        CallCenterQueue = 1
+    }
+
     public enum ATCallCenterQueueEndCause
     {
         None,

@@ -24,7 +24,7 @@ namespace CALBEREL.Atlas.Telephony.PBX
             return new CB.ConferenceBaseCall(a_hCall);
         }
 
-        public override void CallChanged(int a_lineID, int a_hCall, bool a_inbound, string a_partnerNumber, bool a_exists)
+        protected override void CallChanged(int a_lineID, int a_hCall, bool a_inbound, string a_partnerNumber, bool a_exists)
         {
             if (Lines[a_lineID] is FsSipPbxLine line)
             {
@@ -59,9 +59,8 @@ namespace CALBEREL.Atlas.Telephony.PBX
     {
         public Internal.FsInternalSessionManager SessionManager { get; } = new Internal.FsInternalSessionManager();
 
-        public override void SetRunning(bool a_running)
+        protected override void SetRunning(bool a_running)
         {
-            base.SetRunning(a_running);
             SessionManager.SetState(a_running ? Internal.ServiceState.STARTED : Internal.ServiceState.Stopped);
         }
     }

@@ -62,8 +62,8 @@ namespace CALBEREL.Atlas.Telephony.PBX.MXP
         public TimeSpan Duration { get; set; }
         public string PartnerNumber { get; set; }
         public string PartnerName { get; set; }
-        public int TelStateHistory { get; set; }
-        public int TelFlags { get; set; }
+        public enumCallStates TelStateHistory { get; set; }
+        public enumCallStateFlags TelFlags { get; set; }
     }
 
     // the logged-in user and the client device of an MXP session

@@ -1,4 +1,4 @@
-// Stand-in for the managed PBX drivers (CALBEREL.Atlas.Telephony.PBX): the base of every PBX kind and its lines by id.
+// Stand-in for the managed PBX drivers (CALBEREL.Atlas.Telephony.PBX): the base of every PBX kind (a simulated PhoneCmd driver) and its open lines by id.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -6,8 +6,7 @@ using System.Threading.Tasks;
 
 namespace CALBEREL.Atlas.Telephony.PBX
 {
-    // partial: the simulated PBX engine (IPhoneCmd3) may add its part to this class
-    public partial class Pbx
+    public class Pbx : PhoneCmdSimulator
     {
         public Pbx()
         {
@@ -15,8 +14,6 @@ namespace CALBEREL.Atlas.Telephony.PBX
         }
 
         public PbxLines Lines { get; }
-
-        public bool IsRunning { get; private set; }
 
         // the driver object of a PBX kind, by the name PhoneCmdProxy passes to PBXManager.CreatePBXInstance
         public static Pbx Create(string a_name)
@@ -37,15 +34,16 @@ namespace CALBEREL.Atlas.Telephony.PBX
             return new PbxLine(a_id);
         }
 
-        // called by the driver when a call of an open line appears/changes (a_exists) or is gone
-        public virtual void CallChanged(int a_lineID, int a_hCall, bool a_inbound, string a_partnerNumber, bool a_exists)
+        protected override void LineChanged(int a_lineID, bool a_open)
         {
-        }
-
-        // called by the driver when it starts (true) and stops (false)
-        public virtual void SetRunning(bool a_running)
-        {
-            IsRunning = a_running;
+            if (a_open)
+            {
+                Lines.Add(a_lineID);
+            }
+            else
+            {
+                Lines.Remove(a_lineID);
+            }
         }
     }
 

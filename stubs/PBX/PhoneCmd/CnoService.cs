@@ -33,7 +33,7 @@ namespace CALBEREL.Atlas.Telephony
             }
             set
             {
-                var o = PhoneCmdOptions.Parse(value);
+                var o = new TelOptions(value);
                 CountryCode = o.Get("CountryCode") ?? CountryCode;
                 AreaCode = o.Get("AreaCode") ?? AreaCode;
                 HomeNumber = o.Get("HomeNumber") ?? HomeNumber;
@@ -44,6 +44,16 @@ namespace CALBEREL.Atlas.Telephony
                 Flags = (ATCltNoSvcFlag)o.GetInt("Flags", (int)Flags);
                 ModifyTime = o.GetInt("ModifyTime", ModifyTime);
             }
+        }
+
+        // dialled prefix of the own country ("0049") and the national prefix that replaces it
+        public string CountryPrefix => InternationalDialPrefix + CountryCode;
+        public string NationalPrefix => NationalDialPrefix;
+
+        // the PBX's rule "<country prefix>=<national prefix>" (idLKZ); null without a country code
+        public string FormatPnoRules(string a_countryPrefix, string a_nationalPrefix)
+        {
+            return CountryCode.Length == 0 ? null : a_countryPrefix + "=" + a_nationalPrefix;
         }
 
         private string HomePrefix => "+" + CountryCode + AreaCode + HomeNumber;

@@ -1,4 +1,4 @@
-// Stand-in for the PhoneCmd PBX drivers (TAPI, CSTA, MXP, FreeSWITCH, Broadsoft, Innovaphone): one simulated telephone system that opens lines, runs calls and reports to advised sinks.
+// Stand-in for the PhoneCmd PBX drivers (TAPI, CSTA, MXP, FreeSWITCH, Broadsoft, Innovaphone): one simulated telephone system that opens lines, runs calls and reports to advised sinks; the base of PhoneCmdTapi2TelClass, PhoneCmdCstaTelClass and every PBX.Pbx kind.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,25 +34,10 @@ namespace CALBEREL.Atlas.Telephony
         private bool m_started;
         private int m_lastCall;
 
-        // called by PBXManager.CreatePBXInstance(name, baseName)
-        public static IPhoneCmd3 Create(string a_name, string a_baseName)
+        public PhoneCmdSimulator()
         {
-            return new PhoneCmdSimulator(a_name, a_baseName);
-        }
-
-        public PhoneCmdSimulator(string a_name, string a_baseName)
-        {
-            Name = a_name;
-            BaseName = a_baseName;
-            Pbx = PBX.Pbx.Create(a_name);
             m_cp = new PhoneCmdConnectionPoint(EventsIid, this);
         }
-
-        public string Name { get; }
-        public string BaseName { get; }
-
-        // the PBX kind behind the driver (MXPPbx, FsSipPbx, ...): told of start/stop, open lines and calls
-        public PBX.Pbx Pbx { get; }
 
         // true: events are raised on the calling thread; false: in order on the driver's event thread (see Flush)
         public bool SyncEvents { get; set; }
@@ -61,14 +46,15 @@ namespace CALBEREL.Atlas.Telephony
         public bool AutoAnswer { get; set; }
 
         #region IPhoneCmd3: driver and lines
-        public ILines Lines => m_lines;
+        // explicit: a PBX kind's own Lines is its open lines by id
+        ILines IPhoneCmd3.Lines => m_lines;
         public ILines InstalledLines => m_installedLines;
         public IProperties Properties => m_properties;
 
         // options: StartLineID=n opens line n, StopLineID=n closes it, neither starts the driver
         public void Start(object a_options)
         {
-            var opts = PhoneCmdOptions.Parse(a_options);
+            var opts = new TelOptions(a_options);
             int stop = opts.GetInt("StopLineID", -1), start = opts.GetInt("StartLineID", -1);
             lock (m_mux)
             {
@@ -84,7 +70,7 @@ namespace CALBEREL.Atlas.Telephony
                 }
                 if (!wasStarted)
                 {
-                    Pbx.SetRunning(true);
+                    SetRunning(true);
                     Post("OnTelChange", TelChangeDriverState, -1, enumLineStates.eInService);
                 }
             }
@@ -99,7 +85,7 @@ namespace CALBEREL.Atlas.Telephony
                     CloseLine(id);
                 }
                 m_started = false;
-                Pbx.SetRunning(false);
+                SetRunning(false);
                 Post("OnTelChange", TelChangeDriverState, -1, enumLineStates.fncLDisabled);
             }
         }
@@ -150,7 +136,7 @@ namespace CALBEREL.Atlas.Telephony
             return m_snapShots.Keys.Where(id => GetLineAddress(id) == a_address).DefaultIfEmpty(-1).First();
         }
 
-        private void OpenLine(int a_lineID, Dictionary<string, string> a_opts)
+        private void OpenLine(int a_lineID, TelOptions a_opts)
         {
             if (a_lineID >= m_lines.Count)
             {
@@ -177,7 +163,7 @@ namespace CALBEREL.Atlas.Telephony
             snap.SetFeature(enumFeatures.FT_BUSY, enumFeatureStates.OFF, null);
             m_snapShots[a_lineID] = snap;
             m_fired.Remove(a_lineID);
-            Pbx.Lines.Add(a_lineID);
+            LineChanged(a_lineID, true);
             FireSnapShot(a_lineID);
             Post("OnTelChange", TelChangeLineState, a_lineID, snap.LineState);
         }
@@ -198,8 +184,25 @@ namespace CALBEREL.Atlas.Telephony
             m_snapShots.Remove(a_lineID);
             m_fired.Remove(a_lineID);
             m_agents.Remove(a_lineID);
-            Pbx.Lines.Remove(a_lineID);
+            LineChanged(a_lineID, false);
             Post("OnTelChange", TelChangeLineState, a_lineID, LineOutOfService);
+        }
+        #endregion
+
+        #region hooks of the PBX kinds (PBX.Pbx and its kinds override them)
+        // the driver starts (true) or stops (false)
+        protected virtual void SetRunning(bool a_running)
+        {
+        }
+
+        // a line opens (true) or closes (false)
+        protected virtual void LineChanged(int a_lineID, bool a_open)
+        {
+        }
+
+        // a call of an open line appears/changes (a_exists) or is gone
+        protected virtual void CallChanged(int a_lineID, int a_hCall, bool a_inbound, string a_partnerNumber, bool a_exists)
+        {
         }
         #endregion
 
@@ -207,7 +210,7 @@ namespace CALBEREL.Atlas.Telephony
         // a new call (hCall 0), digits on a call (option GenerateDigits), dialling on a call in dial tone, else a consultation call (the call goes on hold)
         public void Dial(int a_lineID, int a_hCall, object a_number, object a_options)
         {
-            var opts = PhoneCmdOptions.Parse(a_options);
+            var opts = new TelOptions(a_options);
             string number = Convert.ToString(a_number);
             lock (m_mux)
             {
@@ -222,7 +225,7 @@ namespace CALBEREL.Atlas.Telephony
                     {
                         return;
                     }
-                    if (opts.GetBool("GenerateDigits"))
+                    if (opts.GetBool("GenerateDigits", false))
                     {
                         Success(a_lineID, opts);
                         return;
@@ -245,7 +248,7 @@ namespace CALBEREL.Atlas.Telephony
 
         public void Drop2(int a_hCall, object a_options)
         {
-            var opts = PhoneCmdOptions.Parse(a_options);
+            var opts = new TelOptions(a_options);
             lock (m_mux)
             {
                 var call = CheckCall(a_hCall, opts);
@@ -261,7 +264,7 @@ namespace CALBEREL.Atlas.Telephony
         // target: missing = hold/retrieve, int = the other call of the line (connect both partners), string = number (blind transfer)
         public void Transfer(int a_hCall, object a_target, enumTransferModes a_mode, object a_options)
         {
-            var opts = PhoneCmdOptions.Parse(a_options);
+            var opts = new TelOptions(a_options);
             lock (m_mux)
             {
                 var call = CheckCall(a_hCall, opts);
@@ -322,7 +325,7 @@ namespace CALBEREL.Atlas.Telephony
         // retrieves a held call; the other active calls of the line go on hold
         public void Complete(int a_hCall, enumCompleteModes a_mode, object a_options)
         {
-            var opts = PhoneCmdOptions.Parse(a_options);
+            var opts = new TelOptions(a_options);
             lock (m_mux)
             {
                 var call = CheckCall(a_hCall, opts);
@@ -346,7 +349,7 @@ namespace CALBEREL.Atlas.Telephony
         // answers an offered call
         public void Pickup2(int a_hCall, object a_options)
         {
-            var opts = PhoneCmdOptions.Parse(a_options);
+            var opts = new TelOptions(a_options);
             lock (m_mux)
             {
                 var call = CheckCall(a_hCall, opts);
@@ -367,7 +370,7 @@ namespace CALBEREL.Atlas.Telephony
         // takes over a call offered at another line
         public void LinePickup(int a_lineID, object a_options)
         {
-            var opts = PhoneCmdOptions.Parse(a_options);
+            var opts = new TelOptions(a_options);
             lock (m_mux)
             {
                 if (!CheckLine(a_lineID, opts))
@@ -396,10 +399,10 @@ namespace CALBEREL.Atlas.Telephony
 
         public void SetCallInfo2(int a_hCall, enumCallInfo a_info, object a_value, object a_options)
         {
-            var opts = PhoneCmdOptions.Parse(a_options);
+            var opts = new TelOptions(a_options);
             lock (m_mux)
             {
-                if (!m_calls.TryGetValue(a_hCall, out var call) && opts.GetBool("TryFindCall"))
+                if (!m_calls.TryGetValue(a_hCall, out var call) && opts.GetBool("TryFindCall", false))
                 {
                     return;
                 }
@@ -417,7 +420,7 @@ namespace CALBEREL.Atlas.Telephony
         // line -1: the line of option PassThroughDevice (address); none found is accepted for the whole PBX
         public void SetFeature2(int a_lineID, enumFeatures a_feature, enumFeatureStates a_state, object a_data, object a_options)
         {
-            var opts = PhoneCmdOptions.Parse(a_options);
+            var opts = new TelOptions(a_options);
             lock (m_mux)
             {
                 if (a_lineID < 0 && (a_lineID = FindLine(opts.Get("PassThroughDevice"))) < 0)
@@ -459,7 +462,7 @@ namespace CALBEREL.Atlas.Telephony
             {
                 s.AgentActivity = a_activity;
                 s.AgentKeys.Clear();
-                s.AgentKeys.AddRange(PhoneCmdOptions.Parse(a_data).Select(x => x.Key + "=" + x.Value));
+                s.AgentKeys.AddRange(new TelOptions(a_data).Items.Select(x => x.Key + "=" + x.Value));
             });
         }
 
@@ -477,7 +480,7 @@ namespace CALBEREL.Atlas.Telephony
 
         private void SetAgent(int a_lineID, object a_options, Action<PhoneSnapShotClass> a_change)
         {
-            var opts = PhoneCmdOptions.Parse(a_options);
+            var opts = new TelOptions(a_options);
             lock (m_mux)
             {
                 if (CheckLine(a_lineID, opts))
@@ -620,7 +623,7 @@ namespace CALBEREL.Atlas.Telephony
             }
         }
 
-        private bool CheckLine(int a_lineID, Dictionary<string, string> a_opts)
+        private bool CheckLine(int a_lineID, TelOptions a_opts)
         {
             if (m_snapShots.ContainsKey(a_lineID))
             {
@@ -630,7 +633,7 @@ namespace CALBEREL.Atlas.Telephony
             return false;
         }
 
-        private PhoneSnapShotCall CheckCall(int a_hCall, Dictionary<string, string> a_opts)
+        private PhoneSnapShotCall CheckCall(int a_hCall, TelOptions a_opts)
         {
             if (m_calls.TryGetValue(a_hCall, out var call) && m_snapShots.ContainsKey(call.LineID))
             {
@@ -667,7 +670,7 @@ namespace CALBEREL.Atlas.Telephony
             foreach (var c in live.CallList)
             {
                 bool idle = c.State == enumCallStates.csIdle;
-                Pbx.CallChanged(a_lineID, c.Handle, (c.Flags & enumCallStateFlags.cfInbound) != 0, c.Numbers[RemoteKey(c)][0], !idle);
+                CallChanged(a_lineID, c.Handle, (c.Flags & enumCallStateFlags.cfInbound) != 0, c.Numbers[RemoteKey(c)][0], !idle);
                 if (idle)
                 {
                     live.ClearCall(c.Handle);
@@ -677,13 +680,13 @@ namespace CALBEREL.Atlas.Telephony
             Post("OnPhoneSnapShot", a_lineID, snap);
         }
 
-        private void Success(int a_lineID, Dictionary<string, string> a_opts)
+        private void Success(int a_lineID, TelOptions a_opts)
         {
             Post("OnSuccess", a_lineID, a_opts.Get("Key"), a_opts.Get("ConfKey"), a_opts.Get("AsyncData"));
         }
 
         // OnErrorNoKeys when the command carried keys, OnError2 when it carried AsyncData, else OnError
-        private void Error(int a_lineID, enumTelErrors a_error, string a_text, Dictionary<string, string> a_opts)
+        private void Error(int a_lineID, enumTelErrors a_error, string a_text, TelOptions a_opts)
         {
             string key = a_opts.Get("Key"), confKey = a_opts.Get("ConfKey"), async = a_opts.Get("AsyncData");
             if (key != null || confKey != null)
@@ -713,7 +716,7 @@ namespace CALBEREL.Atlas.Telephony
                 if (!m_eventsRunning)
                 {
                     m_eventsRunning = true;
-                    new Thread(PumpEvents) { IsBackground = true, Name = "PhoneCmd events " + Name }.Start();
+                    new Thread(PumpEvents) { IsBackground = true, Name = "PhoneCmd events " + GetType().Name }.Start();
                 }
             }
         }
@@ -757,15 +760,9 @@ namespace CALBEREL.Atlas.Telephony
 
     public class PhoneCmdTapi2TelClass : PhoneCmdSimulator
     {
-        public PhoneCmdTapi2TelClass() : base("Tapi2Tel", null)
-        {
-        }
     }
 
     public class PhoneCmdCstaTelClass : PhoneCmdSimulator
     {
-        public PhoneCmdCstaTelClass() : base("CstaTel", null)
-        {
-        }
     }
 }

@@ -190,47 +190,10 @@ namespace CALBEREL.Atlas.Telephony
         {
             var bag = Bag(a_index);
             bag.Reset();
-            foreach (var kv in PhoneCmdOptions.Parse(a_stream))
+            foreach (var kv in new TelOptions(a_stream).Items)
             {
                 bag.Get(kv.Key).Value = kv.Value;
             }
-        }
-    }
-
-    // option strings of the driver calls: "name=value" per line (ATTCltRoot.AddOption*)
-    public static class PhoneCmdOptions
-    {
-        public static Dictionary<string, string> Parse(object a_options)
-        {
-            var result = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            if (a_options is string s)
-            {
-                foreach (var line in s.Split('\n'))
-                {
-                    int i = line.IndexOf('=');
-                    if (i > 0)
-                    {
-                        result[line.Substring(0, i).Trim()] = line.Substring(i + 1).TrimEnd('\r');
-                    }
-                }
-            }
-            return result;
-        }
-
-        public static string Get(this Dictionary<string, string> a_options, string a_name)
-        {
-            return a_options.TryGetValue(a_name, out var v) ? v : null;
-        }
-
-        public static bool GetBool(this Dictionary<string, string> a_options, string a_name)
-        {
-            var v = a_options.Get(a_name);
-            return v != null && (v == "1" || v.Equals("true", StringComparison.OrdinalIgnoreCase));
-        }
-
-        public static int GetInt(this Dictionary<string, string> a_options, string a_name, int a_default)
-        {
-            return int.TryParse(a_options.Get(a_name), out var n) ? n : a_default;
         }
     }
 }

@@ -461,8 +461,8 @@ namespace CALBEREL.Atlas.Telephony
         // offers each number to the advised sinks; options "NewCallsOnly"/"TaggedCallsOnly" or an update limit it to the changed calls
         public void FireEditNumberEvents(string a_options, bool a_bUpdate)
         {
-            var opts = PhoneCmdOptions.Parse(a_options);
-            bool changedOnly = a_bUpdate || opts.GetBool("NewCallsOnly") || opts.GetBool("TaggedCallsOnly");
+            var opts = new TelOptions(a_options);
+            bool changedOnly = a_bUpdate || opts.GetBool("NewCallsOnly", false) || opts.GetBool("TaggedCallsOnly", false);
             foreach (_IPhoneSnapShotEvents sink in m_cp.Sinks)
             {
                 foreach (var c in CallList.Where(x => !changedOnly || x.IsChanged))
@@ -500,13 +500,13 @@ namespace CALBEREL.Atlas.Telephony
         // options: CloneOld (with the previous snapshot), NoCalls (without calls)
         public object get_Clone(object a_options)
         {
-            var opts = PhoneCmdOptions.Parse(a_options);
+            var opts = new TelOptions(a_options);
             lock (m_mux)
             {
                 var c = (PhoneSnapShotClass)MemberwiseClone();
                 c.m_mux = new object();
                 c.m_cp = new PhoneCmdConnectionPoint(s_eventsIid, c);
-                c.m_calls = new SortedDictionary<int, PhoneSnapShotCall>(opts.GetBool("NoCalls") ? new Dictionary<int, PhoneSnapShotCall>() : m_calls.ToDictionary(x => x.Key, x => x.Value.Clone()));
+                c.m_calls = new SortedDictionary<int, PhoneSnapShotCall>(opts.GetBool("NoCalls", false) ? new Dictionary<int, PhoneSnapShotCall>() : m_calls.ToDictionary(x => x.Key, x => x.Value.Clone()));
                 c.m_features = new Dictionary<enumFeatures, Tuple<enumFeatureStates, object>>(m_features);
                 c.m_agentKeys = new List<string>(m_agentKeys);
                 c.m_props = new PropertyBag();
@@ -517,7 +517,7 @@ namespace CALBEREL.Atlas.Telephony
                     np.DefaultValue = p.DefaultValue;
                     np.Flags = p.Flags;
                 }
-                c.Old = opts.GetBool("CloneOld") ? (PhoneSnapShot)(Old as PhoneSnapShotClass)?.get_Clone(null) : null;
+                c.Old = opts.GetBool("CloneOld", false) ? (PhoneSnapShot)(Old as PhoneSnapShotClass)?.get_Clone(null) : null;
                 return c;
             }
         }
@@ -525,7 +525,7 @@ namespace CALBEREL.Atlas.Telephony
         // takes over the state of a newer snapshot; option UpdateExistingCallsOnly keeps out calls this one does not have
         public void Update(PhoneSnapShotClass a_newer, enumSerializeMode a_mode, object a_options)
         {
-            bool existingOnly = PhoneCmdOptions.Parse(a_options).GetBool("UpdateExistingCallsOnly");
+            bool existingOnly = new TelOptions(a_options).GetBool("UpdateExistingCallsOnly", false);
             var n = (PhoneSnapShotClass)a_newer.get_Clone(null);
             lock (m_mux)
             {

@@ -41,7 +41,7 @@ namespace CALBEREL.Atlas.Telephony
             OnConnect?.Invoke(this);
         }
 
-        public void Disconnect()
+        public void Disconnect(string a_reason = null)
         {
             var client = m_client;
             if (client == null)

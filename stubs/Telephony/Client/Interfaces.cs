@@ -17,7 +17,7 @@ namespace CALBEREL.Atlas.Telephony
         event ATTConnectEventHandler OnConnect;
         event ATTDisconnectEventHandler OnDisconnect;
         void Connect(object a_options = null);
-        void Disconnect();
+        void Disconnect(string a_reason = null);
         IATTVirtualLine Find(ATGuid a_virtualLine);
         bool Contains(IATTVirtualLine a_virtualLine);
         List<IATTVirtualLine> QueryEx(ATGuid a_user, ATTQueryFilter a_filter);

@@ -1,8 +1,8 @@
-// Stand-in for the ATT client library (ATTCltRoot, TelOptions): option strings "Name=Value;Name=Value" and ticks.
+// Stand-in for the ATT client library (ATTCltRoot, TelOptions): option strings of "Name=Value" lines separated by "\r\n" (read by the PBX driver too) and ticks.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Text;
+using System.Linq;
 
 namespace CALBEREL.Atlas.Telephony
 {
@@ -14,27 +14,27 @@ namespace CALBEREL.Atlas.Telephony
         {
         }
 
-        public TelOptions(string a_options)
+        // a_options: the string, or a driver call's options (object; anything else is no options)
+        public TelOptions(object a_options)
         {
-            if (string.IsNullOrEmpty(a_options))
+            if (!(a_options is string options))
                 return;
-            foreach (string part in a_options.Split(';'))
+            foreach (string line in options.Split('\n'))
             {
-                int n = part.IndexOf('=');
+                int n = line.IndexOf('=');
                 if (n > 0)
-                    Set(Unescape(part.Substring(0, n)), Unescape(part.Substring(n + 1)));
+                    Set(line.Substring(0, n).Trim(), line.Substring(n + 1).TrimEnd('\r'));
             }
         }
 
         public string Options
         {
-            get
-            {
-                var sb = new StringBuilder();
-                foreach (var it in m_items)
-                    sb.Append(Escape(it.Key)).Append('=').Append(Escape(it.Value)).Append(';');
-                return sb.ToString();
-            }
+            get { return string.Join("\r\n", m_items.Select(x => x.Key + "=" + x.Value)); }
+        }
+
+        public IEnumerable<KeyValuePair<string, string>> Items
+        {
+            get { return m_items; }
         }
 
         public override string ToString()
@@ -93,16 +93,6 @@ namespace CALBEREL.Atlas.Telephony
                 return b;
             return GetInt(a_name, 0) != 0;
         }
-
-        private static string Escape(string a_value)
-        {
-            return a_value.Replace("%", "%25").Replace(";", "%3B").Replace("=", "%3D");
-        }
-
-        private static string Unescape(string a_value)
-        {
-            return a_value.Replace("%3D", "=").Replace("%3B", ";").Replace("%25", "%");
-        }
     }
 
     public static class ATTCltRoot
@@ -124,8 +114,8 @@ namespace CALBEREL.Atlas.Telephony
         public static void AddOptionInt(ref string a_options, string a_name, int a_value) { Add(ref a_options, a_name, a_value.ToString(CultureInfo.InvariantCulture)); }
         public static void AddOptionBool(ref string a_options, string a_name, bool a_value) { Add(ref a_options, a_name, a_value ? "1" : "0"); }
 
-        public static string GetOptionString(string a_options, string a_name, string a_default = null) { return new TelOptions(a_options).GetString(a_name, a_default); }
-        public static int GetOptionInt(string a_options, string a_name, int a_default) { return new TelOptions(a_options).GetInt(a_name, a_default); }
-        public static bool GetOptionBool(string a_options, string a_name, bool a_default) { return new TelOptions(a_options).GetBool(a_name, a_default); }
+        public static string GetOptionString(object a_options, string a_name, string a_default = null) { return new TelOptions(a_options).GetString(a_name, a_default); }
+        public static int GetOptionInt(object a_options, string a_name, int a_default) { return new TelOptions(a_options).GetInt(a_name, a_default); }
+        public static bool GetOptionBool(object a_options, string a_name, bool a_default) { return new TelOptions(a_options).GetBool(a_name, a_default); }
     }
 }

@@ -184,6 +184,12 @@ namespace CALBEREL.Atlas.Telephony.Config
         QueueGroup = 0x400,
         RequestAgentState = 0x800,
         RestrictionReducedTo1 = 0x1000,
+        NumberAsSipAccount = 0x2000,
+    }
+
+    public static class ATVirtualLine_Flags
+    {
+        public const ATTVirtualLineFlags XPO_NUMBER_AS_SIP_ACCOUNT = ATTVirtualLineFlags.NumberAsSipAccount;
     }
 
     public enum ATTVirtualLineOwnerOpenMode

@@ -24,7 +24,7 @@ namespace CALBEREL.Atlas.Telephony.Config
             return c;
         }
 
-        public string GetVarConfigString(string a_key, string a_default)
+        public string GetVarConfigString(string a_key, string a_default = null)
         {
             return VarConfig.ContainsKey(a_key) && VarConfig[a_key] != null ? VarConfig[a_key] : a_default;
         }
@@ -45,6 +45,7 @@ namespace CALBEREL.Atlas.Telephony.Config
     [Serializable]
     public class ATTVarConfigObjectSerial : ATTConfigObjectSerial
     {
+        public string Description { get; set; } = "";
     }
 
     [Serializable]
@@ -76,6 +77,17 @@ namespace CALBEREL.Atlas.Telephony.Config
     [Serializable]
     public class ATTPBXLineObjectSerial : ATTConfigObjectSerial
     {
+        public ATTPBXLineObjectSerial()
+        {
+        }
+
+        public ATTPBXLineObjectSerial(ATGuid a_guid, DateTime a_modify, string a_name)
+        {
+            Guid = a_guid;
+            ModifyTimeStamp = a_modify;
+            Name = a_name;
+        }
+
         public ATGuid PBXGuid { get; set; }
         public string LineAddress { get; set; } = "";
         public string LineAddressDID

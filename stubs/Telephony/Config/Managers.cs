@@ -37,7 +37,7 @@ namespace CALBEREL.Atlas.Telephony.Config
         // the PBX object of that kind, which is the simulated PhoneCmd driver
         public static IPhoneCmd3 CreatePBXInstance(string a_name, string a_baseName)
         {
-            return (IPhoneCmd3)(object)PBX.Pbx.Create(a_name);
+            return PBX.Pbx.Create(a_name);
         }
 
         public ArrayList Query(ATTPBXQueryParam a_param, string a_arg)

@@ -157,9 +157,10 @@ namespace CALBEREL.Atlas.Telephony.Config
             SetOf(m_fmcDevices, a_user, a_device, ATTConfigObjectChange.USS_FMC_DEVICE);
         }
 
-        public void SetFmcDevice(ATGuid a_user, ATTFmcDeviceTypes a_type, bool a_followMe)
+        public void SetFmcDevice(ATGuid a_user, ATTFmcDeviceTypes a_type, bool? a_followMe = null)
         {
-            SetFmcDevice(a_user, new ATTFmcDeviceSelection(a_type, a_followMe, GetFmcDevice(a_user).RingingTypes));
+            var current = GetFmcDevice(a_user);
+            SetFmcDevice(a_user, new ATTFmcDeviceSelection(a_type, a_followMe ?? current.FollowMe, current.RingingTypes));
         }
 
         public Tuple<ATTFmcDeviceSelection, ATGuid?> SetFmcDevice(ATGuid a_user, ATTFmcDeviceSelection a_device, ATGuid? a_mainLine, ATClientVersionInfo? a_version)
@@ -192,12 +193,12 @@ namespace CALBEREL.Atlas.Telephony.Config
         #endregion
 
         #region authentications (per user and provider)
-        public IEnumerable<ATTAuthentication> GetAuthentications(ATGuid a_user)
+        public ATTAuthentication[] GetAuthentications(ATGuid a_user)
         {
             lock (m_auths)
             {
                 List<ATTAuthentication> l;
-                return m_auths.TryGetValue(a_user, out l) ? l.ToList() : new List<ATTAuthentication>();
+                return m_auths.TryGetValue(a_user, out l) ? l.ToArray() : new ATTAuthentication[0];
             }
         }
 
@@ -245,13 +246,6 @@ namespace CALBEREL.Atlas.Telephony.Config
         #endregion
     }
 
-    public interface IntVirtualLineObject
-    {
-        ATGuid Guid { get; }
-        string Name { get; }
-        enumVirtualLineType VirtualLineType { get; }
-    }
-
     // a virtual line as the module holds it: its config values (read from the store) and access checks
     public abstract class VirtualLineObject : CALBEREL.Atlas.Directory.ATDirectoryClassSecured, IntVirtualLineObject
     {
@@ -294,10 +288,12 @@ namespace CALBEREL.Atlas.Telephony.Config
         }
 
         // the caller owns the line: it is the line's parent user or the system
-        public bool ACOwner()
+        public bool ACOwner(bool a_throw = false)
         {
             var id = ATAuthenticationServices.ClientIdentity;
-            return id.IsSystem || id.UserGuid == ParentGuid || ATAuthorisationServices.CheckAccess(id.UserGuid, Guid, "Owner");
+            bool ok = id.IsSystem || id.UserGuid == ParentGuid || ATAuthorisationServices.CheckAccess(id.UserGuid, Guid, "Owner");
+            if (!ok && a_throw) throw new ATSecurityException();
+            return ok;
         }
 
         // the caller may monitor the line: owner, public line, or the "Monitor" right on it

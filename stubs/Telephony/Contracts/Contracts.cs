@@ -7,6 +7,13 @@ using CALBEREL.Atlas.Telephony.Authentication;
 
 namespace CALBEREL.Atlas.Telephony
 {
+    public interface IntVirtualLineObject
+    {
+        ATGuid Guid { get; }
+        string Name { get; }
+        enumVirtualLineType VirtualLineType { get; }
+    }
+
     [Flags]
     public enum ATTServiceEventFlags
     {
@@ -72,8 +79,8 @@ namespace CALBEREL.Atlas.Telephony
         int AccessCheck(ATGuid? a_guidUser, string a_sLineAddress, string[] a_arrRights, out bool[] a_arrAccess, bool a_bEnableException);
         int GetLineProperties(ATGuid? a_guidUser, string a_sLineAddress, string[] a_propNames, out string[] a_arrPropNames, out object[] a_arrPropValues, bool a_bEnableException);
         Task TeamPickupCallAsync(ATGuid? a_guidUser, string a_sTargetAddress, ATGuid a_virtualLine, ATGuid a_line, ATGuid a_call);
-        Task SetLineFeatureForwardAsync(ATGuid? a_guidUser, string a_sLineAddress, ATGuid? a_virtualLine, ATGuid? a_line, ATTForwardDataList a_fwd);
-        Task<ATTForwardDataList> GetLineFeatureForwardAsync(ATGuid? a_guidUser, string a_sLineAddress, ATGuid? a_virtualLine, ATGuid? a_line);
+        Task SetLineFeatureForwardAsync(ATGuid? a_userGuid, string a_deviceId, ATGuid? a_lineGuid, ATGuid? a_primaryLine, ATTForwardDataList a_fwdData);
+        Task<ATTForwardDataList> GetLineFeatureForwardAsync(ATGuid? a_userGuid, string a_deviceId, ATGuid? a_lineGuid, ATGuid? a_primaryLine);
         Task<ATTForwardDataList> GetLineFeatureForwardExAsync(ATGuid? a_guidUser, string a_sLineAddress, ATGuid? a_virtualLine, ATGuid? a_line, string a_options);
         Task<Tuple<enumFeatures, enumFeatureForwardFlags, bool>> GetLineFeatureForwardCapsAsync(ATGuid? a_guidUser, string a_sLineAddress, ATGuid? a_virtualLine, ATGuid? a_line);
         Task<Config.ATTInternalNumberType> GetNumberTypeAsync(ATGuid? a_guidUser, ATTCallNumber a_number);

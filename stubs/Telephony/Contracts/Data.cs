@@ -112,7 +112,7 @@ namespace CALBEREL.Atlas.Telephony
             m_hash = null;
         }
 
-        public bool Compare(string a_number, bool a_exact, IATTLineBase a_line)
+        public bool Compare(string a_number, bool a_exact = false, IATTLineBase a_line = null)
         {
             if (a_exact)
                 return string.Equals(m_number, a_number);
@@ -251,6 +251,11 @@ namespace CALBEREL.Atlas.Telephony
         public ATGuidCollection RedirectingLines { get; set; }
         public ATGuidCollection RedirectionLines { get; set; }
         public ATTFmcDeviceTypes FmcDeviceType { get; set; }
+        public ATTCallNumber PredictiveNumberA { get; set; }
+        public ATTCallNumber PredictiveNumberB { get; set; }
+        public ATTCallNumber AssistedNumberA { get; set; }
+        public ATTCallNumber AssistedNumberB { get; set; }
+        public (ATGuid Line, int Call)? TeamPickupCall { get; set; }
 
         public ATTCallData Clone()
         {
@@ -412,11 +417,11 @@ namespace CALBEREL.Atlas.Telephony
             State = a_state;
         }
 
-        public ATTForwardData(enumFeatures a_type, enumFeatureStates a_state, string a_data, CnoServiceClass a_cno)
+        public ATTForwardData(enumFeatures a_type, enumFeatureStates a_state, object a_data, CnoServiceClass a_cno)
             : this(a_type, a_state)
         {
-            if (!string.IsNullOrEmpty(a_data))
-                ForwardNumber = new ATTCallNumber(a_data, a_cno);
+            if (!string.IsNullOrEmpty(a_data as string))
+                ForwardNumber = new ATTCallNumber((string)a_data, a_cno);
         }
 
         public enumFeatures Type { get; set; }
@@ -510,10 +515,10 @@ namespace CALBEREL.Atlas.Telephony
             Softphone = a_softphone;
         }
 
-        public ATTFmcData(enumFeatureStates a_state, string a_data, CnoServiceClass a_cno)
+        public ATTFmcData(enumFeatureStates a_state, object a_data, CnoServiceClass a_cno)
         {
             State = a_state;
-            var d = ATTDataText.Parse(a_data);
+            var d = ATTDataText.Parse(a_data as string);
             var number = ATTDataText.Get(d, "Number");
             if (!string.IsNullOrEmpty(number))
                 FmcNumber = new ATTCallNumber(number, a_cno);
@@ -532,7 +537,7 @@ namespace CALBEREL.Atlas.Telephony
             SipPassword = ATTDataText.Get(d, "SipPassword");
             Tag = ATTDataText.Get(d, "Tag");
             foreach (var kv in d.Where(x => x.Key.StartsWith("Softphone.")))
-                SoftphoneClientIdentities[kv.Key.Substring(10)] = kv.Value;
+                SoftphoneClientIdentities[Guid.Parse(kv.Key.Substring(10))] = kv.Value;
         }
 
         public enumFeatureStates State { get; set; }
@@ -543,7 +548,8 @@ namespace CALBEREL.Atlas.Telephony
         public bool Softphone { get; set; }
         public int FmcDeviceFlags { get; set; }
         public ATTFmcDeviceTypes SoftphoneDeviceTypes { get; set; }
-        public Dictionary<string, string> SoftphoneClientIdentities { get; } = new Dictionary<string, string>();
+        public Dictionary<Guid, string> SoftphoneClientIdentities { get; } = new Dictionary<Guid, string>();
+        public ATTCallNumber FallbackNumber { get; set; }
         public string SipUserName { get; set; }
         public string SipPassword { get; set; }
         public string Tag { get; set; }

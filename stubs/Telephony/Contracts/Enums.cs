@@ -273,6 +273,7 @@ namespace CALBEREL.Atlas.Telephony
     {
         eNone = 0,
         LST_NORMAL = 0x1,
+        Offering = 0x2,
         eInService = LST_NORMAL,
         xpPhLines_LineStateOpen = LST_NORMAL,
         Onhook = LST_NORMAL,
@@ -282,6 +283,11 @@ namespace CALBEREL.Atlas.Telephony
         fncLDisabled = 0x100,
         MakeCall = 0x100000,
         HookSwitchChange = 0x200000
+    }
+
+    public static class LineState_Flags
+    {
+        public const int LINE_OFFERING = (int)enumLineStates.Offering;
     }
 
     public enum enumLineTypes

@@ -132,7 +132,7 @@ namespace CALBEREL.Atlas.Telephony
         }
 
         public ATGuid Line { get; private set; }
-        public int EventIdx { get; private set; }
+        public int EventIdx { get; set; }
         public byte[] Data { get; private set; }
     }
 

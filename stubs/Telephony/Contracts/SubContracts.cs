@@ -370,7 +370,7 @@ namespace CALBEREL.Atlas.Telephony.Authentication
         public string Account { get; set; }
         public string Password { get; set; }
         public string ProviderDisplayName { get; set; }
-        public bool ExternalLogin { get; set; }
+        public Uri ExternalLogin { get; set; }
         public string AccountDisplayName { get; set; }
 
         public override string ToString()

@@ -21,7 +21,6 @@ namespace CALBEREL.Atlas.Telephony
   using Loader;
   using User;
   using static PBX.Broadsoft.BSUserAuthentication;
-  using Newtonsoft.Json;
   using System.Linq;
   using PBX.Broadsoft;
 

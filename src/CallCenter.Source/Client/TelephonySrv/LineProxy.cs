@@ -3,7 +3,6 @@ using CALBEREL.Atlas.Telephony.Config.MXP;
 using CALBEREL.Atlas.Telephony.PBX;
 using CALBEREL.Atlas.Telephony.PBX.MXP;
 using CALBEREL.Atlas.UMS;
-using Newtonsoft.Json;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;

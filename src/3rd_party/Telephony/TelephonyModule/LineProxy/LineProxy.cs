@@ -2,7 +2,6 @@
 using CALBEREL.Atlas.Telephony.Config;
 using CALBEREL.Atlas.Telephony.PBX;
 using CALBEREL.Atlas.TPL;
-using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

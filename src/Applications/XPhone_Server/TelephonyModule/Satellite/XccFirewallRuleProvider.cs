@@ -2,6 +2,7 @@ using CALBEREL.Atlas.Log;
 using CALBEREL.Atlas.Satellite;
 using CALBEREL.Atlas.Satellite.Firewall;
 using CALBEREL.Atlas.Satellite.Firewall.NFTables.Builder;
+using CALBEREL.Atlas.Satellite.PackageUpdates;
 using CALBEREL.Atlas.StunTurn;
 using CALBEREL.Atlas.Telephony.Config;
 using CALBEREL.Atlas.Telephony.Config.ATTConfigPBX;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 using CALBEREL.Atlas;
-using Newtonsoft.Json;
 
 namespace CALBEREL.Atlas.Telephony
 {

@@ -955,7 +955,7 @@ namespace CALBEREL.Atlas.Telephony
 				l.Remove(a_info);
 				foreach (CallInfo item in l)
 				{
-					if (item.CallTracking == neu)
+					if (item.CallTracking == tracking.Data)
 						item.AddFlags(CallInfoFlags.SrvUpdateCallTracking);
 					else
 						item.AddFlags(CallInfoFlags.SrvFindCallTracking);

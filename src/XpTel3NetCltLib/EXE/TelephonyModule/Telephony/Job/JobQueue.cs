@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 
 using CALBEREL;
 using CALBEREL.Atlas.Loader;
+using CALBEREL.Atlas.Log;
 using CALBEREL.Atlas.Resource;
                            
 
