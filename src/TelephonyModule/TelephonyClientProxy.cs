@@ -85,7 +85,11 @@ namespace CALBEREL.Atlas.Telephony
 			a_job.Data = this;
 			if (JobQueue.Instance.IsJobThread())
 			{
-				a_job.Execute(new ArrayList());
+				var inserts = new ArrayList();
+				a_job.m_root = Root;
+				a_job.Execute(inserts);
+				foreach (Job job in inserts)
+					JobQueue.Instance.AddJob(job);
 				return;
 			}
 			if (!JobQueue.Instance.AddJob(a_job))

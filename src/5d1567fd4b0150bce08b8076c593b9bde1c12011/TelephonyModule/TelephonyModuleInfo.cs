@@ -222,6 +222,7 @@ namespace CALBEREL.Atlas.Telephony
                 switch (a_state)
                 {
                     case ATModuleState.STARTING:
+                    case ATModuleState.STOPPED:
                     case ATModuleState.ERROR:
                         break;
                     default:
@@ -977,7 +978,7 @@ namespace CALBEREL.Atlas.Telephony
             if (a_ex == null)
             {
                 m_stateError = null;
-                SetState(ATModuleState.STARTING);
+                SetState(ATModuleState.STOPPED);
             }
             else
             {

@@ -101,6 +101,7 @@ namespace CALBEREL.Atlas.Telephony
     private string m_satelliteHost;
     private CallInfoFlags m_callInfoServiceMask;
     private ATSingleLicenseClient m_license;
+    private bool m_bNoLicense;
     private bool m_debugTrace;
     private readonly long m_debugObjectID = TelephonyDebug.NewDebugObjectID;
     private string m_LogContextFmt = "CALBEREL.Atlas.Telephony.PhoneCmdProxy.{0}";
@@ -444,7 +445,8 @@ namespace CALBEREL.Atlas.Telephony
         ValidTo = ATVersionDateResolver.GetCurrentBuildDate()
       };
       var lic = ATLicenseServices.CreateSingleLicenseClient(request);
-      if (lic != null && lic.LicenseState == ATSingleLicenseClient.enumLicenseState.Available)
+      m_bNoLicense = lic == null || lic.LicenseState != ATSingleLicenseClient.enumLicenseState.Available;
+      if (!m_bNoLicense)
       {
         m_license = lic;
         return true;
@@ -770,7 +772,8 @@ namespace CALBEREL.Atlas.Telephony
       else if (!IsInService)
       {
         state = m_cntStartError > 0 ? PBXState.StoppedError : PBXState.Stopped;
-        text = (state == PBXState.Stopped ? ResX.Ids_PBXState_Stopped : ResX.Ids_PBXState_Stopped_Error) + a_newline + a_tab + GetLastErrorText(a_newline + a_tab);
+        text = (state == PBXState.Stopped ? ResX.Ids_PBXState_Stopped : ResX.Ids_PBXState_Stopped_Error) + a_newline + a_tab + GetLastErrorText(a_newline + a_tab)
+          + (m_bNoLicense ? a_newline + a_tab + ResX.Ids_Ex_NoLicense : "");
       }
       else if (a_info.m_listLinesOutOfService.Count > 0)
       {

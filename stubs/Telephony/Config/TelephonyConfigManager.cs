@@ -88,6 +88,33 @@ namespace CALBEREL.Atlas.Telephony.Config
             }
         }
 
+        // an admin's change: a_action create|modify|delete, a_kind pbx|pbxline|virtualline|dialparam, a_data the object as
+        // JSON in the data file's form (the guid for delete); raises the change events as the store does
+        public void ApplyChange(string a_action, string a_kind, string a_data)
+        {
+            if (a_action == "delete")
+            {
+                var g = new ATGuid(a_data.Trim());
+                if (!(a_kind == "pbx" ? PBXManager.Delete(g) : a_kind == "pbxline" ? PBXLineManager.Delete(g)
+                    : a_kind == "virtualline" ? VirtualLineManager.Delete(g) : a_kind == "dialparam" && DialParamManager.Delete(g)))
+                    throw new ArgumentException(a_kind + " not found: " + a_data);
+                return;
+            }
+            bool create = a_action == "create";
+            using (var doc = JsonDocument.Parse(a_data))
+            {
+                var e = doc.RootElement;
+                switch (a_kind)
+                {
+                    case "pbx": var p = ConfigData.Pbx(e); if (create) PBXManager.Create(ref p); else PBXManager.Modify(ref p); break;
+                    case "pbxline": var l = ConfigData.PbxLine(e); if (create) PBXLineManager.Create(ref l); else PBXLineManager.Modify(ref l); break;
+                    case "virtualline": var v = ConfigData.VirtualLine(e); if (create) VirtualLineManager.Create(ref v); else VirtualLineManager.Modify(ref v); break;
+                    case "dialparam": var d = ConfigData.DialParam(e); if (create) DialParamManager.Create(ref d); else DialParamManager.Modify(ref d); break;
+                    default: throw new ArgumentException("unknown kind: " + a_kind);
+                }
+            }
+        }
+
         private static void Put<T>(Dictionary<ATGuid, T> a_map, T a_obj) where T : ATTConfigObjectSerial { a_map[a_obj.Guid] = a_obj; }
 
         #region store access (copies in, copies out)

@@ -307,7 +307,7 @@ public PhoneSnapShotEvent  ActiveSnapShot
     lock (m_muxActiveSnapShot)
     {
       if (m_activeSnapShot == null ||
-         (m_activeSnapShot.SnapShot.LineState & (enumLineStates.CallControlOutOfService | enumLineStates.PhoneOutOfService)) == 0)
+         (m_activeSnapShot.SnapShot.LineState & (enumLineStates.CallControlOutOfService | enumLineStates.PhoneOutOfService)) != 0)
       {
         m_activeSnapShot = new PhoneSnapShotEvent(this, -1, Services.CreatePhoneSnapShotClass(), false);
         m_activeSnapShot.SnapShot.LineState =
