@@ -176,6 +176,8 @@ public static class AtlasHost
     public static int Main(string[] a_args)
     {
         var module = Start(a_args.Length > 0 ? a_args[0] : Path.Combine(AppContext.BaseDirectory, "atlas-data.json"));
+        for (int i = 0; i < 300 && module.State == ATModuleState.STARTING; i++)   // the host polls the state while the module starts
+            System.Threading.Thread.Sleep(100);
         Console.WriteLine(module.State + ": " + module.StateInfo);
         string line;
         while ((line = Console.ReadLine()) != null)

@@ -1,0 +1,77 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using CALBEREL.Atlas.Loader;
+using CALBEREL.Atlas.Telephony.Config;
+using Xunit;
+
+namespace CALBEREL.Atlas.Telephony.Tests
+{
+    [Collection("Module")]
+    public class LifecycleTests
+    {
+        private readonly ModuleFixture m_fixture;
+
+        public LifecycleTests(ModuleFixture a_fixture)
+        {
+            m_fixture = a_fixture;
+        }
+
+        [Fact]
+        public void HostExampleStartsShowsStateAndStops()
+        {
+            var info = new ProcessStartInfo("dotnet")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                WorkingDirectory = Path.GetTempPath()
+            };
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "atlas-data.json"), Path.Combine(Path.GetTempPath(), "lifecycle-data.json"), true);
+            info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "AtlasHost.dll"));
+            info.ArgumentList.Add(Path.Combine(Path.GetTempPath(), "lifecycle-data.json"));
+            using (var host = Process.Start(info))
+            {
+                host.ErrorDataReceived += (s, e) => { };
+                host.BeginErrorReadLine();
+                host.StandardInput.WriteLine("state");
+                host.StandardInput.WriteLine("object JournalSyncService GetSyncCaps");
+                host.StandardInput.WriteLine("stop");
+                string output = host.StandardOutput.ReadToEnd();
+                Assert.True(host.WaitForExit(60000));
+
+                Assert.Contains("PBX MXP", output);
+                Assert.Contains("PBX FreeSWITCH", output);
+                Assert.Contains("No licence available.", output);
+                Assert.Contains("Main line of Alice", output);
+                Assert.EndsWith("StateStopped", output.Trim().Split('\n')[^1].Split(':')[0]);
+            }
+        }
+
+        [Fact]
+        public void InitRegistersServicesAndGetObjectHandsThemOut()
+        {
+            var module = m_fixture.Module;
+            Assert.Equal(ATModuleState.INITED, module.State);
+            Assert.True(module.IsAlive(0) || ModuleFixture.WaitFor(() => module.IsAlive(0)));
+            Assert.Same(TelephonyConfigManager.Instance, module.GetObject("TelephonyConfigManager"));
+            Assert.NotNull(module.GetObject("JournalSyncService"));
+            Assert.NotNull(module.GetObject("UserManagerEvents"));
+            Assert.NotNull(module.GetObject("EdgeServerService"));
+            Assert.Null(module.GetObject("Unknown"));
+            Assert.Equal(4, module.PhoneCmdProxys.Count);
+            Assert.Equal(5, module.VirtualLineProxys.Count);
+        }
+
+        [Fact]
+        public void ConfigChangeOfAPbxReachesItsJobs()
+        {
+            var module = m_fixture.Module;
+            TelephonyConfigManager.Instance.ApplyChange("create", "pbx",
+                "{ \"guid\": \"ba000000-0000-0000-0000-0000000000aa\", \"name\": \"New MXP\", \"type\": \"MXP\", \"host\": \"127.0.0.1\", \"port\": 5070 }");
+            Assert.True(ModuleFixture.WaitFor(() => module.PhoneCmdProxys.Contains(new ATGuid("ba000000-0000-0000-0000-0000000000aa"))));
+            TelephonyConfigManager.Instance.ApplyChange("delete", "pbx", "ba000000-0000-0000-0000-0000000000aa");
+            Assert.True(ModuleFixture.WaitFor(() => !module.PhoneCmdProxys.Contains(new ATGuid("ba000000-0000-0000-0000-0000000000aa"))));
+        }
+    }
+}
