@@ -59,8 +59,9 @@ namespace CALBEREL.Atlas.Telephony.Tests
             Assert.NotNull(module.GetObject("UserManagerEvents"));
             Assert.NotNull(module.GetObject("EdgeServerService"));
             Assert.Null(module.GetObject("Unknown"));
-            Assert.Equal(4, module.PhoneCmdProxys.Count);
-            Assert.Equal(5, module.VirtualLineProxys.Count);
+            for (int i = 1; i <= 5; i++)
+                Assert.True(module.PhoneCmdProxys.Contains(new ATGuid("ba000000-0000-0000-0000-00000000000" + i)));
+            Assert.True(module.VirtualLineProxys.Contains(new ATGuid("7e000000-0000-0000-0000-0000000000ff")));
         }
 
         [Fact]

@@ -417,9 +417,9 @@ namespace CALBEREL.Atlas.Telephony
             }
 
             Job2_CreatePBXLines job = new Job2_CreatePBXLines(null, null);
-            if (m_createLineWait > 0)
+            if (Master.m_createLineWait > 0)
             {
-                job.SetDelay(m_createLineWait * 1000);
+                job.SetDelay(Master.m_createLineWait * 1000);
             }
             job.m_master = Master;
             job.Guid = Guid;

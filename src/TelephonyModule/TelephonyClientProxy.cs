@@ -203,6 +203,7 @@ namespace CALBEREL.Atlas.Telephony
 					UserMainLine = (vlc.Flags & enumVirtualLineFlags.UserLineUserMainLine) != 0,
 					Type = vl.VirtualLineType,
 					Flags = vlc.Flags,
+					PrimaryLine = vl.PrimaryLine,
 					Addresses = caps.Select(c => c.LineAddress).ToArray(),
 					Providers = caps.Select(c => TelephonyConfigManager.Instance.PBXLineManager.GetPBXType(c.Guid).ToString()).ToArray(),
 				});
@@ -294,7 +295,11 @@ namespace CALBEREL.Atlas.Telephony
 
 		public void LineOpen(ATGuid a_virtualLine, ATGuid a_line, ATTEventFilter a_filter, string a_asyncData)
 		{
-			GetVLC(a_virtualLine).ClientLineOpen(a_line, a_filter, a_asyncData);
+			var vlc = GetVLC(a_virtualLine);
+			var lic = new LicenseManager.LicInfo(m_licenseKey, "TelephonyClient", !IsRemoteClient);
+			if (!lic.IsValid(a_virtualLine, a_line, m_identity?.UserGuid))
+				throw LicenseManager.LicenseException(m_identity?.UserGuid ?? ATGuid.Empty, lic);
+			vlc.ClientLineOpen(a_line, a_filter, a_asyncData);
 		}
 
 		public void LineUpdate(ATGuid a_virtualLine, ATGuid a_line, ATTEventFilter a_filter, string a_asyncData)

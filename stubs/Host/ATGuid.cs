@@ -43,7 +43,7 @@ namespace CALBEREL.Atlas
         public override int GetHashCode() { return m_guid.GetHashCode(); }
         public int CompareTo(ATGuid a_other) { return m_guid.CompareTo(a_other.m_guid); }
         public int CompareTo(object a_obj) { return a_obj is ATGuid ? CompareTo((ATGuid)a_obj) : 1; }
-        public override string ToString() { return m_guid.ToString("B").ToUpperInvariant(); }
+        public override string ToString() { return m_guid.ToString("D"); }
         public string ToString(string a_format) { return m_guid.ToString(a_format); }
     }
 }

@@ -114,9 +114,11 @@ namespace CALBEREL.Atlas.Telephony
             return Find(a_hashes, a_type, a_flags).Select(x => x.Line).Distinct().ToList();
         }
 
-        public IList<ATGuid> FindVirtualLineParentUsers(string a_hash, enumVirtualLineType a_type, enumVirtualLineFlags a_flags)
+        // the parent users of the lines with that address, lines of type a_excludeType left out (name search: not call bridges)
+        public IList<ATGuid> FindVirtualLineParentUsers(string a_hash, enumVirtualLineType a_excludeType, enumVirtualLineFlags a_flags)
         {
-            return Find(new[] { a_hash }, a_type, a_flags).Where(x => x.VirtualLine.ParentUser).Select(x => x.VirtualLine.ParentGuid).Distinct().ToList();
+            return Find(new[] { a_hash }, 0, a_flags).Where(x => x.VirtualLine.ParentUser && (x.VirtualLine.VirtualLineType & a_excludeType) == 0)
+                .Select(x => x.VirtualLine.ParentGuid).Distinct().ToList();
         }
         #endregion
     }

@@ -1068,7 +1068,7 @@ namespace CALBEREL.Atlas.Telephony
                 case ATTConfigObject.PBX_LINE:
                     if (a_nReason == ATTConfigChangeReason.DELETED)
                     {
-                        job = new Job_LineClose(a_guid, enumServiceChangeReason.ADMIN, false);
+                        job = new Job_LineClose(a_guid, enumServiceChangeReason.ADMIN, false, true);
                         JobQueue.Instance.AddJob(job);
                         job = new Job_LineRemove(a_guid);
                         JobQueue.Instance.AddJob(job);

@@ -118,8 +118,13 @@ public class IntSimple : ITelephonySimple {
 		VerifyConnection();
 		var lines = new ArrayList();
 		foreach ( IATTVirtualLine vl in m_connection.Query(false, false, 0) ) {
-			if ( !vl.IsInitialized )
-				vl.Init();
+			try {
+				if ( !vl.IsInitialized )
+					vl.Init();
+				}
+			catch ( NotSupportedException ) {
+				continue;	// a kind of virtual line without PBX lines of its own
+				}
 			for ( int n=0; n<vl.Count; ++n )
 				lines.Add($"{vl.Guid}|{vl[n].Guid}");
 			}

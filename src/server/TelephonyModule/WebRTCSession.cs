@@ -337,7 +337,7 @@ namespace CALBEREL.Atlas.Telephony
           {
             // Connected, local SDP is availabel
             raiseConnecting?.Invoke();
-            return m_connectPending.Task.Result;
+            return m_connectPending.Task.GetAwaiter().GetResult();
           }
           else
           {
@@ -350,8 +350,7 @@ namespace CALBEREL.Atlas.Telephony
         catch (TaskCanceledException)
         {
           setState = false; // informs client itself
-          SetState(ATTWebRTCSessionState.Failed, ATTWebRTCSessionStateReason.Canceled);
-          Release(ATTWebRTCSessionState.Failed);
+          Release(ATTWebRTCSessionState.Failed, ATTWebRTCSessionStateReason.Canceled);
           throw;
         }
         finally

@@ -141,9 +141,10 @@ namespace CALBEREL.Atlas
             return snapshot.GetEnumerator();
         }
 
+        // Enumerates a snapshot of the values (the module's foreach loops take the objects).
         public IEnumerator GetEnumerator()
         {
-            return GetMapEnumerator();
+            return ValuesDeepCopy.GetEnumerator();
         }
     }
 

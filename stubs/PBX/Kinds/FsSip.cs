@@ -57,7 +57,10 @@ namespace CALBEREL.Atlas.Telephony.PBX
 
     public class FsInternalPbx : FsSipPbx
     {
-        public Internal.FsInternalSessionManager SessionManager { get; } = new Internal.FsInternalSessionManager();
+        // one session manager for FreeSWITCH's internal service, whichever driver instance hands it out (WebRTCModule keeps the first it gets)
+        private static readonly Internal.FsInternalSessionManager s_sessionManager = new Internal.FsInternalSessionManager();
+
+        public Internal.FsInternalSessionManager SessionManager => s_sessionManager;
 
         protected override void SetRunning(bool a_running)
         {

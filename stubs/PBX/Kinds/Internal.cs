@@ -97,6 +97,9 @@ namespace CALBEREL.Atlas.Telephony.PBX.Internal
 
         public int SessionCount => m_sessions.Count;
 
+        // the host/tests may clear it: FreeSWITCH takes new legs but sends no answer (as when the target never picks up)
+        public bool Answering { get; set; } = true;
+
         // the host/tests may set it; FsInternalPbx sets it when its driver starts and stops
         public void SetState(ServiceState a_state)
         {
@@ -122,6 +125,10 @@ namespace CALBEREL.Atlas.Telephony.PBX.Internal
             {
                 throw new InvalidOperationException($"session {a_connectionId} exists already");
             }
+            if (!Answering)
+            {
+                return Task.CompletedTask;
+            }
             // FreeSWITCH answers the offer, then reports the media as connected
             m_events.Post(() =>
             {
@@ -145,6 +152,10 @@ namespace CALBEREL.Atlas.Telephony.PBX.Internal
             if (!m_sessions.TryGetValue(a_connectionId, out var s))
             {
                 throw new InvalidOperationException($"session {a_connectionId} not found");
+            }
+            if (!(a_sdp ?? "").Contains("m="))
+            {
+                return Task.CompletedTask;   // trickled candidates only: FreeSWITCH takes them without an answer
             }
             m_events.Post(() =>
             {

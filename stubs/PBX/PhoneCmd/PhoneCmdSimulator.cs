@@ -236,7 +236,14 @@ namespace CALBEREL.Atlas.Telephony
                         call = null;
                     }
                 }
-                call = call ?? NewCall(a_lineID, false, number);
+                if (call == null)
+                {
+                    call = NewCall(a_lineID, false, number);
+                    if (!string.IsNullOrEmpty(opts.Get("Key")))
+                    {
+                        call.Infos[enumCallInfo.ACI_GUID] = opts.Get("Key");   // the client's call guid
+                    }
+                }
                 call.Numbers[enumCallNumbers.CN_CALLEDPARTY] = new[] { number, "" };
                 call.SetState(enumCallStates.CS_DIALING);
                 call.SetState(enumCallStates.CS_PROCEEDING);

@@ -44,6 +44,7 @@ namespace CALBEREL.Atlas.Telephony
         public bool UserMainLine;
         public enumVirtualLineType Type;
         public enumVirtualLineFlags Flags;
+        public ATGuid PrimaryLine;
         public string[] Addresses;
         public string[] Providers;
     }

@@ -98,6 +98,11 @@ namespace CALBEREL.Atlas.Telephony
             }
         }
 
+        internal enumAgentStates? SnapShotAgentState
+        {
+            get { lock (m_mux) return m_snap?.AgentState; }
+        }
+
         internal void OnClosed()
         {
             lock (m_mux)
@@ -204,7 +209,7 @@ namespace CALBEREL.Atlas.Telephony
                 if ((n & (int)a_features & (int)Features) == 0)
                     continue;
                 var state = GetFeatureData((enumFeatures)n, out string data);
-                list.Add(new ATTForwardData((enumFeatures)n, state) { ForwardNumber = new ATTCallNumber(data ?? "") });
+                list.Add(new ATTForwardData((enumFeatures)n, state) { ForwardNumber = new ATTCallNumber(data ?? ""), CallerNumber = new ATTCallNumber("") });
             }
             return list;
         }
@@ -295,9 +300,10 @@ namespace CALBEREL.Atlas.Telephony
         public bool IsInService { get { return m_line.IsInService; } }
         public enumAgentStates ValidStates { get { return m_state; } }
 
+        // the PBX's agent state from the line's snapshot, else the state last set
         public enumAgentStates State
         {
-            get { return m_state; }
+            get { return m_line.SnapShotAgentState ?? m_state; }
             set { m_state = value; }
         }
 

@@ -31,7 +31,8 @@ namespace CALBEREL.Atlas.Telephony
 
         public int Count { get { return Lines.Count; } }
         public IATTLine this[int a_index] { get { return a_index < Count ? Lines[a_index] : null; } }
-        public IATTLine PrimaryLine { get { return this[0]; } }
+        // known from the query before Init
+        public IATTLine PrimaryLine { get { return this[0] ?? (Info.PrimaryLine.IsEmptyGuid ? null : new ATTLine(this, new ATTLineInfo { Guid = Info.PrimaryLine })); } }
 
         public void Init()
         {

@@ -227,6 +227,7 @@ namespace CALBEREL.Atlas.Telephony.Config
 
         public (bool, ATTAuthentication)? UpdateAuthentication(ATGuid a_user, string a_account, string a_password, ATTAuthenticationStatus? a_status, Action<(bool, ATTAuthentication)> a_onChanged)
         {
+            if (CALBEREL.Atlas.User.ATUserManager.Instance.Find(a_user) == null) throw new ArgumentException("user not found: " + a_user);
             var r = Upsert(a_user, a_account, null, a_password, a_status);
             a_onChanged?.Invoke(r);
             return r;

@@ -205,7 +205,7 @@ namespace CALBEREL.Atlas.Telephony
         public static ATGuidCollection Guids(string a_text)
         {
             if (a_text == null)
-                return null;
+                return new ATGuidCollection();   // a list the data doesn't hold is empty
             var list = new ATGuidCollection();
             foreach (var s in a_text.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
             {
@@ -245,11 +245,11 @@ namespace CALBEREL.Atlas.Telephony
         }
 
         public string GroupCallKey { get; set; }
-        public ATGuidCollection GroupCallLines { get; set; }
-        public ATGuidCollection LineLines { get; set; }
-        public ATGuidCollection PartnerLines { get; set; }
-        public ATGuidCollection RedirectingLines { get; set; }
-        public ATGuidCollection RedirectionLines { get; set; }
+        public ATGuidCollection GroupCallLines { get; set; } = new ATGuidCollection();
+        public ATGuidCollection LineLines { get; set; } = new ATGuidCollection();
+        public ATGuidCollection PartnerLines { get; set; } = new ATGuidCollection();
+        public ATGuidCollection RedirectingLines { get; set; } = new ATGuidCollection();
+        public ATGuidCollection RedirectionLines { get; set; } = new ATGuidCollection();
         public ATTFmcDeviceTypes FmcDeviceType { get; set; }
         public ATTCallNumber PredictiveNumberA { get; set; }
         public ATTCallNumber PredictiveNumberB { get; set; }

@@ -622,7 +622,7 @@ public void  Job_LineUpdate()
        ||  LineCaps_Old.PBXGuid                 != m_caps.PBXGuid
        || (LineCaps_Old.PBXLineVarConfigGuid    != m_caps.PBXLineVarConfigGuid)
        ||  LineCaps_Old.Enabled                 != m_caps.Enabled
-       ||  LineCaps_Old.VarConfig               != m_caps.VarConfig
+       || !LineCaps_Old.VarConfig.VarConfigEquals(m_caps.VarConfig, true)
        )
     {
       ClosePending = true;

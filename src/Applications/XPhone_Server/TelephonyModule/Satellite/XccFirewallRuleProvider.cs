@@ -168,6 +168,7 @@ namespace CALBEREL.Atlas.Telephony.Satellite
                         break;
 
                     case ATTConfigChangeReason.Save:
+                    case ATTConfigChangeReason.DELETED:
                         pbxObjectSerial = configObjectSerial as ATTPBXObjectSerial;
                         break;
 

@@ -66,7 +66,7 @@ namespace CALBEREL.Atlas.Telephony
 
                     if (oldVarConfig.Guid == newVarConfig.Guid)
                     {
-                        if (oldVarConfig.VarConfig == newVarConfig.VarConfig)
+                        if (oldVarConfig.VarConfig.VarConfigEquals(newVarConfig.VarConfig, true))
                             break;
 
                         pbx.HandleVarConfigChange(oldVarConfig.Guid);

@@ -151,7 +151,7 @@ namespace CALBEREL.Atlas.Telephony
                 foreach (Error err in cloneList)
                 {
                     // if tick count overflow occur, errors will be removed on the next timer tick!
-                    if ((err.m_ticks + nMaxLifeTime) > currentTickCount)
+                    if ((err.m_ticks + nMaxLifeTime) <= currentTickCount)
                     {
                         m_table.Remove(err);
                     }

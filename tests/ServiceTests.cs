@@ -1,0 +1,350 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using CALBEREL.Atlas.Connection;
+using CALBEREL.Atlas.Satellite;
+using CALBEREL.Atlas.Security;
+using CALBEREL.Atlas.Telephony.Authentication;
+using CALBEREL.Atlas.Telephony.Fmc;
+using Unity;
+using CALBEREL.Atlas.Telephony.Config;
+using CALBEREL.Atlas.User;
+using Xunit;
+
+namespace CALBEREL.Atlas.Telephony.Tests
+{
+    [Collection("Module")]
+    public class ServiceTests
+    {
+        private readonly ModuleFixture m_fixture;
+
+        public ServiceTests(ModuleFixture a_fixture)
+        {
+            m_fixture = a_fixture;
+        }
+
+        // a user with its own MXP PBX behind the licence check, one PBX line (a_address) and a virtual line on it
+        private (ATGuid User, ATGuid VirtualLine, ATGuid Line, PhoneCmdSimulator Driver) NewUserLine(string a_address, string a_type = "MXP", string a_instance = "MXPPbx", string a_cfg = "Cfg_MXPPbx")
+        {
+            ATGuid user = ATGuid.NewGuid(), pbx = ATGuid.NewGuid(), line = ATGuid.NewGuid(), vl = ATGuid.NewGuid();
+            ATUserManager.Instance.AddUser(new ATUserSerial { ObjectGuid = user, AccountName = "u" + a_address, DisplayName = "User " + a_address }, "pw");
+            var config = TelephonyConfigManager.Instance;
+            config.ApplyChange("create", "pbx", $"{{ \"guid\": \"{pbx}\", \"name\": \"MXP {a_address}\", \"type\": \"{a_type}\", \"host\": \"127.0.0.1\", \"port\": 5060, \"dialParam\": \"d1a10000-0000-0000-0000-000000000001\" }}");
+            config.ApplyChange("create", "pbxline", $"{{ \"guid\": \"{line}\", \"name\": \"Line {a_address}\", \"pbx\": \"{pbx}\", \"address\": \"{a_address}\" }}");
+            config.ApplyChange("create", "virtualline", $"{{ \"guid\": \"{vl}\", \"name\": \"User {a_address}\", \"type\": \"Static\", \"parent\": \"{user}\", \"primaryLine\": \"{line}\" }}");
+            Assert.True(ModuleFixture.WaitFor(() => m_fixture.Module.PhoneCmdProxys.Contains(pbx) && m_fixture.Module.VirtualLineProxys.Contains(vl)));
+            ModuleFixture.OnJobThread(() => { });
+            var driver = ModuleFixture.StartBehindLicence((PhoneCmdProxy)m_fixture.Module.PhoneCmdProxys[pbx], a_instance, a_cfg);
+            return (user, vl, line, driver);
+        }
+
+        private static T Connect<T>() where T : class
+        {
+            return ATContractWrapper<T>.Create(ATObjectFactory.Instance.ServerObjects).Interface;
+        }
+
+        private LineProxy Line((ATGuid User, ATGuid VirtualLine, ATGuid Line, PhoneCmdSimulator Driver) a_u)
+        {
+            return ((VirtualLineProxy)m_fixture.Module.VirtualLineProxys[a_u.VirtualLine]).FindLC(a_u.Line).Line;
+        }
+
+        // the driver's value of a_info for the first call of the line, null without a call
+        private object DriverCallInfo((ATGuid User, ATGuid VirtualLine, ATGuid Line, PhoneCmdSimulator Driver) a_u, enumCallInfo a_info)
+        {
+            var snap = a_u.Driver.GetSnapShot(Line(a_u).LineID);
+            var calls = (int[])snap?.get_Calls(enumSortMode.SM_NONE, enumFilterCalls.FC_ALL, enumCallChange.AC_ANYCHANGE);
+            return calls == null || calls.Length == 0 ? null : snap.get_CallInfo(calls[0], a_info);
+        }
+
+        private static enumCallStates CallState(ITelephonyRemote a_remote, ATGuid a_vl, ATGuid a_line, ATGuid a_call)
+        {
+            try
+            {
+                return a_remote.SnapShotCallAsync(a_vl, a_line, a_call, enumCallNumberFormat.CNO_BASIC).Result.State;
+            }
+            catch (AggregateException)
+            {
+                return enumCallStates.CS_NOTACTIVE;
+            }
+        }
+
+        [Fact]
+        public void RemoteMakesAndDropsACallOnTheUsersLine()
+        {
+            var u = NewUserLine("710");
+            var remote = Connect<ITelephonyRemote>();
+            Assert.Equal(0, remote.MakeCall(u.User, null, "0891234", false, null, out ATGuid call, out string key, true));
+            Assert.True(ModuleFixture.WaitFor(() => CallState(remote, u.VirtualLine, u.Line, call) > enumCallStates.CS_NOTACTIVE));
+            Assert.Equal(0, remote.DropCall(u.User, key, true));
+            Assert.True(ModuleFixture.WaitFor(() => CallState(remote, u.VirtualLine, u.Line, call) <= enumCallStates.CS_NOTACTIVE));
+        }
+    
+        [Fact]
+        public void RemotePredictiveAndAssistedCalls()
+        {
+            var u = NewUserLine("711");
+            var remote = Connect<ITelephonyRemote>();
+            Assert.Equal(0, remote.MakePredicitveCall(u.User, null, "0891", "0892", false, null, out ATGuid call, out string key, false));
+            Assert.True(ModuleFixture.WaitFor(() => CallState(remote, u.VirtualLine, u.Line, call) > enumCallStates.CS_NOTACTIVE));
+            Assert.Equal(0, remote.CancelPredictiveCall(u.User, key, false));
+            Assert.True(ModuleFixture.WaitFor(() => CallState(remote, u.VirtualLine, u.Line, call) <= enumCallStates.CS_NOTACTIVE));
+            Assert.Equal(0, remote.MakeAssistedCall(u.User, null, "0893", "0894", null, 0, 30, null, out call, out key, false));
+            Assert.True(ModuleFixture.WaitFor(() => CallState(remote, u.VirtualLine, u.Line, call) > enumCallStates.CS_NOTACTIVE));
+            // a predictive call to the line's own address is refused, and a dropped key is no predictive call
+            int id = remote.MakePredicitveCall(u.User, null, "0895", "711", false, null, out _, out _, false);
+            Assert.NotEqual(0, id);
+            Assert.True(remote.GetError(id, out _, out string text));
+            Assert.False(string.IsNullOrEmpty(text));
+            Assert.NotEqual(0, remote.CancelPredictiveCall(u.User, key, false));
+        }
+
+        [Fact]
+        public void RemoteSetsFeaturesAndForwarding()
+        {
+            var u = NewUserLine("712");
+            var remote = Connect<ITelephonyRemote>();
+            Assert.Equal(0, remote.SetLineFeature(u.User, null, (int)enumFeatures.FT_BUSY, 1, true));
+            Assert.True(ModuleFixture.WaitFor(() => remote.GetLineFeatures(u.User, null, null, out int[] f, out int[] st, out _, out _, true) == 0
+                && f != null && f.Contains((int)enumFeatures.FT_BUSY)));
+            Assert.Equal(0, remote.SetLineFeatureForward(u.User, null, new[] { (int)enumFeatures.FT_CALLFORWARD }, new[] { 1 }, new[] { 0 }, new[] { "0899" }, new string[] { null }, true));
+            Assert.True(ModuleFixture.WaitFor(() => remote.GetLineFeatureForward(u.User, null, out _, out _, out int[] t, out _, out _, out string[] n, out _, true) == 0
+                && t != null && n.Contains("0899")));
+            var fwd = remote.GetLineFeatureForwardAsync(u.User, null, null, null).Result;
+            Assert.Contains(fwd, x => x.Type == enumFeatures.FT_CALLFORWARD);
+        }
+
+        [Fact]
+        public void RemoteAgentLoginAndState()
+        {
+            var u = NewUserLine("713");
+            var remote = Connect<ITelephonyRemote>();
+            Assert.Equal(0, remote.AgentLogin(u.User, null, "4711", "1234", true, true));
+            Assert.True(ModuleFixture.WaitFor(() => remote.GetAgentState(u.User, null, "4711", out int st, out _, true) == 0 && st == (int)PhoneCmdSimulator.AgentLoggedIn));
+            Assert.Equal(0, remote.AgentLogin(u.User, null, "4711", null, false, true));
+            Assert.True(ModuleFixture.WaitFor(() => remote.GetAgentStateEx(u.User, null, null, out int st, out _, out _, out _, true) == 0 && st == 0));
+        }
+
+        [Fact]
+        public void RemoteLinePropertiesStateAndNumberType()
+        {
+            var u = NewUserLine("714");
+            var remote = Connect<ITelephonyRemote>();
+            Assert.Equal(0, remote.GetLineAddress(u.User, null, out string address, true));
+            Assert.Equal("714", address);
+            Assert.Equal(0, remote.GetLineProperties(u.User, null, new[] { "Name", "Address", "NoSuchProperty" }, out string[] names, out object[] values, true));
+            Assert.Equal(new[] { "Name", "Address" }, names);
+            Assert.Equal("714", values[1]);
+            Assert.Equal(0, remote.GetLineState(u.User, null, out int state, out _, true));
+            Assert.NotEqual(0, state & (int)enumLineStates.Onhook);
+            Assert.Equal(ATTInternalNumberType.FollowMe, remote.GetNumberTypeAsync(u.User, new ATTCallNumber("+49891234590")).Result);
+        }
+
+        [Fact]
+        public void RemoteErrorsComeAsIdsOrExceptions()
+        {
+            var remote = Connect<ITelephonyRemote>();
+            int id = remote.GetLineState(ATGuid.NewGuid(), null, out _, out _, false);
+            Assert.NotEqual(0, id);
+            Assert.True(remote.GetError(id, out _, out string text));
+            Assert.False(string.IsNullOrEmpty(text));
+            Assert.False(remote.GetError(-1, out _, out _));
+            Assert.ThrowsAny<ATTSrvException>(() => remote.GetLineState(ATGuid.NewGuid(), null, out _, out _, true));
+        }
+
+        [Fact]
+        public void SimpleDialsAndDropsByLineId()
+        {
+            var u = NewUserLine("715");
+            var simple = Connect<ITelephonySimple>();
+            string lineId = $"{u.VirtualLine}|{u.Line}";
+            Assert.Contains(lineId, simple.GetLines(0).Cast<string>());
+            string call = simple.Dial(lineId, "0891", null);
+            Assert.True(simple.IsOpen(lineId));
+            Assert.True(ModuleFixture.WaitFor(() => simple.GetCallStatusList(lineId).Count == 1));
+            Assert.Equal("715", simple.GetLineInfo(lineId)[1]);
+            simple.Drop(lineId, call, null);
+            Assert.True(ModuleFixture.WaitFor(() => simple.GetCallStatusList(lineId).Cast<ArrayList>().All(c => (int)c[1] <= (int)enumCallStates.CS_NOTACTIVE)));
+            // a line id that doesn't exist
+            Assert.ThrowsAny<ATTSrvException>(() => simple.Dial($"{u.VirtualLine}|{ATGuid.NewGuid()}", "0891", null));
+            Assert.ThrowsAny<ATTSrvException>(() => simple.Dial($"{ATGuid.NewGuid()}|{u.Line}", "0891", null));
+            Assert.False(simple.IsOpen($"{ATGuid.NewGuid()}|{u.Line}"));
+        }
+
+        [Fact]
+        public void ProxiesCheckTheClientsLicenceKey()
+        {
+            var u = NewUserLine("716");
+            var remote = Connect<ITelephonyRemote>();
+            remote.SetLicenseKey("Client.Journal", null, false);
+            int id = remote.GetLineState(u.User, null, out _, out _, false);
+            Assert.NotEqual(0, id);
+            Assert.True(remote.GetError(id, out int code, out _));
+            Assert.Equal((int)enumTelErrors.ATT_TLS_ERR_DEV_NO_LICENSE, code);
+            Assert.Equal(0, remote.GetLineAddress(u.User, null, out _, false));   // not gated
+            remote.SetLicenseKey("ATTLicense.Tests", null, true);
+            Assert.Equal(0, remote.GetLineState(u.User, null, out _, out _, false));
+
+            var simple = Connect<ITelephonySimple>();
+            simple.SetLicenseKey("Client.Journal", null, false);
+            string lineId = $"{u.VirtualLine}|{u.Line}";
+            Assert.ThrowsAny<ATTSrvException>(() => simple.Dial(lineId, "0891", null));
+            Assert.Contains(lineId, simple.GetLines(0).Cast<string>());
+        }
+
+        [Fact]
+        public void ACallOnALineNotOpenIsRefused()
+        {
+            var u = NewUserLine("717");
+            var client = ATContractWrapper<ITelephonyClient, ITelephonyClientCallback>.Create(ATObjectFactory.Instance.ServerObjects, new ATTConnection(null)).Interface;
+            client.Connect("ATTLicense.Tests", null);
+            client.QueryVirtualLines();
+            client.InitVirtualLine(u.VirtualLine, false, false, ATGuid.Empty, null);
+            Assert.ThrowsAny<ATTSrvException>(() => client.LineCommand(u.VirtualLine, u.Line, "MakeCall", "Key=" + ATGuid.NewGuid() + "\r\nNumber=0891"));
+            client.Disconnect();
+        }
+    
+        private class ServiceCallback : ITelephonyServiceCallback, ITelephonyUserServiceCallback
+        {
+            public readonly ConcurrentQueue<object> Events = new ConcurrentQueue<object>();
+            public void OnChanged(ATTServiceEventFlags a_changed, object a_data) { Events.Enqueue(a_data); }
+            public void OnAuthenticationsChanged(List<ATTAuthentication> a_authentications) { Events.Enqueue(a_authentications); }
+        }
+
+        [Fact]
+        public void TelephonyServiceGivesNumbersAndDialParamsAndReportsChanges()
+        {
+            var callback = new ServiceCallback();
+            var service = ATContractWrapper<ITelephonyService, ITelephonyServiceCallback>.Create(ATObjectFactory.Instance.ServerObjects, callback).Interface;
+            Assert.Contains(service.GetWellknownNumbers(null), x => x.Item2 == ATTInternalNumberType.Voicemail && x.Item1.GetCallNumber() == "299");
+            var munich = new ATGuid("d1a10000-0000-0000-0000-000000000001");
+            var dp = service.GetDialParam(munich, 0, null);
+            Assert.NotNull(dp.Item1);
+            Assert.Null(service.GetDialParam(munich, dp.Item2, null).Item1);   // unchanged since
+            Assert.Null(service.GetDialParam(ATGuid.NewGuid(), 0, null).Item1);
+            var g = ATGuid.NewGuid();
+            TelephonyConfigManager.Instance.ApplyChange("create", "dialparam", $"{{ \"guid\": \"{g}\", \"name\": \"Berlin\", \"countryCode\": \"49\", \"areaCode\": \"30\" }}");
+            Assert.True(ModuleFixture.WaitFor(() => callback.Events.Contains(g)));
+        }
+
+        [Fact]
+        public void UserServiceChangesAndListsAuthentications()
+        {
+            ATGuid user = ATGuid.NewGuid();
+            ATUserManager.Instance.AddUser(new ATUserSerial { ObjectGuid = user, AccountName = "auth" + user, DisplayName = "Auth" }, "pw");
+            var callback = new ServiceCallback();
+            ATAuthenticationServices.PushIdentity(new ATClientIdentity(user, "auth", null));
+            try
+            {
+                var service = ATContractWrapper<ITelephonyUserService, ITelephonyUserServiceCallback>.Create(ATObjectFactory.Instance.ServerObjects, callback).Interface;
+                service.EnableAuthenticationEvents(true, null);
+                var (_, auth) = service.ChangeAuthentication("sip-" + user, "secret", true, null).Result;
+                Assert.Equal(ATTAuthenticationStatus.Suspended, auth.Status);
+                Assert.Contains(service.GetAuthenticationsAsync(false, null).Result, x => x.Account == "sip-" + user);
+                Assert.True(ModuleFixture.WaitFor(() => callback.Events.OfType<List<ATTAuthentication>>().Any(l => l.Any(x => x.Account == "sip-" + user))));
+
+                // an authentication change for an unknown user
+                ATAuthenticationServices.PushIdentity(new ATClientIdentity(ATGuid.NewGuid(), "nobody", null));
+                var unknown = ATContractWrapper<ITelephonyUserService, ITelephonyUserServiceCallback>.Create(ATObjectFactory.Instance.ServerObjects, callback).Interface;
+                Assert.ThrowsAny<Exception>(() => unknown.ChangeAuthentication("sip-x", "secret", true, null).Result);
+                ATAuthenticationServices.PopAuthenticationToken();
+            }
+            finally
+            {
+                ATAuthenticationServices.PopAuthenticationToken();
+            }
+        }
+
+        [Fact]
+        public void UserDataServiceKeepsMainLineFmcDevicesAndSoftphoneData()
+        {
+            var u = NewUserLine("718");
+            var data = UserDataService.Instance;
+            Assert.Equal(u.VirtualLine, data.SetUserMainLine(ATGuid.Empty, u.User, u.VirtualLine, null));
+            Assert.True(data.IsUserMainLine(u.User, u.VirtualLine));
+            var list = new ATTFmcDeviceList();
+            list.Numbers[ATTFmcDeviceTypes.Mobile] = "0171";
+            data.SetFmcDeviceList(u.User, list, null, default);
+            Assert.Equal("0171", data.GetFmcDeviceList(u.User).Numbers[ATTFmcDeviceTypes.Mobile]);
+            data.SetFmcDevice(ATGuid.Empty, u.User, new ATTFmcDeviceSelection(ATTFmcDeviceTypes.Mobile, true, ATTFmcDeviceTypes.Mobile), null, null, default);
+            Assert.Equal(ATTFmcDeviceTypes.Mobile, data.GetFmcDevice(u.User).Type);
+            data.SetFmcSipSoftphoneData(ATGuid.Empty, u.User, new ATTFmcSipSoftphoneData { UserName = "sp718", Password = "x" }, null);
+            Assert.Equal("sp718", data.GetFmcSipSoftphoneData(u.User).UserName);
+        }
+
+        [Fact]
+        public void CallInfoNameSearchAndTrackingWorkOnACall()
+        {
+            var a = NewUserLine("720");
+            var b = NewUserLine("724");
+            var remote = Connect<ITelephonyRemote>();
+            Assert.Equal(0, remote.GetLineState(a.User, null, out _, out _, true));   // opens the lines
+            Assert.Equal(0, remote.GetLineState(b.User, null, out _, out _, true));
+            int h = a.Driver.Incoming(Line(a).LineID, "724");   // the other user's line calls
+            Assert.True(ModuleFixture.WaitFor(() => DriverCallInfo(a, enumCallInfo.CI_ATT_CallData) != null));
+            Assert.True(ModuleFixture.WaitFor(() => Convert.ToString(DriverCallInfo(a, enumCallInfo.ACI_CALLERNUMBERSVC))?.Contains("User 724") == true));
+            Assert.True(ModuleFixture.WaitFor(() => CallTrackingService.Instance.FindTracking(DriverCallInfo(a, enumCallInfo.cicallid)) != null));
+            a.Driver.Hangup(h);
+        }
+
+        [Fact]
+        public void JournalSyncAnswersForBroadsoftLines()
+        {
+            var u = NewUserLine("721", "BroadsoftPBX", "BroadsoftPbx", "Cfg_BroadsoftPbx");
+            var m = NewUserLine("722");
+            var journal = (IATTJournalSyncService)m_fixture.Module.GetObject("JournalSyncService");
+            Assert.Equal(ATTJournalSyncSyncCaps.JournalSync_None, journal.GetSyncCaps(m.VirtualLine, m.Line));
+            var remote = Connect<ITelephonyRemote>();
+            Assert.Equal(0, remote.GetLineState(u.User, null, out _, out _, true));
+            Assert.Equal(ATTJournalSyncSyncCaps.JournalSync_MissedPerDefault, journal.GetSyncCaps(u.VirtualLine, u.Line));
+            int h = u.Driver.Incoming(Line(u).LineID, "0891");   // a missed call for the journal
+            Assert.True(ModuleFixture.WaitFor(() => remote.GetLineState(u.User, null, out int st, out _, true) == 0 && (st & (int)enumLineStates.Onhook) == 0));
+            u.Driver.Hangup(h);
+            Assert.True(ModuleFixture.WaitFor(() => remote.GetLineState(u.User, null, out int st, out _, true) == 0 && (st & (int)enumLineStates.Onhook) != 0));
+            var answers = new ConcurrentQueue<ATGuid>();
+            journal.OnJournalSync += (r, vl, line, list) => answers.Enqueue(line);
+            journal.SetAutoSync(u.VirtualLine, u.Line, DateTime.MinValue);
+            Assert.True(ModuleFixture.WaitFor(() => answers.Contains(u.Line)));
+            journal.RemoveAutoSync(u.VirtualLine, u.Line);
+        }
+
+        [Fact]
+        public void ModuleServiceFindsLinesAndTestsNatType()
+        {
+            var u = NewUserLine("723");
+            var service = ATObjectFactory.Instance.ServerObjects.Resolve<IATTModuleService>();
+            Assert.Equal(0, Connect<ITelephonyRemote>().GetLineState(u.User, null, out _, out _, true));   // initialises the line
+            string hash = new ATTCallNumber("723", Line(u).CnoService).GetCnoHash();
+            Assert.Contains(service.FindVirtualLines(hash), x => x.Item1 == u.VirtualLine);
+            Assert.Contains(u.Line, service.FindPBXLines(hash));
+            Assert.False(service.ACConference(Guid.NewGuid(), true, u.Line, ATGuid.NewGuid(), enumTransferModes.eTransferModeTransferConference));
+            var satellite = ATGuid.NewGuid();
+            var manager = (SatelliteManager)CALBEREL.Atlas.Loader.ATLoaderServices.GetObject("SatelliteManagement", "SatelliteManagementManager");
+            manager.AddSatellite(satellite, "NAT test", "127.0.0.1", ATConnectionState.Connected).NatType = (NatTypeTestResult)2;
+            Assert.Equal((NatTypeTestResult)2, service.ExecuteNatTypeTest("stun.local", 3478, satellite));
+            Assert.Equal(NatTypeTestResult.Fail, service.ExecuteNatTypeTest("", 3478, satellite));
+        }
+
+        [Fact]
+        public void EdgeServerServiceReadsTheServerVersion()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                var accept = listener.AcceptTcpClientAsync().ContinueWith(t => { using (var c = t.Result) c.GetStream().Write(System.Text.Encoding.ASCII.GetBytes("10.1.2\n")); });
+                var edge = (IATTEdgeServerService)m_fixture.Module.GetObject("EdgeServerService");
+                var info = edge.CheckConnectionAndGetInfos("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+                Assert.True(info.ServerReachable);
+                Assert.Equal("10.1.2", info.ServerVersion);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+    }
+}
