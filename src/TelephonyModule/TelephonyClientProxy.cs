@@ -205,7 +205,7 @@ namespace CALBEREL.Atlas.Telephony
 					Flags = vlc.Flags,
 					PrimaryLine = vl.PrimaryLine,
 					Addresses = caps.Select(c => c.LineAddress).ToArray(),
-					Providers = caps.Select(c => TelephonyConfigManager.Instance.PBXLineManager.GetPBXType(c.Guid).ToString()).ToArray(),
+					Providers = caps.Select(c => Root.GetLineProvider(c)).ToArray(),
 				});
 			}
 			return result.ToArray();
@@ -221,7 +221,7 @@ namespace CALBEREL.Atlas.Telephony
 				Guid = lc.Line.Guid,
 				Name = lc.Line.Caps.Name,
 				Address = lc.Line.Caps.LineAddress,
-				ProviderInfo = TelephonyConfigManager.Instance.PBXLineManager.GetPBXType(lc.Line.Guid).ToString(),
+				ProviderInfo = lc.Line.ProviderInfo,
 			}).ToArray();
 		}
 

@@ -34,7 +34,13 @@ namespace CALBEREL.Atlas.Telephony.PBX
                 }
                 else if (line.FindCall(a_hCall) == null)
                 {
-                    line.AddCall(CreateCall(a_hCall, a_inbound, a_partnerNumber));
+                    var call = CreateCall(a_hCall, a_inbound, a_partnerNumber);
+                    // the call's guid is the driver's (ACI_GUID), by which the module knows the call
+                    if (Guid.TryParse(Convert.ToString(GetSnapShot(a_lineID)?.get_CallInfo(a_hCall, enumCallInfo.ACI_GUID)), out var guid))
+                    {
+                        call.Guid = guid;
+                    }
+                    line.AddCall(call);
                 }
             }
         }
@@ -181,7 +187,7 @@ namespace CALBEREL.Atlas.Telephony.PBX
 
         public int Handle { get; }
 
-        public Guid Guid { get; } = Guid.NewGuid();
+        public Guid Guid { get; set; } = Guid.NewGuid();
     }
 
     public abstract class FsFmcCallBase : FsSipCall

@@ -133,7 +133,8 @@ namespace CALBEREL.Atlas.Telephony
             {
                 return -1;
             }
-            return m_snapShots.Keys.Where(id => GetLineAddress(id) == a_address).DefaultIfEmpty(-1).First();
+            // the line's address, or its extension dialled internally ("782" for "+49(89)12345-782")
+            return m_snapShots.Keys.Where(id => GetLineAddress(id) == a_address || GetLineAddress(id).EndsWith("-" + a_address)).DefaultIfEmpty(-1).First();
         }
 
         private void OpenLine(int a_lineID, TelOptions a_opts)

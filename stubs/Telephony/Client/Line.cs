@@ -286,6 +286,14 @@ namespace CALBEREL.Atlas.Telephony
         }
     }
 
+    // a line of the FreeSWITCH conference PBX (provider "fs;conference"), as GetAt<ATTConferenceLine> returns it
+    public class ATTConferenceLineImpl : ATTLine, Conference.ATTConferenceLine
+    {
+        internal ATTConferenceLineImpl(ATTVirtualLine a_vline, ATTLineInfo a_info) : base(a_vline, a_info)
+        {
+        }
+    }
+
     public class ATTAgent : IATTAgent
     {
         private readonly ATTLine m_line;

@@ -44,7 +44,7 @@ namespace CALBEREL.Atlas.Telephony
             if (IsInitialized)
                 return;
             var infos = m_connection.Client.InitVirtualLine(Guid, a_owner, a_primaryLineOnly, ATGuid.Empty, null);
-            m_lines = infos.Select(i => new ATTLine(this, i)).ToList();
+            m_lines = infos.Select(i => i.ProviderInfo == "fs;conference" ? new ATTConferenceLineImpl(this, i) : new ATTLine(this, i)).ToList();
         }
 
         public void Deinit()
