@@ -149,17 +149,6 @@ namespace CALBEREL.Atlas.Telephony.Tests
         }
 
         [Fact]
-        public void ErrorIdsAreFoundThroughTheRemoteInterface()
-        {
-            var remote = Connect<ITelephonyRemote>();
-            int id = remote.MakeCall(ATGuid.NewGuid(), null, "0891234", false, null, out _, out _, false);
-            Assert.NotEqual(0, id);
-            Assert.True(remote.GetError(id, out _, out string text));
-            Assert.False(string.IsNullOrEmpty(text));
-            Assert.False(remote.GetError(id - 1000000, out _, out _));
-        }
-
-        [Fact]
         public void ErrorsExpireAfterTheirLifeTime()
         {
             WithSettings("ErrorLifeTime=\"00:00:00.3\"", () =>

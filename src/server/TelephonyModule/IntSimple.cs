@@ -15,13 +15,10 @@ public class IntSimple : ITelephonySimple {
 	#region Members
 	protected IATTConnection m_connection;
 	protected readonly object m_muxConnection = new object();
-	private readonly object m_owner;
 	private readonly ATTLicense m_license;
-	private string m_licenseKey;
 	#endregion
 
 	public IntSimple( object a_owner, ATTLicense a_license ) {
-		m_owner = a_owner;
 		m_license = a_license;
 		}
 
@@ -111,7 +108,7 @@ public class IntSimple : ITelephonySimple {
 
 	#region ITelephonySimple
 	public void SetLicenseKey( string a_key, string a_interface, bool a_internal ) {
-		m_licenseKey = a_key;
+		// the in-process connection is licensed by m_license; the proxies check their clients' keys
 		}
 
 	public ArrayList GetLines( int a_mask ) {

@@ -342,8 +342,7 @@ namespace CALBEREL.Atlas.Telephony
           else
           {
             setState = false;  // informs client itself
-            SetState(ATTWebRTCSessionState.Failed, ATTWebRTCSessionStateReason.TimeOut);
-            Release(ATTWebRTCSessionState.Failed);
+            Release(ATTWebRTCSessionState.Failed, ATTWebRTCSessionStateReason.TimeOut);
             throw new TimeoutException();
           }
         }

@@ -90,20 +90,16 @@ namespace CALBEREL.Atlas.CallCenter.Info
     }
 
     // The call-centre module stand-in: one object per connection, made (by ATContractWrapper<ICCInfoContract, ICCInfoCallbackContract>
-    // from the host's RegisterType<ICCInfoContract, CCInfoService>) with its callback. Connect() joins the callback to the events that the host raises through the static Raise* methods.
+    // from the host's RegisterType<ICCInfoContract, CCInfoService>) with its callback. Connect() marks it connected.
     public class CCInfoService : ICCInfoContract
     {
         private static readonly List<ICCInfoCallbackContract> s_connected = new List<ICCInfoCallbackContract>();
-        private static readonly List<string> s_breakOuts = new List<string>();
         private readonly ICCInfoCallbackContract m_callback;
 
         public CCInfoService(ATCallbackContractWrapper<ICCInfoCallbackContract> a_callback)
         {
             m_callback = a_callback?.Interface;
         }
-
-        // the ForceAgentBreakOut calls received, as "agent,queue,call,number,reason"
-        public static string[] BreakOuts { get { lock (s_breakOuts) return s_breakOuts.ToArray(); } }
 
         public void Connect()
         {
@@ -114,28 +110,12 @@ namespace CALBEREL.Atlas.CallCenter.Info
 
         public void ForceAgentBreakOut(ATGuid a_agent, ATGuid a_containerId, ATGuid a_queueId, ATGuid a_callId, string a_redirectionNumber, ATCallCenterQueueEndCause a_reason)
         {
-            lock (s_breakOuts)
-                s_breakOuts.Add($"{a_agent},{a_queueId},{a_callId},{a_redirectionNumber},{a_reason}");
-        }
-
-        private static void Raise(Action<ICCInfoCallbackContract> a_action)
-        {
-            ICCInfoCallbackContract[] list;
-            lock (s_connected)
-                list = s_connected.ToArray();
-            foreach (var cb in list)
-                a_action(cb);
         }
 
         public static void Reset()
         {
             lock (s_connected)
                 s_connected.Clear();
-            lock (s_breakOuts)
-                s_breakOuts.Clear();
         }
-
-        public static void RaiseAgentInfo(ATCallCenterAgentInfoEventArgs a_args) { Raise(cb => cb.OnAgentInfo(a_args)); }
-        public static void RaiseQueueCallInfo(ATCallCenterQueueCallInfoEventArgs a_args) { Raise(cb => cb.OnQueueCallInfo(a_args)); }
     }
 }

@@ -80,14 +80,8 @@ namespace CALBEREL.Atlas.License
     // The licence server has no licence to give: every client it makes reports NotAvailable.
     public class ATLicenseServer : IATLicenseServer2
     {
-        private readonly List<ATGuid> m_resets = new List<ATGuid>();
-
-        public ATGuid[] LeaseResets { get { lock (m_resets) return m_resets.ToArray(); } }
-
         public void ResetAllLicenseLeaseTimeForClient(ATGuid a_client)
         {
-            lock (m_resets)
-                m_resets.Add(a_client);
         }
     }
 

@@ -26,12 +26,6 @@ namespace CALBEREL.Atlas.Template
     {
         private readonly Dictionary<(ATGuid, string), ATTemplate> m_templates = new Dictionary<(ATGuid, string), ATTemplate>();
 
-        public void SetTemplate(ATGuid a_user, ATTemplate a_template)
-        {
-            lock (m_templates)
-                m_templates[(a_user, a_template.Category)] = a_template;
-        }
-
         public ATTemplate GetTemplateOfCategory(ATGuid a_user, string a_category)
         {
             lock (m_templates)
@@ -126,25 +120,12 @@ namespace CALBEREL.Atlas.UserPresence
 {
     public class AUPUserPresenceServices
     {
-        private static readonly Dictionary<(ATGuid, string), (string AgentId, string Pin)> s_agentData = new Dictionary<(ATGuid, string), (string, string)>();
-
         // stores the agent login of a user's automatic presence profile; false for an unknown user
         public bool? AutoConfigProfileAgentData(ATGuid a_user, string a_profile, string a_agentId, string a_pin)
         {
             if (User.ATUserManager.Instance.Find(a_user) == null)
                 return false;
-            lock (s_agentData)
-                s_agentData[(a_user, a_profile)] = (a_agentId, a_pin);
             return true;
-        }
-
-        public (string AgentId, string Pin)? GetProfileAgentData(ATGuid a_user, string a_profile)
-        {
-            lock (s_agentData)
-            {
-                (string, string) d;
-                return s_agentData.TryGetValue((a_user, a_profile), out d) ? d : null;
-            }
         }
     }
 }
@@ -156,17 +137,11 @@ namespace CALBEREL.Atlas.Conference
         Task SetConferenceAsync(ATTSetupConference a_conference);
     }
 
-    // The conference module stand-in: keeps the conferences set up through it.
+    // The conference module stand-in: accepts the conferences set up through it.
     public class ConferenceService : IConferenceContract
     {
-        private readonly List<ATTSetupConference> m_conferences = new List<ATTSetupConference>();
-
-        public ATTSetupConference[] Conferences { get { lock (m_conferences) return m_conferences.ToArray(); } }
-
         public Task SetConferenceAsync(ATTSetupConference a_conference)
         {
-            lock (m_conferences)
-                m_conferences.Add(a_conference);
             return Task.CompletedTask;
         }
     }

@@ -108,10 +108,8 @@ namespace CALBEREL.Atlas.Security
         public static readonly ATSecurityManager Instance = new ATSecurityManager();
 
         private readonly List<Assembly> m_assemblies = new List<Assembly>();
-        private readonly List<Type> m_securedClasses = new List<Type>();
 
         public Assembly[] Assemblies { get { lock (m_assemblies) return m_assemblies.ToArray(); } }
-        public Type[] SecuredClasses { get { lock (m_assemblies) return m_securedClasses.ToArray(); } }
 
         public void RegisterAssembly() { RegisterAssembly(Assembly.GetCallingAssembly()); }
 
@@ -124,9 +122,6 @@ namespace CALBEREL.Atlas.Security
 
         public void RegisterSecuredClass(Type a_type)
         {
-            lock (m_assemblies)
-                if (!m_securedClasses.Contains(a_type))
-                    m_securedClasses.Add(a_type);
         }
     }
 

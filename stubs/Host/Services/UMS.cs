@@ -95,17 +95,6 @@ namespace CALBEREL.Atlas.UMS
                 a_isdnGateway = m_isdnGateway;
             }
         }
-
-        // host/tests: change the voicemail data, raises OnCacheCallToVoicemailChanged
-        public void SetCacheCallToVoicemail(Tuple<string, string[]> a_cache, UMSIsdnGateway a_isdnGateway)
-        {
-            lock (m_templates)
-            {
-                m_cache = a_cache;
-                m_isdnGateway = a_isdnGateway;
-            }
-            OnCacheCallToVoicemailChanged?.Invoke(this, new UMCacheCallToVoicemailChangedEventArgs(a_cache, a_isdnGateway));
-        }
     }
 }
 

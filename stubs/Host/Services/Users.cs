@@ -199,13 +199,6 @@ namespace CALBEREL.Atlas.User
             }
         }
 
-        public void SetPassword(ATGuid a_user, string a_password)
-        {
-            lock (m_users)
-                m_passwords[a_user] = a_password;
-            RaiseEvents(e => e.OnUserAtlasLoginChanged(a_user, null, false));
-        }
-
         public void RemoveUser(ATGuid a_user)
         {
             bool removed;
@@ -233,9 +226,6 @@ namespace CALBEREL.Atlas.User
                 return m_users.Values.FirstOrDefault(u => string.Equals(u.AccountName, a_accountOrSid, StringComparison.OrdinalIgnoreCase)
                     || (u.Sid != null && u.Sid == a_accountOrSid))?.Clone();
         }
-
-        public void AddBranch(ATBranchSerial a_branch) { lock (m_branches) m_branches.Add(a_branch); }
-        public void AddConfigGroup(ATConfigGroupSerial a_group) { lock (m_branches) m_configGroups.Add(a_group); }
 
         private void RaiseEvents(Action<IATUserManagerEvents> a_action)
         {

@@ -28,8 +28,6 @@ namespace CALBEREL.Atlas.VDir
             }
         }
 
-        public IEnumerable<string> Names { get { return m_attributes.Keys; } }
-
         public VDRecord Set(string a_name, params string[] a_values)
         {
             var a = new VDAttribute();

@@ -20,29 +20,11 @@ namespace CALBEREL.Atlas.Telephony.PBX.Broadsoft
 
     public class BSAuthenticationManager
     {
-        private readonly Dictionary<Guid, (BSUserAuthentication[] Authentications, bool UserAssigned)> m_byLine = new Dictionary<Guid, (BSUserAuthentication[], bool)>();
-
         public bool Enabled { get; set; } = true;
 
         // the authentications of a PBX line (null: none); a_userAssigned: the line has a user (set from the line config)
         public void SetUserAuthentication(Guid a_line, BSUserAuthentication[] a_authentications, bool a_userAssigned)
         {
-            lock (m_byLine)
-            {
-                if (a_authentications == null)
-                {
-                    m_byLine.Remove(a_line);
-                }
-                else
-                {
-                    m_byLine[a_line] = (a_authentications, a_userAssigned);
-                }
-            }
-        }
-
-        public (BSUserAuthentication[] Authentications, bool UserAssigned) GetUserAuthentication(Guid a_line)
-        {
-            lock (m_byLine) { return m_byLine.TryGetValue(a_line, out var a) ? a : (null, false); }
         }
     }
 

@@ -164,11 +164,6 @@ namespace CALBEREL.Atlas.Telephony.PBX
             lock (m_clients) { m_clients[a_client] = (a_options, DateTime.UtcNow); }
         }
 
-        public void AddSoftphoneDiagnostic(Guid a_client, Guid a_call, string a_diagnostic)
-        {
-            lock (m_diagnostics) { m_diagnostics.Add((a_client, a_call, DateTime.UtcNow, a_diagnostic)); }
-        }
-
         public (DateTime DateTimeUtc, string Diagnostic)[] GetSoftphoneDiagnostics(Guid a_client, Guid a_call, string a_options)
         {
             lock (m_diagnostics)

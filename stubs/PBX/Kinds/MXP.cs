@@ -134,30 +134,6 @@ namespace CALBEREL.Atlas.Telephony.PBX.MXP
             }
         }
 
-        public void SessionChange(MXPSessionContextData a_context)
-        {
-            MXPSecurityContext = a_context.Security ?? MXPSecurityContext;
-            SimpleState = a_context.Active ? SimpleState | enMXPLineSimpleState.Registered : SimpleState & ~enMXPLineSimpleState.Registered;
-            OnMXPSessionChange?.Invoke(this, a_context);
-        }
-
-        public void JournalChange(MXPJournalEntry[] a_entries)
-        {
-            OnMXPJournalChange?.Invoke(this, a_entries);
-        }
-
-        public void GetJournalResponse(uint a_reqID, MXPError a_error, MXPJournalEntry[] a_entries, bool a_moreData)
-        {
-            OnMXPGetJournalResponse?.Invoke(this, a_reqID, a_error, a_entries, a_moreData);
-        }
-
-        public DateTime? JournalSyncRequest()
-        {
-            DateTime? last = null;
-            OnMXPJournalSyncRequest?.Invoke(this, out last);
-            return last;
-        }
-
         public MXPError AssistedDial(uint a_reqID, string a_number, out string a_answerNumber, out int? a_answerTimeoutSeconds, out string a_redialNumber)
         {
             a_answerNumber = a_redialNumber = null;

@@ -347,8 +347,6 @@ namespace CALBEREL.Atlas.Telephony
     [Serializable]
     public class ATTCallSerial
     {
-        private readonly Dictionary<enumCallNumbers, ATTCallParty> m_parties = new Dictionary<enumCallNumbers, ATTCallParty>();
-
         public ATGuid Guid { get; set; }
         public enumCallStates State { get; set; }
         public enumCallStates StateHistory { get; set; }
@@ -361,17 +359,8 @@ namespace CALBEREL.Atlas.Telephony
         public TimeSpan TimeSpanConnected { get; set; }
         public DateTime TimeFinished { get; set; }
 
-        public IEnumerable<ATTCallParty> Parties { get { return m_parties.Values; } }
-
         public void SetCallParty(ATTCallParty a_party, object a_options)
         {
-            m_parties[a_party.Type] = a_party;
-        }
-
-        public ATTCallParty GetCallParty(enumCallNumbers a_type)
-        {
-            ATTCallParty p;
-            return m_parties.TryGetValue(a_type, out p) ? p : null;
         }
     }
 
