@@ -152,14 +152,15 @@ namespace CALBEREL.Atlas.Telephony
 
 		#region Virtual lines
 
-		private VirtualLineConnection GetVLC(ATGuid a_virtualLine)
+		private VirtualLineConnection FindVLC(ATGuid a_virtualLine)
 		{
 			lock (m_vlcs)
-			{
-				if (m_vlcs.TryGetValue(a_virtualLine, out var vlc))
-					return vlc;
-			}
-			throw new ATTCallException(ResX.Ids_Ex_LineInvalidObj);
+				return m_vlcs.TryGetValue(a_virtualLine, out var vlc) ? vlc : null;
+		}
+
+		private VirtualLineConnection GetVLC(ATGuid a_virtualLine)
+		{
+			return FindVLC(a_virtualLine) ?? throw new ATTCallException(ResX.Ids_Ex_LineInvalidObj);
 		}
 
 		private VirtualLineConnection CreateVLC(VirtualLineProxy a_vline)
@@ -237,9 +238,7 @@ namespace CALBEREL.Atlas.Telephony
 
 		public void Job_ClientVLCUpdate(ATGuid a_guid, enumVirtualLineChange a_vlc, enumServiceChangeReason a_nReason)
 		{
-			VirtualLineConnection vlc;
-			lock (m_vlcs)
-				m_vlcs.TryGetValue(a_guid, out vlc);
+			VirtualLineConnection vlc = FindVLC(a_guid);
 			if (vlc == null)
 				return;
 			if (!vlc.Update(ref a_vlc))
@@ -269,9 +268,7 @@ namespace CALBEREL.Atlas.Telephony
 
 		public void Job_SystemLineAdd(ATGuid a_system, ATGuid a_line, TelephonyEventBase a_event)
 		{
-			VirtualLineConnection vlc;
-			lock (m_vlcs)
-				m_vlcs.TryGetValue(a_system, out vlc);
+			VirtualLineConnection vlc = FindVLC(a_system);
 			if (vlc == null)
 				return;
 			vlc.ClientLineAdd(a_line);
@@ -280,9 +277,7 @@ namespace CALBEREL.Atlas.Telephony
 
 		public void Job_SystemLineRemove(ATGuid a_system, ATGuid a_line, TelephonyEventBase a_event)
 		{
-			VirtualLineConnection vlc;
-			lock (m_vlcs)
-				m_vlcs.TryGetValue(a_system, out vlc);
+			VirtualLineConnection vlc = FindVLC(a_system);
 			if (vlc == null)
 				return;
 			vlc.ClientLineRemove(a_line);
