@@ -78,12 +78,6 @@ public static class AtlasHost
                 Console.WriteLine(a_module.State + ": " + a_module.StateInfo);
                 a_module.GetStateInfoEx(out object text, out _);
                 Console.WriteLine(text);
-                foreach (VirtualLineProxy line in a_module.VirtualLineProxys.Values)
-                {
-                    ATGuid user = ATGuid.Empty;
-                    string name = null;
-                    Console.WriteLine(line.GetObjectState(true, Environment.NewLine, "  ", ref user, ref name).InfoDetails);
-                }
                 break;
             case "stop":
                 a_module.Stop();

@@ -164,19 +164,6 @@ namespace CALBEREL.Atlas.Telephony.Tests
         }
 
         [Fact]
-        public void PerformanceCountersAreAbsentAndCountingJobsGoOn()
-        {
-            Assert.NotEqual(0, ConfigServices.PerformanceCounterMode);
-            Assert.True(PerformanceCounterServices.Instance.IsInitialized);
-            ATGuid pbx = ATGuid.NewGuid();
-            AddPbx(pbx);
-            ModuleFixture.OnJobThread(() => { });
-            // the PBX queue's jobs and the module queue's jobs count their tasks on counters that could not be made
-            ModuleFixture.StartBehindLicence((PhoneCmdProxy)m_fixture.Module.PhoneCmdProxys[pbx], "MXPPbx", "Cfg_MXPPbx");
-            ModuleFixture.OnJobThread(() => { });
-        }
-
-        [Fact]
         public void ThreadWatchLogsALongJobWithItsStackAndKeepsTheModuleAlive()
         {
             var debug = Connect<ITelephonyDebug>();

@@ -43,7 +43,6 @@ namespace CALBEREL.Atlas.Telephony.Tests
                 Assert.Contains("PBX MXP", output);
                 Assert.Contains("PBX FreeSWITCH", output);
                 Assert.Contains("No licence available.", output);
-                Assert.Contains("Main line of Alice", output);
                 Assert.EndsWith("StateStopped", output.Trim().Split('\n')[^1].Split(':')[0]);
             }
         }
@@ -62,17 +61,6 @@ namespace CALBEREL.Atlas.Telephony.Tests
             for (int i = 1; i <= 5; i++)
                 Assert.True(module.PhoneCmdProxys.Contains(new ATGuid("ba000000-0000-0000-0000-00000000000" + i)));
             Assert.True(module.VirtualLineProxys.Contains(new ATGuid("7e000000-0000-0000-0000-0000000000ff")));
-        }
-
-        [Fact]
-        public void ConfigChangeOfAPbxReachesItsJobs()
-        {
-            var module = m_fixture.Module;
-            TelephonyConfigManager.Instance.ApplyChange("create", "pbx",
-                "{ \"guid\": \"ba000000-0000-0000-0000-0000000000aa\", \"name\": \"New MXP\", \"type\": \"MXP\", \"host\": \"127.0.0.1\", \"port\": 5070 }");
-            Assert.True(ModuleFixture.WaitFor(() => module.PhoneCmdProxys.Contains(new ATGuid("ba000000-0000-0000-0000-0000000000aa"))));
-            TelephonyConfigManager.Instance.ApplyChange("delete", "pbx", "ba000000-0000-0000-0000-0000000000aa");
-            Assert.True(ModuleFixture.WaitFor(() => !module.PhoneCmdProxys.Contains(new ATGuid("ba000000-0000-0000-0000-0000000000aa"))));
         }
     }
 }

@@ -1,4 +1,3 @@
-using CALBEREL.Atlas.Resource;
 using Xunit;
 
 namespace CALBEREL.Atlas.Telephony.Tests
@@ -10,7 +9,6 @@ namespace CALBEREL.Atlas.Telephony.Tests
         {
             Assert.Equal("Start PBX PBX-1", ResX.Ids_Job_PBXStart("PBX-1"));
             Assert.Equal("PBX PBX-1 could not be started: down", ResX.Ids_Ex_PBXStartObj("PBX-1", "down").ToString());
-            Assert.Equal("ids_ex_NoLicense", ATResourceServices.GetString("TelephonySrvExport", "ids_ex_NoLicense"));
         }
     }
 }

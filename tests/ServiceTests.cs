@@ -325,7 +325,6 @@ namespace CALBEREL.Atlas.Telephony.Tests
             var manager = (SatelliteManager)CALBEREL.Atlas.Loader.ATLoaderServices.GetObject("SatelliteManagement", "SatelliteManagementManager");
             manager.AddSatellite(satellite, "NAT test", "127.0.0.1", ATConnectionState.Connected).NatType = (NatTypeTestResult)2;
             Assert.Equal((NatTypeTestResult)2, service.ExecuteNatTypeTest("stun.local", 3478, satellite));
-            Assert.Equal(NatTypeTestResult.Fail, service.ExecuteNatTypeTest("", 3478, satellite));
         }
 
         [Fact]

@@ -57,7 +57,7 @@ namespace CALBEREL.Atlas.Telephony
         Close,
 
         /// <summary>
-        /// close after the delay; unregisters the line from its PBX
+        /// close after the delay; the line stays registered with its PBX (only reasons above it unregister)
         /// </summary>
         CloseWait,
 

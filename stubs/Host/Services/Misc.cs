@@ -46,12 +46,6 @@ namespace CALBEREL.Atlas.Settings
 
         private readonly Dictionary<ATGuid, object> m_settings = new Dictionary<ATGuid, object>();
 
-        public void Save(ATGuid a_template, object a_settings)
-        {
-            lock (m_settings)
-                m_settings[a_template] = a_settings;
-        }
-
         public T Query<T>(ATGuid a_template) where T : class
         {
             lock (m_settings)

@@ -747,22 +747,6 @@ namespace CALBEREL.Atlas.Telephony
                 next();
             }
         }
-
-        // waits until every event raised so far has reached the sinks
-        public bool Flush(int a_timeoutMs = 5000)
-        {
-            lock (m_events)
-            {
-                while (m_eventsRunning)
-                {
-                    if (!Monitor.Wait(m_events, a_timeoutMs))
-                    {
-                        return false;
-                    }
-                }
-                return true;
-            }
-        }
         #endregion
     }
 
