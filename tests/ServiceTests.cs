@@ -138,8 +138,11 @@ namespace CALBEREL.Atlas.Telephony.Tests
             Assert.Equal(0, remote.GetLineProperties(u.User, null, new[] { "Name", "Address", "NoSuchProperty" }, out string[] names, out object[] values, true));
             Assert.Equal(new[] { "Name", "Address" }, names);
             Assert.Equal("714", values[1]);
-            Assert.Equal(0, remote.GetLineState(u.User, null, out int state, out _, true));
+            Assert.Equal(0, remote.GetLineState(u.User, null, out int state, out int features, true));
             Assert.NotEqual(0, state & (int)enumLineStates.Onhook);
+            Assert.Equal((int)enumFeatures.FastFwd, features);   // the features the driver's line has
+            Assert.Equal(0, remote.TranslateNumber(u.User, null, "+498912345782", (int)enumCallNumberFormat.CNO_BASIC, out string number, true));
+            Assert.Equal("782", number);   // internal in the line's dial parameters
             Assert.Equal(ATTInternalNumberType.FollowMe, remote.GetNumberTypeAsync(u.User, new ATTCallNumber("+49891234590")).Result);
         }
 

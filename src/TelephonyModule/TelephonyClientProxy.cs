@@ -223,6 +223,7 @@ namespace CALBEREL.Atlas.Telephony
 				Name = lc.Line.Caps.Name,
 				Address = lc.Line.Caps.LineAddress,
 				ProviderInfo = lc.Line.ProviderInfo,
+				Flags = (vlc.RightInitOwner ? 0 : enumDeviceFlags.Monitor) | (lc.Line.IsConferenceLine ? enumDeviceFlags.Conference : 0),
 			}).ToArray();
 		}
 

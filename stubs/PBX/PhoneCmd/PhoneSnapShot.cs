@@ -165,7 +165,7 @@ namespace CALBEREL.Atlas.Telephony
             {
                 if (!m_features.TryGetValue(a_feature, out var f))
                 {
-                    f = Tuple.Create(enumFeatureStates.OFF, (object)null);
+                    f = Tuple.Create(enumFeatureStates.UNKNOWN, (object)null);   // a feature the PBX never set is not reported
                 }
                 a_state = f.Item1;
                 a_data = f.Item2;

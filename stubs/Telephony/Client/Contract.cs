@@ -56,5 +56,6 @@ namespace CALBEREL.Atlas.Telephony
         public string Name;
         public string Address;
         public string ProviderInfo;
+        public enumDeviceFlags Flags;
     }
 }

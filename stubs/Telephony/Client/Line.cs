@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using CALBEREL.Atlas.Telephony.Config;
 
 namespace CALBEREL.Atlas.Telephony
 {
@@ -28,14 +29,14 @@ namespace CALBEREL.Atlas.Telephony
         public ATGuid Guid { get { return m_info.Guid; } }
         public string Name { get { return m_info.Name; } }
         public string Address { get { return m_info.Address; } }
-        public ATTCallNumber AddressNumber { get { return new ATTCallNumber(m_info.Address); } }
+        public ATTCallNumber AddressNumber { get { return new ATTCallNumber(m_info.Address, DialParams); } }
         public string ProviderInfo { get { return m_info.ProviderInfo; } }
         public IATTVirtualLine VirtualLine { get { return m_vline; } }
         public bool IsOpen { get { return m_open; } }
         public IATTAgent Agent { get; private set; }
-        public enumDeviceFlags Flags { get { return 0; } }
-        public enumFeatures FeaturesReadonly { get { return 0; } }
-        public enumFeatureForwardFlags FeatureForwardFlags { get { return 0; } }
+        public enumDeviceFlags Flags { get { return m_info.Flags; } }
+        public enumFeatures FeaturesReadonly { get { lock (m_mux) return m_snap?.FeaturesReadonly ?? 0; } }
+        public enumFeatureForwardFlags FeatureForwardFlags { get { lock (m_mux) return m_snap?.ForwardFlags ?? 0; } }
 
         public bool IsInService
         {
@@ -57,6 +58,16 @@ namespace CALBEREL.Atlas.Telephony
                         return enumLineStates.LST_OUTOFSERVICE;
                     return m_calls.Any(c => c.State > enumCallStates.CS_NOTACTIVE) ? m_snap.LineState & ~enumLineStates.Onhook : m_snap.LineState | enumLineStates.Onhook;
                 }
+            }
+        }
+
+        // the dial parameters of the line's PBX line (else of its PBX)
+        private CnoServiceClass DialParams
+        {
+            get
+            {
+                var caps = TelephonyConfigManager.Instance.PBXLineManager.ACSys_Get(Guid);
+                return caps == null ? null : TelephonyConfigManager.Instance.DialParamManager.GetCnoService(TelephonyConfigManager.Instance.PBXLineManager.FindDialParamGuid(caps));
             }
         }
 

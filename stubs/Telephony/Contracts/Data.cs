@@ -92,7 +92,8 @@ namespace CALBEREL.Atlas.Telephony
             {
                 case enumCallNumberFormat.CNO_BASIC:
                 case enumCallNumberFormat.Internal:
-                    return Basic(m_number);
+                    // an internal number as dialled inside the PBX (below the home number of the dial parameters)
+                    return m_cno != null && IsInternal ? m_cno.DisplayToDialable(m_number, false, out _, out _) : Basic(m_number);
                 case enumCallNumberFormat.xp10_lcn:
                     return GetCnoHash();
                 default:
