@@ -122,7 +122,9 @@ namespace CALBEREL.Atlas.Telephony.Tests
             Assert.True(ModuleFixture.WaitFor(() => debug.SnapShotLine(u.User, u.Line, true).Calls.Any(c => c.Guid == call)));
             var line = debug.SnapShotLine(u.User, ATGuid.EmptyGuid(), true);
             Assert.Equal("812", line.Address);
-            Assert.Equal(call, debug.SnapShotCall(u.User, u.Line, call, true).Guid);
+            var snap = debug.SnapShotCall(u.User, u.Line, call, true);
+            Assert.Equal(call, snap.Guid);
+            Assert.Contains(snap.Parties, p => p.Type == enumCallNumbers.CN_CALLEDPARTY && p.Number.GetCallNumber() == "0891234");
             Assert.Throws<ATTCallException>(() => debug.SnapShotCall(u.User, u.Line, ATGuid.NewGuid(), true));
         }
 

@@ -79,6 +79,9 @@ namespace CALBEREL.Atlas.Telephony.Tests
             var remote = Connect<ITelephonyRemote>();
             Assert.Equal(0, remote.MakeCall(u.User, null, "0891234", false, null, out ATGuid call, out string key, true));
             Assert.True(ModuleFixture.WaitFor(() => CallState(remote, u.VirtualLine, u.Line, call) > enumCallStates.CS_NOTACTIVE));
+            var parties = remote.SnapShotCallAsync(u.VirtualLine, u.Line, call, enumCallNumberFormat.CNO_BASIC).Result.Parties;
+            Assert.Equal("0891234", parties.Single(p => p.Type == enumCallNumbers.CN_CALLEDPARTY).Number.GetCallNumber());
+            Assert.Equal("710", parties.Single(p => p.Type == enumCallNumbers.CN_CALLERPARTY).Number.GetCallNumber());   // the line's own address, internal
             Assert.Equal(0, remote.DropCall(u.User, key, true));
             Assert.True(ModuleFixture.WaitFor(() => CallState(remote, u.VirtualLine, u.Line, call) <= enumCallStates.CS_NOTACTIVE));
         }

@@ -103,10 +103,18 @@ namespace CALBEREL.Atlas.Telephony
                     ATGuid.TryParse(Convert.ToString(m_snap.get_CallInfo(h, enumCallInfo.ACI_GUID)), out var g);
                     var call = m_calls.FirstOrDefault(c => c.Guid == g) ?? new ATTCall(this, g);
                     call.State = m_snap.get_CallState(h);
+                    call.Handle = h;
                     calls.Add(call);
                 }
                 m_calls = calls;
             }
+        }
+
+        // a copy of the call of the line's snapshot, null if gone
+        internal PhoneSnapShotCall SnapShotCall(int a_hCall)
+        {
+            lock (m_mux)
+                return m_snap?.FindCall(a_hCall)?.Clone();
         }
 
         internal enumAgentStates? SnapShotAgentState
@@ -260,8 +268,23 @@ namespace CALBEREL.Atlas.Telephony
         public ATGuid Guid { get; private set; }
         public IATTLine Line { get { return m_line; } }
         public enumCallStates State { get; internal set; }
-        public ATTCallNumber Number { get { return null; } }
+        internal int Handle { get; set; }
         public bool CanRedirect { get { return State == enumCallStates.CS_OFFERED || State == enumCallStates.CS_RINGING; } }
+
+        // the remote party's number: the caller of an inbound call, else the called number
+        public ATTCallNumber Number
+        {
+            get
+            {
+                var c = m_line.SnapShotCall(Handle);
+                return c == null ? null : PartyNumber(c, (c.Flags & enumCallStateFlags.cfInbound) != 0 ? enumCallNumbers.CN_CALLERPARTY : enumCallNumbers.CN_CALLEDPARTY);
+            }
+        }
+
+        private ATTCallNumber PartyNumber(PhoneSnapShotCall a_call, enumCallNumbers a_type)
+        {
+            return a_call.Numbers.TryGetValue(a_type, out var n) ? new ATTCallNumber(n[0], m_line) : null;
+        }
 
         private void Command(string a_command, string a_name = null, string a_value = null, int a_mode = 0)
         {
@@ -293,7 +316,20 @@ namespace CALBEREL.Atlas.Telephony
 
         public ATTCallSerial SnapShot(enumCallNumberFormat a_format)
         {
-            return new ATTCallSerial { Guid = Guid, State = State, LineAddress = m_line.Address, LineName = m_line.Name };
+            var serial = new ATTCallSerial { Guid = Guid, State = State, LineAddress = m_line.Address, LineAddressNumber = m_line.AddressNumber, LineName = m_line.Name };
+            var c = m_line.SnapShotCall(Handle);
+            if (c == null)
+                return serial;
+            serial.StateHistory = c.History;
+            serial.Flags = serial.FlagsHistory = c.Flags;
+            if (c.Infos.TryGetValue(enumCallInfo.cistarttime, out var started) && started is DateTime t)
+                serial.TimeStarted = t;
+            foreach (var type in new[] { enumCallNumbers.CN_CALLERPARTY, enumCallNumbers.CN_CALLEDPARTY, enumCallNumbers.CN_Redirecting })
+            {
+                if (c.Numbers.TryGetValue(type, out var n))
+                    serial.SetCallParty(new ATTCallParty(type, ATTCallNumber.ExportForSerialization(PartyNumber(c, type), a_format), n[1], 0), null);
+            }
+            return serial;
         }
     }
 

@@ -238,6 +238,16 @@ namespace CALBEREL.Atlas.Telephony
             int t;
             if (int.TryParse(ATTDataText.Get(d, "FmcDeviceType"), out t))
                 FmcDeviceType = (ATTFmcDeviceTypes)t;
+            PredictiveNumberA = Number(d, "PredictiveNumberA", a_cno);
+            PredictiveNumberB = Number(d, "PredictiveNumberB", a_cno);
+            AssistedNumberA = Number(d, "AssistedNumberA", a_cno);
+            AssistedNumberB = Number(d, "AssistedNumberB", a_cno);
+        }
+
+        private static ATTCallNumber Number(Dictionary<string, string> a_data, string a_key, CnoServiceClass a_cno)
+        {
+            var s = ATTDataText.Get(a_data, a_key);
+            return s == null ? null : new ATTCallNumber(s, a_cno);
         }
 
         public ATTCallData(string a_data, CnoServiceClass a_cno)
@@ -276,6 +286,10 @@ namespace CALBEREL.Atlas.Telephony
             ATTDataText.Add(sb, "RedirectionLines", ATTDataText.Guids(RedirectionLines));
             if (FmcDeviceType != ATTFmcDeviceTypes.None)
                 ATTDataText.Add(sb, "FmcDeviceType", (int)FmcDeviceType);
+            ATTDataText.Add(sb, "PredictiveNumberA", PredictiveNumberA?.GetCallNumber());
+            ATTDataText.Add(sb, "PredictiveNumberB", PredictiveNumberB?.GetCallNumber());
+            ATTDataText.Add(sb, "AssistedNumberA", AssistedNumberA?.GetCallNumber());
+            ATTDataText.Add(sb, "AssistedNumberB", AssistedNumberB?.GetCallNumber());
             a_data = sb.ToString();
         }
     }
@@ -359,9 +373,13 @@ namespace CALBEREL.Atlas.Telephony
         public DateTime TimeStarted { get; set; }
         public TimeSpan TimeSpanConnected { get; set; }
         public DateTime TimeFinished { get; set; }
+        public List<ATTCallParty> Parties { get; } = new List<ATTCallParty>();
 
+        // one party per type: a party set again replaces the one before
         public void SetCallParty(ATTCallParty a_party, object a_options)
         {
+            Parties.RemoveAll(x => x.Type == a_party.Type);
+            Parties.Add(a_party);
         }
     }
 
