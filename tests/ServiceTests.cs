@@ -127,6 +127,8 @@ namespace CALBEREL.Atlas.Telephony.Tests
             var remote = Connect<ITelephonyRemote>();
             Assert.Equal(0, remote.AgentLogin(u.User, null, "4711", "1234", true, true));
             Assert.True(ModuleFixture.WaitFor(() => remote.GetAgentState(u.User, null, "4711", out int st, out _, true) == 0 && st == (int)PhoneCmdSimulator.AgentLoggedIn));
+            Assert.Equal(0, remote.SetAgentState(u.User, null, "4711", 4, true));
+            Assert.True(ModuleFixture.WaitFor(() => remote.GetAgentState(u.User, null, "4711", out int st, out _, true) == 0 && st == 4));
             Assert.Equal(0, remote.AgentLogin(u.User, null, "4711", null, false, true));
             Assert.True(ModuleFixture.WaitFor(() => remote.GetAgentStateEx(u.User, null, null, out int st, out _, out _, out _, true) == 0 && st == 0));
         }

@@ -362,6 +362,9 @@ namespace CALBEREL.Atlas.Telephony
 				case "AgentLogoff":
 					line.AgentLogoff(o.Get("AgentID"), null, async);
 					break;
+				case "SetAgentState":
+					line.AgentLogin(o.Get("AgentID"), o.Get("AgentPIN"), "AgentState=" + o.GetInt("State", 0), async);
+					break;
 				default:
 					throw new ATTSrvException(ResX.Ids_Ex_InvalidArgObj(a_command));
 			}

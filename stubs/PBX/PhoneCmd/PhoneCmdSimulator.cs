@@ -445,12 +445,13 @@ namespace CALBEREL.Atlas.Telephony
             }
         }
 
+        // option AgentState=n: the agent's state (default logged in)
         public void AgentLogin(int a_lineID, string a_agentID, string a_agentPIN, object a_options)
         {
             SetAgent(a_lineID, a_options, s =>
             {
                 m_agents[a_lineID] = new[] { a_agentID, a_agentPIN };
-                s.AgentState = AgentLoggedIn;
+                s.AgentState = (enumAgentStates)new TelOptions(a_options).GetInt("AgentState", (int)AgentLoggedIn);
             });
         }
 

@@ -345,6 +345,7 @@ namespace CALBEREL.Atlas.Telephony
     {
         private readonly ATTLine m_line;
         private enumAgentStates m_state;
+        private string m_agentID, m_agentPIN;
 
         internal ATTAgent(ATTLine a_line)
         {
@@ -355,15 +356,25 @@ namespace CALBEREL.Atlas.Telephony
         public bool IsInService { get { return m_line.IsInService; } }
         public enumAgentStates ValidStates { get { return m_state; } }
 
-        // the PBX's agent state from the line's snapshot, else the state last set
+        // the PBX's agent state from the line's snapshot, else the state last set; a state set goes to the PBX (as the agent logged in last)
         public enumAgentStates State
         {
             get { return m_line.SnapShotAgentState ?? m_state; }
-            set { m_state = value; }
+            set
+            {
+                m_state = value;
+                var o = new TelOptions();
+                o.SetString("AgentID", m_agentID);
+                o.SetString("AgentPIN", m_agentPIN);
+                o.SetInt("State", (int)value);
+                m_line.Command("SetAgentState", o);
+            }
         }
 
         public void Login(string a_agentID, string a_agentPIN)
         {
+            m_agentID = a_agentID;
+            m_agentPIN = a_agentPIN;
             var o = new TelOptions();
             o.SetString("AgentID", a_agentID);
             o.SetString("AgentPIN", a_agentPIN);
