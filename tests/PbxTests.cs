@@ -256,12 +256,15 @@ namespace CALBEREL.Atlas.Telephony.Tests
             a.Complete(first, enumCompleteModes.Normal, null, null, null);
             Assert.True(Has(a, enumCallStates.CS_CONNECTED_OR_ACTIVE));
 
-            // consultation call to c, then a connects b with c
+            // consultation call to c, a conference of the three, then a connects b with c
             a.Dial(first, c.LineAddressDevice, null);
             Assert.True(Has(a, enumCallStates.CS_NOTACTIVE, enumCallStates.CS_ALERTING) && Has(c, enumCallStates.CS_OFFERED));
             c.Pickup(Call(c, enumCallStates.CS_OFFERED), null);
             Assert.True(Has(a, enumCallStates.CS_NOTACTIVE, enumCallStates.CS_CONNECTED_OR_ACTIVE));
-            a.Transfer(first, enumTransferModes.eTransferModeTransferConference, Call(a, enumCallStates.CS_CONNECTED_OR_ACTIVE), null, null, null, null, null);
+            var second = Call(a, enumCallStates.CS_CONNECTED_OR_ACTIVE);
+            a.Transfer(first, enumTransferModes.eTransferModeTransferConference, second, null, null, null, null, null);
+            Assert.True(Has(a, enumCallStates.CS_CONNECTED_OR_ACTIVE, enumCallStates.CS_CONNECTED_OR_ACTIVE) && Has(b, enumCallStates.CS_CONNECTED_OR_ACTIVE) && Has(c, enumCallStates.CS_CONNECTED_OR_ACTIVE));
+            a.Transfer(first, enumTransferModes.None, second, null, null, null, null, null);
             Assert.True(Has(a, enumCallStates.csIdle, enumCallStates.csIdle) && Has(b, enumCallStates.CS_CONNECTED_OR_ACTIVE) && Has(c, enumCallStates.CS_CONNECTED_OR_ACTIVE));
 
             c.Drop(Call(c, enumCallStates.CS_CONNECTED_OR_ACTIVE), null, null);

@@ -269,7 +269,7 @@ namespace CALBEREL.Atlas.Telephony
             }
         }
 
-        // target: missing = hold/retrieve, int = the other call of the line (connect both partners), string = number (blind transfer)
+        // target: missing = hold/retrieve, int = the other call of the line (connect both partners; a conference keeps the line's calls too), string = number (blind transfer, redirect)
         public void Transfer(int a_hCall, object a_target, enumTransferModes a_mode, object a_options)
         {
             var opts = new TelOptions(a_options);
@@ -294,6 +294,22 @@ namespace CALBEREL.Atlas.Telephony
                     }
                     var p1 = Partner(call);
                     var p2 = Partner(target);
+                    if ((a_mode & enumTransferModes.eTransferModeTransferConference) != 0)
+                    {
+                        // the three parties talk: both calls of the line are active, each call of the conference is marked
+                        foreach (var c in new[] { call, target, p1, p2 }.Where(c => c != null))
+                        {
+                            c.Flags |= enumCallStateFlags.cfConference;
+                        }
+                        call.SetState(enumCallStates.CS_CONNECTED_OR_ACTIVE);
+                        target.SetState(enumCallStates.CS_CONNECTED_OR_ACTIVE);
+                        foreach (int line in new[] { call, p1, p2 }.Where(c => c != null).Select(c => c.LineID).Distinct())
+                        {
+                            FireSnapShot(line);
+                        }
+                        Success(call.LineID, opts);
+                        return;
+                    }
                     if (p1 != null && p2 != null)
                     {
                         Link(p1, p2);
@@ -308,6 +324,7 @@ namespace CALBEREL.Atlas.Telephony
                 }
                 else
                 {
+                    // the partner (an external caller without one) rings at the number, redirected by this line
                     string number = Convert.ToString(a_target);
                     var p = Partner(call);
                     call.Partner = 0;
@@ -315,8 +332,10 @@ namespace CALBEREL.Atlas.Telephony
                     {
                         p.Partner = 0;
                         p.Numbers[RemoteKey(p)] = new[] { number, "" };
-                        p.SetState(enumCallStates.CS_ALERTING);
-                        Ring(p, number, GetLineAddress(p.LineID));
+                    }
+                    Ring(p, number, p != null ? GetLineAddress(p.LineID) : call.Numbers[RemoteKey(call)][0], GetLineAddress(call.LineID));
+                    if (p != null)
+                    {
                         FireSnapShot(p.LineID);
                     }
                 }
@@ -584,16 +603,27 @@ namespace CALBEREL.Atlas.Telephony
             a_two.Partner = a_one.Handle;
         }
 
-        // the number rings: an open line of this PBX with that address gets an offered call, else the far end alerts
-        private void Ring(PhoneSnapShotCall a_call, string a_number, string a_from)
+        // the number rings: an open line of this PBX with that address gets an offered call (a_redirecting: the line that passed it on), else the far end alerts;
+        // without a_call the caller is external
+        private void Ring(PhoneSnapShotCall a_call, string a_number, string a_from, string a_redirecting = null)
         {
-            a_call.SetState(enumCallStates.CS_ALERTING);
-            a_call.Flags |= enumCallStateFlags.cfRINGBACK;
+            if (a_call != null)
+            {
+                a_call.SetState(enumCallStates.CS_ALERTING);
+                a_call.Flags |= enumCallStateFlags.cfRINGBACK;
+            }
             int target = FindLine(a_number);
-            if (target >= 0 && target != a_call.LineID)
+            if (target >= 0 && target != a_call?.LineID)
             {
                 var called = NewCall(target, true, a_from);
-                Link(a_call, called);
+                if (a_redirecting != null)
+                {
+                    called.Numbers[enumCallNumbers.CN_Redirecting] = new[] { a_redirecting, "" };
+                }
+                if (a_call != null)
+                {
+                    Link(a_call, called);
+                }
                 if (AutoAnswer)
                 {
                     Connect(called);
@@ -603,7 +633,7 @@ namespace CALBEREL.Atlas.Telephony
                     FireSnapShot(target);
                 }
             }
-            else if (AutoAnswer)
+            else if (AutoAnswer && a_call != null)
             {
                 Connect(a_call);
             }
