@@ -79,6 +79,9 @@ namespace CALBEREL.Atlas.Telephony.Tests
             var remote = Connect<ITelephonyRemote>();
             Assert.Equal(0, remote.MakeCall(u.User, null, "0891234", false, null, out ATGuid call, out string key, true));
             Assert.True(ModuleFixture.WaitFor(() => CallState(remote, u.VirtualLine, u.Line, call) > enumCallStates.CS_NOTACTIVE));
+            var parties = remote.SnapShotCallAsync(u.VirtualLine, u.Line, call, enumCallNumberFormat.CNO_BASIC).Result.Parties;
+            Assert.Equal("0891234", parties.Single(p => p.Type == enumCallNumbers.CN_CALLEDPARTY).Number.GetCallNumber());
+            Assert.Equal("710", parties.Single(p => p.Type == enumCallNumbers.CN_CALLERPARTY).Number.GetCallNumber());   // the line's own address, internal
             Assert.Equal(0, remote.DropCall(u.User, key, true));
             Assert.True(ModuleFixture.WaitFor(() => CallState(remote, u.VirtualLine, u.Line, call) <= enumCallStates.CS_NOTACTIVE));
         }
@@ -124,6 +127,8 @@ namespace CALBEREL.Atlas.Telephony.Tests
             var remote = Connect<ITelephonyRemote>();
             Assert.Equal(0, remote.AgentLogin(u.User, null, "4711", "1234", true, true));
             Assert.True(ModuleFixture.WaitFor(() => remote.GetAgentState(u.User, null, "4711", out int st, out _, true) == 0 && st == (int)PhoneCmdSimulator.AgentLoggedIn));
+            Assert.Equal(0, remote.SetAgentState(u.User, null, "4711", 4, true));
+            Assert.True(ModuleFixture.WaitFor(() => remote.GetAgentState(u.User, null, "4711", out int st, out _, true) == 0 && st == 4));
             Assert.Equal(0, remote.AgentLogin(u.User, null, "4711", null, false, true));
             Assert.True(ModuleFixture.WaitFor(() => remote.GetAgentStateEx(u.User, null, null, out int st, out _, out _, out _, true) == 0 && st == 0));
         }
@@ -138,8 +143,11 @@ namespace CALBEREL.Atlas.Telephony.Tests
             Assert.Equal(0, remote.GetLineProperties(u.User, null, new[] { "Name", "Address", "NoSuchProperty" }, out string[] names, out object[] values, true));
             Assert.Equal(new[] { "Name", "Address" }, names);
             Assert.Equal("714", values[1]);
-            Assert.Equal(0, remote.GetLineState(u.User, null, out int state, out _, true));
+            Assert.Equal(0, remote.GetLineState(u.User, null, out int state, out int features, true));
             Assert.NotEqual(0, state & (int)enumLineStates.Onhook);
+            Assert.Equal((int)enumFeatures.FastFwd, features);   // the features the driver's line has
+            Assert.Equal(0, remote.TranslateNumber(u.User, null, "+498912345782", (int)enumCallNumberFormat.CNO_BASIC, out string number, true));
+            Assert.Equal("782", number);   // internal in the line's dial parameters
             Assert.Equal(ATTInternalNumberType.FollowMe, remote.GetNumberTypeAsync(u.User, new ATTCallNumber("+49891234590")).Result);
         }
 

@@ -223,6 +223,7 @@ namespace CALBEREL.Atlas.Telephony
 				Name = lc.Line.Caps.Name,
 				Address = lc.Line.Caps.LineAddress,
 				ProviderInfo = lc.Line.ProviderInfo,
+				Flags = (vlc.RightInitOwner ? 0 : enumDeviceFlags.Monitor) | (lc.Line.IsConferenceLine ? enumDeviceFlags.Conference : 0),
 			}).ToArray();
 		}
 
@@ -360,6 +361,9 @@ namespace CALBEREL.Atlas.Telephony
 					break;
 				case "AgentLogoff":
 					line.AgentLogoff(o.Get("AgentID"), null, async);
+					break;
+				case "SetAgentState":
+					line.AgentLogin(o.Get("AgentID"), o.Get("AgentPIN"), "AgentState=" + o.GetInt("State", 0), async);
 					break;
 				default:
 					throw new ATTSrvException(ResX.Ids_Ex_InvalidArgObj(a_command));

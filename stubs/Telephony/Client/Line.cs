@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using CALBEREL.Atlas.Telephony.Config;
 
 namespace CALBEREL.Atlas.Telephony
 {
@@ -28,14 +29,14 @@ namespace CALBEREL.Atlas.Telephony
         public ATGuid Guid { get { return m_info.Guid; } }
         public string Name { get { return m_info.Name; } }
         public string Address { get { return m_info.Address; } }
-        public ATTCallNumber AddressNumber { get { return new ATTCallNumber(m_info.Address); } }
+        public ATTCallNumber AddressNumber { get { return new ATTCallNumber(m_info.Address, DialParams); } }
         public string ProviderInfo { get { return m_info.ProviderInfo; } }
         public IATTVirtualLine VirtualLine { get { return m_vline; } }
         public bool IsOpen { get { return m_open; } }
         public IATTAgent Agent { get; private set; }
-        public enumDeviceFlags Flags { get { return 0; } }
-        public enumFeatures FeaturesReadonly { get { return 0; } }
-        public enumFeatureForwardFlags FeatureForwardFlags { get { return 0; } }
+        public enumDeviceFlags Flags { get { return m_info.Flags; } }
+        public enumFeatures FeaturesReadonly { get { lock (m_mux) return m_snap?.FeaturesReadonly ?? 0; } }
+        public enumFeatureForwardFlags FeatureForwardFlags { get { lock (m_mux) return m_snap?.ForwardFlags ?? 0; } }
 
         public bool IsInService
         {
@@ -57,6 +58,16 @@ namespace CALBEREL.Atlas.Telephony
                         return enumLineStates.LST_OUTOFSERVICE;
                     return m_calls.Any(c => c.State > enumCallStates.CS_NOTACTIVE) ? m_snap.LineState & ~enumLineStates.Onhook : m_snap.LineState | enumLineStates.Onhook;
                 }
+            }
+        }
+
+        // the dial parameters of the line's PBX line (else of its PBX)
+        private CnoServiceClass DialParams
+        {
+            get
+            {
+                var caps = TelephonyConfigManager.Instance.PBXLineManager.ACSys_Get(Guid);
+                return caps == null ? null : TelephonyConfigManager.Instance.DialParamManager.GetCnoService(TelephonyConfigManager.Instance.PBXLineManager.FindDialParamGuid(caps));
             }
         }
 
@@ -92,10 +103,18 @@ namespace CALBEREL.Atlas.Telephony
                     ATGuid.TryParse(Convert.ToString(m_snap.get_CallInfo(h, enumCallInfo.ACI_GUID)), out var g);
                     var call = m_calls.FirstOrDefault(c => c.Guid == g) ?? new ATTCall(this, g);
                     call.State = m_snap.get_CallState(h);
+                    call.Handle = h;
                     calls.Add(call);
                 }
                 m_calls = calls;
             }
+        }
+
+        // a copy of the call of the line's snapshot, null if gone
+        internal PhoneSnapShotCall SnapShotCall(int a_hCall)
+        {
+            lock (m_mux)
+                return m_snap?.FindCall(a_hCall)?.Clone();
         }
 
         internal enumAgentStates? SnapShotAgentState
@@ -249,8 +268,23 @@ namespace CALBEREL.Atlas.Telephony
         public ATGuid Guid { get; private set; }
         public IATTLine Line { get { return m_line; } }
         public enumCallStates State { get; internal set; }
-        public ATTCallNumber Number { get { return null; } }
+        internal int Handle { get; set; }
         public bool CanRedirect { get { return State == enumCallStates.CS_OFFERED || State == enumCallStates.CS_RINGING; } }
+
+        // the remote party's number: the caller of an inbound call, else the called number
+        public ATTCallNumber Number
+        {
+            get
+            {
+                var c = m_line.SnapShotCall(Handle);
+                return c == null ? null : PartyNumber(c, (c.Flags & enumCallStateFlags.cfInbound) != 0 ? enumCallNumbers.CN_CALLERPARTY : enumCallNumbers.CN_CALLEDPARTY);
+            }
+        }
+
+        private ATTCallNumber PartyNumber(PhoneSnapShotCall a_call, enumCallNumbers a_type)
+        {
+            return a_call.Numbers.TryGetValue(a_type, out var n) ? new ATTCallNumber(n[0], m_line) : null;
+        }
 
         private void Command(string a_command, string a_name = null, string a_value = null, int a_mode = 0)
         {
@@ -282,7 +316,20 @@ namespace CALBEREL.Atlas.Telephony
 
         public ATTCallSerial SnapShot(enumCallNumberFormat a_format)
         {
-            return new ATTCallSerial { Guid = Guid, State = State, LineAddress = m_line.Address, LineName = m_line.Name };
+            var serial = new ATTCallSerial { Guid = Guid, State = State, LineAddress = m_line.Address, LineAddressNumber = m_line.AddressNumber, LineName = m_line.Name };
+            var c = m_line.SnapShotCall(Handle);
+            if (c == null)
+                return serial;
+            serial.StateHistory = c.History;
+            serial.Flags = serial.FlagsHistory = c.Flags;
+            if (c.Infos.TryGetValue(enumCallInfo.cistarttime, out var started) && started is DateTime t)
+                serial.TimeStarted = t;
+            foreach (var type in new[] { enumCallNumbers.CN_CALLERPARTY, enumCallNumbers.CN_CALLEDPARTY, enumCallNumbers.CN_Redirecting })
+            {
+                if (c.Numbers.TryGetValue(type, out var n))
+                    serial.SetCallParty(new ATTCallParty(type, ATTCallNumber.ExportForSerialization(PartyNumber(c, type), a_format), n[1], 0), null);
+            }
+            return serial;
         }
     }
 
@@ -298,6 +345,7 @@ namespace CALBEREL.Atlas.Telephony
     {
         private readonly ATTLine m_line;
         private enumAgentStates m_state;
+        private string m_agentID, m_agentPIN;
 
         internal ATTAgent(ATTLine a_line)
         {
@@ -308,15 +356,25 @@ namespace CALBEREL.Atlas.Telephony
         public bool IsInService { get { return m_line.IsInService; } }
         public enumAgentStates ValidStates { get { return m_state; } }
 
-        // the PBX's agent state from the line's snapshot, else the state last set
+        // the PBX's agent state from the line's snapshot, else the state last set; a state set goes to the PBX (as the agent logged in last)
         public enumAgentStates State
         {
             get { return m_line.SnapShotAgentState ?? m_state; }
-            set { m_state = value; }
+            set
+            {
+                m_state = value;
+                var o = new TelOptions();
+                o.SetString("AgentID", m_agentID);
+                o.SetString("AgentPIN", m_agentPIN);
+                o.SetInt("State", (int)value);
+                m_line.Command("SetAgentState", o);
+            }
         }
 
         public void Login(string a_agentID, string a_agentPIN)
         {
+            m_agentID = a_agentID;
+            m_agentPIN = a_agentPIN;
             var o = new TelOptions();
             o.SetString("AgentID", a_agentID);
             o.SetString("AgentPIN", a_agentPIN);
