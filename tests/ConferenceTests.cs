@@ -130,6 +130,15 @@ namespace CALBEREL.Atlas.Telephony.Tests
             simple.Conference(a, held, null);
             Assert.True(ModuleFixture.WaitFor(() => !States(simple, a).Contains(enumCallStates.CS_NOTACTIVE)
                 && States(simple, b).Contains(enumCallStates.csConnected) && States(simple, c).Contains(enumCallStates.csConnected)));
+
+            // a held and an active call transferred to each other
+            held = simple.Dial(a, "782", null);
+            Assert.True(ModuleFixture.WaitFor(() => States(simple, a).Contains(enumCallStates.csConnected)));
+            simple.Hold(a, null);
+            Assert.True(ModuleFixture.WaitFor(() => (int)simple.GetCallStatus(a, held)[1] == (int)enumCallStates.CS_NOTACTIVE));
+            string active = simple.Dial(a, "783", null);
+            Assert.True(ModuleFixture.WaitFor(() => States(simple, a).Contains(enumCallStates.csConnected)));
+            Assert.Equal(new[] { active, held }, simple.Transfer(a, null));
         }
 
         [Fact]

@@ -90,6 +90,7 @@ namespace CALBEREL.Atlas.Telephony.Tests
             var remote = Connect<ITelephonyRemote>();
             Assert.Equal(0, remote.MakePredicitveCall(u.User, null, "0891", "0892", false, null, out ATGuid call, out string key, false));
             Assert.True(ModuleFixture.WaitFor(() => CallState(remote, u.VirtualLine, u.Line, call) > enumCallStates.CS_NOTACTIVE));
+            Assert.True(ModuleFixture.WaitFor(() => DriverCallInfo(u, enumCallInfo.CI_ATT_CallData) != null));   // the call data reaches the driver
             Assert.Equal(0, remote.CancelPredictiveCall(u.User, key, false));
             Assert.True(ModuleFixture.WaitFor(() => CallState(remote, u.VirtualLine, u.Line, call) <= enumCallStates.CS_NOTACTIVE));
             Assert.Equal(0, remote.MakeAssistedCall(u.User, null, "0893", "0894", null, 0, 30, null, out call, out key, false));

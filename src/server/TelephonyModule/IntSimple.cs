@@ -198,7 +198,7 @@ public class IntSimple : ITelephonySimple {
 	public string[] Transfer( string a_lineID, string a_options ) {
 		var line = FindLine(a_lineID, null, true);
 		var call = FindCall(line, IsActive);
-		var held = FindCall(line, c => c != call && c.State > enumCallStates.CS_NOTACTIVE);
+		var held = FindCall(line, c => c != call && c.State == enumCallStates.CS_NOTACTIVE);
 		call.Transfer(enumTransferModes.None, null, held);
 		return new[] { call.Guid.ToString(), held.Guid.ToString() };
 		}

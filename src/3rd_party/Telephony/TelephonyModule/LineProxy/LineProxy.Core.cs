@@ -266,10 +266,11 @@ namespace CALBEREL.Atlas.Telephony
 			}
 		}
 
-		// call data for the call of a call key (key|call|line|vline|client); kept until the call appears
+		// call data for the call of a call key (the call's guid as the client gives it, or key|call|line|vline|client); kept until the call appears
 		private void AddCallInfoCallData(string a_sKey, ATTCallData a_callData)
 		{
-			Services.ParseCallKey(a_sKey, out _, out ATGuid guidCall, out _, out _, out _);
+			if (!ATGuid.TryParse(a_sKey, out ATGuid guidCall))
+				Services.ParseCallKey(a_sKey, out _, out guidCall, out _, out _, out _);
 			if (a_callData == null || guidCall.IsEmptyGuid)
 				return;
 			CallInfo ci;
@@ -279,7 +280,7 @@ namespace CALBEREL.Atlas.Telephony
 					m_listCalls.Add(guidCall, ci = new CallInfo(guidCall, this));
 			}
 			ci.CallData = a_callData;
-			ci.UpdateCallData(true);
+			ci.UpdateCallData(false);	// a call already known gets its data now, else when it appears
 		}
 
 		// name found for a number of a call (name search): set at the call by the PBX

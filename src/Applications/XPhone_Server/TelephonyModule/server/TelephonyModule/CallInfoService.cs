@@ -291,7 +291,7 @@ namespace CALBEREL.Atlas.Telephony
 					lock (m_callInfoQueue.SyncRoot)
 					{
 						if (m_callInfoQueue.Contains(a_info)
-							|| m_infoActive != a_info)
+							|| m_infoActive == a_info)
 						{
 							t = a_info.CreateTaskFinishedEvent();
 						}
