@@ -167,6 +167,7 @@ namespace CALBEREL.Atlas.Telephony.Tests
             Assert.True(simple.IsOpen(lineId));
             Assert.True(ModuleFixture.WaitFor(() => simple.GetCallStatusList(lineId).Count == 1));
             Assert.Equal("715", simple.GetLineInfo(lineId)[1]);
+            Assert.Contains("\"Munich\"", simple.GetDialParam(lineId));   // the dial parameters of the line's PBX
             simple.Drop(lineId, call, null);
             Assert.True(ModuleFixture.WaitFor(() => simple.GetCallStatusList(lineId).Cast<ArrayList>().All(c => (int)c[1] <= (int)enumCallStates.CS_NOTACTIVE)));
             // a line id that doesn't exist

@@ -170,7 +170,8 @@ namespace CALBEREL.Atlas.Telephony.Tests
             Assert.True(ModuleFixture.WaitFor(() => CallerNumbers(vlp.FindLC(line).GetActiveSnapShot(false)).Contains("0891234567")));
 
             ATAuthorisationServices.SetRights(Bob, vl, "Monitor", "VirtualLine.Monitor", "VirtualLine.MonitorLineState", "VirtualLine.MonitorCallState");
-            var bob = Connect(new Recorder(), Bob);
+            var bobRec = new Recorder();
+            var bob = Connect(bobRec, Bob);
             Assert.Contains(As(Bob, () => bob.QueryVirtualLines()), i => i.Guid == vl);
             As(Bob, () => bob.InitVirtualLine(vl, false, false, ATGuid.Empty, null));
             var lookup = (SecurityGroupLookup)ModuleFixture.Get(vlp, "m_securityGroupLookup");
@@ -184,6 +185,12 @@ namespace CALBEREL.Atlas.Telephony.Tests
             ATAuthorisationServices.SetRights(Bob, vl, "Monitor", "VirtualLine.Monitor", "VirtualLine.MonitorLineState", "VirtualLine.MonitorCallState", "VirtualLine.MonitorNumbers");
             Assert.True(ModuleFixture.WaitFor(() => lookup.Lookup(vlc) != group));
             Assert.Equal(new[] { "0891234567" }, CallerNumbers(Secured(lookup.Lookup(vlc), vlp.FindLC(line))));
+
+            // a new virtual line Bob has no rights on is not sent to him
+            var (_, _, other) = CreateLine("719", Alice);
+            ModuleFixture.OnJobThread(() => { });
+            Assert.Contains(rec.Of<TelephonyEventOnVirtualLineAdd>(), e => e.VirtualLine == other);
+            Assert.DoesNotContain(bobRec.Of<TelephonyEventOnVirtualLineAdd>(), e => e.VirtualLine == other);
 
             bob.Disconnect();
             Assert.DoesNotContain(Bob, lookup.GetUserList());

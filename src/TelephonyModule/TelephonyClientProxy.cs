@@ -241,7 +241,17 @@ namespace CALBEREL.Atlas.Telephony
 			VirtualLineConnection vlc = FindVLC(a_guid);
 			if (vlc == null)
 				return;
-			if (!vlc.Update(ref a_vlc))
+			bool valid;
+			ImpersonateState impState = Services.ImpersonateUser(m_identity);	// the rights checks as the client's user
+			try
+			{
+				valid = vlc.Update(ref a_vlc);
+			}
+			finally
+			{
+				Services.RevertUser(impState);
+			}
+			if (!valid)
 			{
 				Job_VirtualLineRemove(a_guid, a_nReason, null);
 				return;
@@ -251,7 +261,17 @@ namespace CALBEREL.Atlas.Telephony
 
 		public void Job_VirtualLineAdd(VirtualLineProxy a_vline, enumServiceChangeReason a_nReason, TelephonyEventBase a_event)
 		{
-			if (CreateVLC(a_vline) != null)
+			VirtualLineConnection vlc;
+			ImpersonateState impState = Services.ImpersonateUser(m_identity);	// the rights checks as the client's user
+			try
+			{
+				vlc = CreateVLC(a_vline);
+			}
+			finally
+			{
+				Services.RevertUser(impState);
+			}
+			if (vlc != null)
 				FireOnTelephonyEvent(a_event);
 		}
 

@@ -244,11 +244,9 @@ public class IntSimple : ITelephonySimple {
 		}
 
 	public string GetDialParam( string a_lineID ) {
-		var line = FindLine(a_lineID, null, false);
-		string options = null;
-		ATTCltRoot.AddOptionString(ref options, "LineAddress", line.Address);
-		ATTCltRoot.AddOptionString(ref options, "ProviderInfo", line.ProviderInfo);
-		return options;
+		var config = Config.TelephonyConfigManager.Instance;
+		var line = config.PBXLineManager.ACSys_Get(FindLine(a_lineID, null, false).Guid);
+		return config.DialParamManager.GetCnoServiceStream(line.DialParamGuid.IsEmptyGuid ? config.PBXManager.ACSys_Get(line.PBXGuid).DialParamGuid : line.DialParamGuid);
 		}
 	#endregion
 	}
