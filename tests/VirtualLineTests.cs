@@ -235,6 +235,13 @@ namespace CALBEREL.Atlas.Telephony.Tests
             var data = Assert.Single(subscriberRec.Of<TelephonyEventOnAuxSrvEventsData>());
             Assert.Equal(new[] { "<q n='1'/>" }, data.Xmls);
 
+            // a subscriber's disconnect unregisters its keys at the aux server
+            var other = Connect(new Recorder(), null, "ATTLicense.TelephonySimple");
+            other.AuxSrvRegister(new[] { id }, new[] { "queue-3" }, true);
+            other.Disconnect();
+            Assert.Contains(serverRec.Of<TelephonyEventOnAuxSrvEventsInfo>(), e => e.Xmls.Contains("queue-3") && e.Flags == enumAuxSrvFlags.UnregisterForClient);
+            ATObjectFactory.Instance.ReleaseLocalObject(other);
+
             server.Disconnect();
             Assert.Contains(subscriberRec.Of<TelephonyEventOnAuxSrvEventsInfo>(), e => e.EventIds.Contains(id) && e.Flags == enumAuxSrvFlags.Inactive);
             subscriber.Disconnect();

@@ -143,7 +143,13 @@ namespace CALBEREL.Atlas.Telephony
 			m_connected = false;
 			foreach (ATGuid g in m_vlcs.Keys.ToList())
 				RemoveVLC(g);
-			AuxSrvEvents.Instance.Disconnect(this, m_auxKeys);
+			var auxKeys = new IntAuxSrvEventsKeyTable();
+			lock (m_auxKeys)
+			{
+				auxKeys.CmdRange(IntAuxSrvEventsKeyTable.CmdEnum.Register, m_auxKeys);
+				m_auxKeys.Clear();	// a copy to unregister; its own keys no longer keep them from being unregistered
+			}
+			AuxSrvEvents.Instance.Disconnect(this, auxKeys);
 			Root.RemoveTelephonyClientProxy(Guid, IsRemoteClient);
 			Log.Client.LOG_INFO(LogContext("Job_InternalDisconnect"), "disconnected: {0}", a_nReason);
 		}
