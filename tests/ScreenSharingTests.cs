@@ -55,10 +55,12 @@ namespace CALBEREL.Atlas.Telephony.Tests
             Assert.True(ModuleFixture.WaitFor(() => events.Calls.Contains($"created {session} Idle") && events.Calls.Contains($"created {other} Idle")));
 
             // the presenter's WebRTC leg to the session's key: FreeSWITCH reports the connection and the start of this session only
-            var rtc = Connect<ITelephonyWebRTCService, ITelephonyWebRTCServiceCallback>(presenter, new WebRTCTests.Callbacks());
+            var rtcEvents = new WebRTCTests.Callbacks();
+            var rtc = Connect<ITelephonyWebRTCService, ITelephonyWebRTCServiceCallback>(presenter, rtcEvents);
             rtc.Start();
             var (id, _) = Wait(rtc.CreateSessionAsync(null, ATTWebRTCSessionType.None, $"screensharing:{session.ToString("D")}/key:k"));
-            Assert.Contains("o=FreeSWITCH", Wait(rtc.ConnectSessionAsync(id, Wait(rtc.InitSessionAsync(id, Offer)))));
+            ATGuid connection = Wait(rtc.InitSessionAsync(id, Offer));
+            Assert.Contains("o=FreeSWITCH", Wait(rtc.ConnectSessionAsync(id, connection)));
             Assert.True(ModuleFixture.WaitFor(() => events.Calls.Contains($"state {session} Started")
                 && events.Calls.Contains($"members {session} {Xmpp(presenter).Value}:presenter:Connected")));
             Assert.DoesNotContain($"state {other} Started", events.Calls);
@@ -75,6 +77,16 @@ namespace CALBEREL.Atlas.Telephony.Tests
             Wait(ss.CloseSessionAsync(other));
             Assert.True(ModuleFixture.WaitFor(() => events.Calls.Contains($"state {session} Closed") && events.Calls.Contains($"state {other} Closed")));
             Assert.Throws<ArgumentOutOfRangeException>(() => Wait(ss.CloseSessionAsync(session)));
+
+            // the leg disconnected and released: a monitor started later is not told of it
+            Wait(rtc.DisconnectSessionAsync(id, connection));
+            Wait(rtc.ReleaseSessionAsync(id));
+            Assert.True(ModuleFixture.WaitFor(() => rtcEvents.Has(id, ATTWebRTCSessionState.Release)));
+            var monitorEvents = new WebRTCTests.Callbacks();
+            var monitor = Connect<ITelephonyWebRTCService, ITelephonyWebRTCServiceCallback>(NewUser(), monitorEvents);
+            monitor.StartEx(new[] { ATTWebRTCSessionType.None });
+            Assert.False(ModuleFixture.WaitFor(() => monitorEvents.Sessions.Any(d => d.SessionId == id), 500));
+            monitor.Stop();
             rtc.Stop();
             ss.Stop();
         }

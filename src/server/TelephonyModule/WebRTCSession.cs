@@ -385,7 +385,7 @@ namespace CALBEREL.Atlas.Telephony
           // deleting session and send(!) disconnect message to FS
           try
           {
-            WebRTCModule.Instance.RemoveSession(a_connectionId);
+            WebRTCModule.Instance.RemoveSession(connectionId);
             if (State.Item1 == ATTWebRTCSessionState.Connected || State.Item1 == ATTWebRTCSessionState.Connecting)
             {
               await sessionManager.DeleteAsync(connectionId.Guid).ConfigureAwait(false);
