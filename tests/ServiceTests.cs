@@ -93,6 +93,7 @@ namespace CALBEREL.Atlas.Telephony.Tests
             var remote = Connect<ITelephonyRemote>();
             Assert.Equal(0, remote.MakePredicitveCall(u.User, null, "0891", "0892", false, null, out ATGuid call, out string key, false));
             Assert.True(ModuleFixture.WaitFor(() => CallState(remote, u.VirtualLine, u.Line, call) > enumCallStates.CS_NOTACTIVE));
+            Assert.True(ModuleFixture.WaitFor(() => DriverCallInfo(u, enumCallInfo.CI_ATT_CallData) != null));   // the call data reaches the driver
             Assert.Equal(0, remote.CancelPredictiveCall(u.User, key, false));
             Assert.True(ModuleFixture.WaitFor(() => CallState(remote, u.VirtualLine, u.Line, call) <= enumCallStates.CS_NOTACTIVE));
             Assert.Equal(0, remote.MakeAssistedCall(u.User, null, "0893", "0894", null, 0, 30, null, out call, out key, false));
@@ -174,6 +175,7 @@ namespace CALBEREL.Atlas.Telephony.Tests
             Assert.True(simple.IsOpen(lineId));
             Assert.True(ModuleFixture.WaitFor(() => simple.GetCallStatusList(lineId).Count == 1));
             Assert.Equal("715", simple.GetLineInfo(lineId)[1]);
+            Assert.Contains("\"Munich\"", simple.GetDialParam(lineId));   // the dial parameters of the line's PBX
             simple.Drop(lineId, call, null);
             Assert.True(ModuleFixture.WaitFor(() => simple.GetCallStatusList(lineId).Cast<ArrayList>().All(c => (int)c[1] <= (int)enumCallStates.CS_NOTACTIVE)));
             // a line id that doesn't exist

@@ -143,7 +143,13 @@ namespace CALBEREL.Atlas.Telephony
 			m_connected = false;
 			foreach (ATGuid g in m_vlcs.Keys.ToList())
 				RemoveVLC(g);
-			AuxSrvEvents.Instance.Disconnect(this, m_auxKeys);
+			var auxKeys = new IntAuxSrvEventsKeyTable();
+			lock (m_auxKeys)
+			{
+				auxKeys.CmdRange(IntAuxSrvEventsKeyTable.CmdEnum.Register, m_auxKeys);
+				m_auxKeys.Clear();	// a copy to unregister; its own keys no longer keep them from being unregistered
+			}
+			AuxSrvEvents.Instance.Disconnect(this, auxKeys);
 			Root.RemoveTelephonyClientProxy(Guid, IsRemoteClient);
 			Log.Client.LOG_INFO(LogContext("Job_InternalDisconnect"), "disconnected: {0}", a_nReason);
 		}
@@ -242,7 +248,17 @@ namespace CALBEREL.Atlas.Telephony
 			VirtualLineConnection vlc = FindVLC(a_guid);
 			if (vlc == null)
 				return;
-			if (!vlc.Update(ref a_vlc))
+			bool valid;
+			ImpersonateState impState = Services.ImpersonateUser(m_identity);	// the rights checks as the client's user
+			try
+			{
+				valid = vlc.Update(ref a_vlc);
+			}
+			finally
+			{
+				Services.RevertUser(impState);
+			}
+			if (!valid)
 			{
 				Job_VirtualLineRemove(a_guid, a_nReason, null);
 				return;
@@ -252,7 +268,17 @@ namespace CALBEREL.Atlas.Telephony
 
 		public void Job_VirtualLineAdd(VirtualLineProxy a_vline, enumServiceChangeReason a_nReason, TelephonyEventBase a_event)
 		{
-			if (CreateVLC(a_vline) != null)
+			VirtualLineConnection vlc;
+			ImpersonateState impState = Services.ImpersonateUser(m_identity);	// the rights checks as the client's user
+			try
+			{
+				vlc = CreateVLC(a_vline);
+			}
+			finally
+			{
+				Services.RevertUser(impState);
+			}
+			if (vlc != null)
 				FireOnTelephonyEvent(a_event);
 		}
 

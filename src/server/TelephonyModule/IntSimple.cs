@@ -198,7 +198,7 @@ public class IntSimple : ITelephonySimple {
 	public string[] Transfer( string a_lineID, string a_options ) {
 		var line = FindLine(a_lineID, null, true);
 		var call = FindCall(line, IsActive);
-		var held = FindCall(line, c => c != call && c.State > enumCallStates.CS_NOTACTIVE);
+		var held = FindCall(line, c => c != call && c.State == enumCallStates.CS_NOTACTIVE);
 		call.Transfer(enumTransferModes.None, null, held);
 		return new[] { call.Guid.ToString(), held.Guid.ToString() };
 		}
@@ -244,11 +244,9 @@ public class IntSimple : ITelephonySimple {
 		}
 
 	public string GetDialParam( string a_lineID ) {
-		var line = FindLine(a_lineID, null, false);
-		string options = null;
-		ATTCltRoot.AddOptionString(ref options, "LineAddress", line.Address);
-		ATTCltRoot.AddOptionString(ref options, "ProviderInfo", line.ProviderInfo);
-		return options;
+		var config = Config.TelephonyConfigManager.Instance;
+		var line = config.PBXLineManager.ACSys_Get(FindLine(a_lineID, null, false).Guid);
+		return config.DialParamManager.GetCnoServiceStream(line.DialParamGuid.IsEmptyGuid ? config.PBXManager.ACSys_Get(line.PBXGuid).DialParamGuid : line.DialParamGuid);
 		}
 	#endregion
 	}
