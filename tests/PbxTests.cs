@@ -121,6 +121,13 @@ namespace CALBEREL.Atlas.Telephony.Tests
                 Assert.False(JobQueue.Instance.HasJobs(JobID.PBXStart, pbx.Guid));
                 Assert.Null(pbx.PhoneCmd);
             }
+
+            // one disabled in the data file is kept as well
+            Assert.Contains("Disabled", PbxState((PhoneCmdProxy)m_fixture.Module.PhoneCmdProxys[new ATGuid("ba000000-0000-0000-0000-000000000006")]));
+
+            // enabled later: its start, refused at the licence check, is retried as a new PBX's is
+            Apply("modify", "pbx", PbxJson(disabled.Guid.ToString(), "MXP"));
+            Assert.True(ModuleFixture.WaitFor(() => PbxState(disabled).Contains("No licence available.") && JobQueue.Instance.HasJobs(JobID.PBXStart, disabled.Guid)));
         }
 
         [Fact]

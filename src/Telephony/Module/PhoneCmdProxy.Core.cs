@@ -296,7 +296,7 @@ namespace CALBEREL.Atlas.Telephony
     }
 
     /// <summary>
-    /// takes a changed configuration: NoRestart keeps the driver running, Restart starts it anew,
+    /// takes a changed configuration: NoRestart keeps the driver running, Restart starts it anew by a new job,
     /// Stop stops it (and starts it again by a new job if the PBX stays enabled)
     /// </summary>
     public void Job_PBXUpdate(ATTPBXObjectSerial a_caps, StartMode a_mode)
@@ -310,9 +310,7 @@ namespace CALBEREL.Atlas.Telephony
       Cfg_CallInfoServiceMask();
       Log.PBXControl.LOG_INFO(LogContext(nameof(Job_PBXUpdate)), "update of PBX {0}: {1}", Name, a_mode);
 
-      if (a_mode == StartMode.Restart)
-        Job_PBXStart();
-      else if (a_mode == StartMode.Stop && a_caps.Enabled)
+      if (a_mode == StartMode.Restart || (a_mode == StartMode.Stop && a_caps.Enabled))
         JobQueue.Instance.AddJob(new Job_PBXStart(Guid));
       else if (a_mode == StartMode.Stop)
         m_lastErrorText = ResX.Ids_PBXState_Disabled;

@@ -43,7 +43,7 @@ namespace CALBEREL.Atlas.Telephony.Config
         public ArrayList Query(ATTPBXQueryParam a_param, string a_arg)
         {
             var guids = GuidArgs.Parse(a_arg);
-            return new ArrayList(m_tcm.Select(m_tcm.m_pbxes, p => a_param == ATTPBXQueryParam.Active ? p.Enabled : guids.Contains(p.Guid)));
+            return new ArrayList(m_tcm.Select(m_tcm.m_pbxes, p => a_param == ATTPBXQueryParam.Active || guids.Contains(p.Guid)));
         }
 
         public ArrayList ACSys_Query(ATTPBXQueryParam a_param, string a_arg) { return Query(a_param, a_arg); }

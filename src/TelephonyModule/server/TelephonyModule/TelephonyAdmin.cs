@@ -151,7 +151,7 @@ namespace CALBEREL.Atlas.Telephony.Config
         private WellknownCache LoadWellknown()
         {
             var cache = new WellknownCache();
-            foreach (ATTPBXObjectSerial pbx in TelephonyConfigManager.Instance.PBXManager.Query(ATTPBXQueryParam.Active, null))
+            foreach (ATTPBXObjectSerial pbx in TelephonyConfigManager.Instance.PBXManager.Query(ATTPBXQueryParam.Active, null).Cast<ATTPBXObjectSerial>().Where(p => p.Enabled))
             {
                 CnoServiceClass cnoService = null;
                 foreach (ATTInternalNumberType type in s_wellknownTypes)
