@@ -183,6 +183,13 @@ namespace CALBEREL.Atlas.Telephony.Tests
                 Assert.Equal(pbx == tapi ? new[] { "601", "602", "603" } : new[] { "601", "602", "603", "604" }, addresses);
             }
             Assert.Contains("TAPI", TelephonyConfigManager.Instance.PBXManager.GetPBXLineCreateResult(tapi.Guid).Item2);
+
+            // a PBX stopped at its licence check (no queue running): the creation ends as failed with the create error
+            var stopped = AddPbx("MXP");
+            Assert.True(ModuleFixture.WaitFor(() => PbxState(stopped).Contains("No licence available.")));
+            Assert.False(TelephonyAdmin.Instance.CreatePBXLines(stopped.Guid, null));
+            var result = TelephonyConfigManager.Instance.PBXManager.GetPBXLineCreateResult(stopped.Guid);
+            Assert.StartsWith("Failed: Error while creating PBX lines: ", result.Item1 + ": " + result.Item2);
         }
 
         [Fact]
@@ -213,10 +220,8 @@ namespace CALBEREL.Atlas.Telephony.Tests
             Assert.True(line.IsOpen && driver.IsLineOpen(line.LineID));
             Assert.Equal(opened, line.LastReopenTicks);
 
-            // a line test reopens the open line
-            var test = new Job_LineTest(line.Guid, pbx, true, true);
-            Assert.True(JobQueue.Instance.AddJob(test));
-            Assert.True(test.WaitDone(10000, false));
+            // the admin's line test reopens the open line
+            Assert.True(TelephonyAdmin.Instance.TestPBXLine(line.Guid, true, true));
             Assert.True(ModuleFixture.WaitFor(() => line.LastReopenTicks != opened && line.IsInService));
 
             // out of service at the PBX: the line's last error is set; a reopen brings it back

@@ -28,6 +28,7 @@ namespace CALBEREL.Atlas.Telephony
         Config.ATTInternalNumberType GetNumberType(ATTCallNumber a_number);
         Config.ATTInternalNumberType GetNumberTypeExtended(ATTCallNumber a_number, ref ATGuid a_pbxGuid);
         bool CreatePBXLines(ATGuid a_pbx, string a_options);
+        bool TestPBXLine(ATGuid a_line, bool a_reopen, bool a_test);
     }
 
     public interface ITelephonyService

@@ -12,7 +12,7 @@ namespace CALBEREL.Atlas.Telephony.Config
 {
     /// <summary>
     /// Telephony administration of the module: well-known numbers of the PBXes (follow-me, voicemail, remote SIP
-    /// targets), number types, line configuration sync for the line creation (Job2_CreatePBXLines).
+    /// targets), number types, line configuration sync for the line creation (Job2_CreatePBXLines), line test (Job_LineTest).
     /// Well-known numbers come from the var-config of the enabled PBXes: "Wellknown&lt;type&gt;" holds numbers,
     /// "Wellknown&lt;type&gt;Match" regular expressions (both ';'-separated), type = FollowMe, Voicemail, RemoteSIPTarget.
     /// </summary>
@@ -319,7 +319,26 @@ namespace CALBEREL.Atlas.Telephony.Config
                 return false;
             }
             TelephonyConfigManager.Instance.PBXManager.ACSys_SetPBXLineCreateResult(a_pbx, ATTAdminActionState.Running, "");
-            return pbx.PBXControl.AddJob(new Job2_CreatePBXLines(pbx, a_options));
+            if (pbx.PBXControl.AddJob(new Job2_CreatePBXLines(pbx, a_options)))
+                return true;
+            TelephonyConfigManager.Instance.PBXManager.ACSys_SetPBXLineCreateResult(a_pbx, ATTAdminActionState.Failed, ResX.Ids_Create_Error(pbx.GetLastErrorText(Environment.NewLine)));
+            return false;
+        }
+
+        /// <summary>
+        /// Tests a PBX line (Job_LineTest on the module's queue): an open line is reopened (a_reopen), one out of
+        /// service is tested (a_test). False if the line or its PBX is unknown.
+        /// </summary>
+        public bool TestPBXLine(ATGuid a_line, bool a_reopen, bool a_test)
+        {
+            ATGuid guidPBX = TelephonyConfigManager.Instance.PBXLineManager.ACSys_GetPBXGuid(a_line);
+            PhoneCmdProxy pbx = m_root != null ? (PhoneCmdProxy)m_root.PhoneCmdProxys[guidPBX] : null;
+            if (pbx == null)
+            {
+                Log.Config.LOG_WARNING(LogContext("TestPBXLine"), "PBX of line {0} not found", a_line);
+                return false;
+            }
+            return JobQueue.Instance.AddJob(new Job_LineTest(a_line, pbx, a_reopen, a_test));
         }
         #endregion
     }
