@@ -370,9 +370,9 @@ namespace CALBEREL.Atlas.Telephony
       {
         m_jobQueue.AddJob(new Job2_LineReopen(false, false, true, LineStateFlags.ReopenMask, LineStateFlags.Empty));
       }
-      else if (m_lines.ValuesDeepCopy.Cast<LineProxy>().Any(l => l != null && l.IsOpen && l.HasStateFlags(LineStateFlags.ReopenError)))
+      else if (m_lines.ValuesDeepCopy.Cast<LineProxy>().Any(l => l != null && l.IsOpen && l.HasStateFlags(LineStateFlags.ReopenError | LineStateFlags.ReopenConfig)))
       {
-        m_jobQueue.AddJob(new Job2_LineReopen(true, false, false, LineStateFlags.ReopenError, LineStateFlags.Empty));
+        m_jobQueue.AddJob(new Job2_LineReopen(true, false, false, LineStateFlags.ReopenError | LineStateFlags.ReopenConfig, LineStateFlags.Empty));
         a_idleTime = IdleTime.Short;
       }
 

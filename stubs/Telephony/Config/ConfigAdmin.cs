@@ -11,6 +11,9 @@ namespace CALBEREL.Atlas.Telephony.Config
     [Serializable]
     public class ATTAdminObjectState
     {
+        // the texts of a PBX's states by value: unknown, disabled, not configured, stopped, stopped after an error, started, started with line errors
+        private static readonly string[] s_pbxStates = { null, "ids_PBXState_Disabled", "ids_PBXState_NotConfigured", "ids_PBXState_Stopped", "ids_PBXState_Stopped_Error", "ids_PBXState_Started", "ids_PBXState_Started_WithLineErrors" };
+
         public ATTAdminObjectState(string a_name, ATGuid a_guid, ATTAdminObject a_type, int a_state, string a_info, string a_infoEx)
         {
             Name = a_name;
@@ -25,7 +28,14 @@ namespace CALBEREL.Atlas.Telephony.Config
         public ATGuid Guid { get; private set; }
         public ATTAdminObject ObjectType { get; private set; }
         public int State { get; private set; }
-        public string StateDescription { get { return ObjectType + " state " + State; } }
+        public string StateDescription
+        {
+            get
+            {
+                string id = ObjectType == ATTAdminObject.PBX && State > 0 && State < s_pbxStates.Length ? s_pbxStates[State] : null;
+                return id != null ? Resource.ATResourceServices.GetString("TelephonyCltExport", id) : ObjectType + " state " + State;
+            }
+        }
         public string Info { get; private set; }
         public string InfoDetails { get; private set; }
     }

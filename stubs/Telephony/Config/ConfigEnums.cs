@@ -19,8 +19,8 @@ namespace CALBEREL.Atlas.Telephony.Config
         CHANGED = 2,
         Update = CHANGED,
         DELETED = 3,
-        Load = 4,
-        Save = 5,
+        Load = ADDED,
+        Save = CHANGED,
         Credentials = 6,
     }
 

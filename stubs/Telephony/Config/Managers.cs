@@ -280,10 +280,11 @@ namespace CALBEREL.Atlas.Telephony.Config
             return d != null ? d.Name : "";
         }
 
+        // without dial parameters (empty guid): a number service with none
         public CnoServiceClass GetCnoService(ATGuid a_guid)
         {
             var d = ACSys_Get(a_guid);
-            return d != null ? d.CreateCnoService(false, false, false, null) : null;
+            return d != null ? d.CreateCnoService(false, false, false, null) : a_guid.IsEmptyGuid ? new CnoServiceClass() : null;
         }
 
         // the dial parameters as a stream (JSON) for clients and drivers

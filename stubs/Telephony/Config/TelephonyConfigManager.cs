@@ -149,7 +149,6 @@ namespace CALBEREL.Atlas.Telephony.Config
             }
             if (a_noEvents) return;
             RaiseEvent(a_kind, a_obj.Guid, reason, ATTConfigObjectChange.Active, (T)a_obj.Clone());
-            if (a_kind == ATTConfigObject.PBX) RaiseEvent(a_kind, a_obj.Guid, ATTConfigChangeReason.Save, ATTConfigObjectChange.None, (T)a_obj.Clone());
         }
 
         internal bool Remove<T>(Dictionary<ATGuid, T> a_map, ATTConfigObject a_kind, ATGuid a_guid) where T : ATTConfigObjectSerial

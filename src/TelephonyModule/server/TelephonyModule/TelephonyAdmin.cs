@@ -115,7 +115,7 @@ namespace CALBEREL.Atlas.Telephony.Config
         private void EvtOnConfigChange(ATTConfigObject a_objectType, ATGuid a_guid, ATTConfigChangeReason a_nReason,
                                        ATTConfigObjectChange a_change, ATTConfigObjectSerial a_deletedObject)
         {
-            if (a_nReason == ATTConfigChangeReason.None || a_nReason == ATTConfigChangeReason.Save)
+            if (a_nReason == ATTConfigChangeReason.None)
                 return;
 
             Log.Config.LOG_DEBUG(LogContext("EvtOnConfigChange"), "{0} {1} {2}: well-known numbers reset", a_objectType, a_guid, a_nReason);
