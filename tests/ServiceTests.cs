@@ -221,6 +221,7 @@ namespace CALBEREL.Atlas.Telephony.Tests
             var service = ATContractWrapper<ITelephonyService, ITelephonyServiceCallback>.Create(ATObjectFactory.Instance.ServerObjects, callback).Interface;
             Assert.Contains(service.GetWellknownNumbers(null), x => x.Item2 == ATTInternalNumberType.Voicemail && x.Item1.GetCallNumber() == "299");
             var munich = new ATGuid("d1a10000-0000-0000-0000-000000000001");
+            Assert.Equal(munich, service.GetWellknownNumbers(null).First(x => x.Item1.GetCallNumber() == "299").Item3);   // the PBX's dial parameters
             var dp = service.GetDialParam(munich, 0, null);
             Assert.NotNull(dp.Item1);
             Assert.Null(service.GetDialParam(munich, dp.Item2, null).Item1);   // unchanged since

@@ -165,6 +165,7 @@ namespace CALBEREL.Atlas.Telephony.Config
                                 cnoService = TelephonyConfigManager.Instance.DialParamManager.GetCnoService(pbx.DialParamGuid);
                             }
                             var cno = cnoService != null ? new ATTCallNumber(number, cnoService) : new ATTCallNumber(number);
+                            cno.CnoServiceGuid = pbx.DialParamGuid;
                             cache.m_numbers.Add(Tuple.Create(cno, type));
                             cache.m_numberPBXs.Add(pbx.Guid);
                         }
