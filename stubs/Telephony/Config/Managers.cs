@@ -43,7 +43,7 @@ namespace CALBEREL.Atlas.Telephony.Config
         public ArrayList Query(ATTPBXQueryParam a_param, string a_arg)
         {
             var guids = GuidArgs.Parse(a_arg);
-            return new ArrayList(m_tcm.Select(m_tcm.m_pbxes, p => a_param == ATTPBXQueryParam.Active ? p.Enabled : guids.Contains(p.Guid)));
+            return new ArrayList(m_tcm.Select(m_tcm.m_pbxes, p => a_param == ATTPBXQueryParam.Active || guids.Contains(p.Guid)));
         }
 
         public ArrayList ACSys_Query(ATTPBXQueryParam a_param, string a_arg) { return Query(a_param, a_arg); }
@@ -280,10 +280,11 @@ namespace CALBEREL.Atlas.Telephony.Config
             return d != null ? d.Name : "";
         }
 
+        // without dial parameters (empty guid): a number service with none
         public CnoServiceClass GetCnoService(ATGuid a_guid)
         {
             var d = ACSys_Get(a_guid);
-            return d != null ? d.CreateCnoService(false, false, false, null) : null;
+            return d != null ? d.CreateCnoService(false, false, false, null) : a_guid.IsEmptyGuid ? new CnoServiceClass() : null;
         }
 
         // the dial parameters as a stream (JSON) for clients and drivers
