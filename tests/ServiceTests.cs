@@ -246,6 +246,14 @@ namespace CALBEREL.Atlas.Telephony.Tests
                 Assert.Contains(service.GetAuthenticationsAsync(false, null).Result, x => x.Account == "sip-" + user);
                 Assert.True(ModuleFixture.WaitFor(() => callback.Events.OfType<List<ATTAuthentication>>().Any(l => l.Any(x => x.Account == "sip-" + user))));
 
+                // on a Broadsoft line the PBX registers the account, and its result answers the change
+                var bs = NewUserLine("725", "DLAN", "BroadsoftPbx", "Cfg_BroadsoftPbx");
+                Assert.Equal(0, Connect<ITelephonyRemote>().GetLineState(bs.User, null, out _, out _, true));   // opens the line
+                ATAuthenticationServices.PushIdentity(new ATClientIdentity(bs.User, "u725", null));
+                var bsService = ATContractWrapper<ITelephonyUserService, ITelephonyUserServiceCallback>.Create(ATObjectFactory.Instance.ServerObjects, callback).Interface;
+                Assert.Equal(ATTChangeAuthenticationResult.Success, bsService.ChangeAuthentication("sip-725", "secret", null, null).Result.Item1);
+                ATAuthenticationServices.PopAuthenticationToken();
+
                 // an authentication change for an unknown user
                 ATAuthenticationServices.PushIdentity(new ATClientIdentity(ATGuid.NewGuid(), "nobody", null));
                 var unknown = ATContractWrapper<ITelephonyUserService, ITelephonyUserServiceCallback>.Create(ATObjectFactory.Instance.ServerObjects, callback).Interface;

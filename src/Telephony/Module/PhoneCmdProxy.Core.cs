@@ -532,6 +532,8 @@ namespace CALBEREL.Atlas.Telephony
     private void Cfg_BroadsoftPbx(IPhoneCmd3 a_ipc)
     {
       Cfg_Property(a_ipc.Properties, "AuthenticationRetryMaxCount", m_caps.GetVarConfigInt("AuthenticationRetryMaxCount", 3));
+      if (a_ipc is BroadsoftPbx bs)
+        bs.BSAuthenticationManager.OnUserAuthentication += EvtOnUserAuthentication;
     }
 
     private void Cfg_InnovaphonePbx(IPhoneCmd3 a_ipc)
@@ -876,6 +878,20 @@ namespace CALBEREL.Atlas.Telephony
         }
       }
       Log.PBXControl.TRACE("{0}: {1} {2}", new object[] { a_source, a_text, a_data }, ATLogEventType.Trace, level);
+    }
+
+    /// <summary> Broadsoft: the registration result for an account of a line's user sets the authentication's status and ends a waiting ChangeAuthentication </summary>
+    private void EvtOnUserAuthentication(Guid a_guidLine, BSUserAuthentication a_auth, bool a_registered)
+    {
+      var line = FindLine(new ATGuid(a_guidLine));
+      var staticLines = line?.FindStaticUserLines(null, null, true);
+      if (staticLines == null || staticLines.Count == 0) return;
+
+      var guidUser = Services.CreateOwnerList(staticLines).FirstOrDefault();
+      var status = a_registered ? Authentication.ATTAuthenticationStatus.Success : Authentication.ATTAuthenticationStatus.Failed;
+      Log.PBXControl.LOG_INFO(LogContext(nameof(EvtOnUserAuthentication)), "account {0} on line {1}: {2}", a_auth.Account, line.TraceName, status);
+      var auth = TelephonyConfigManager.Instance.VirtualLineManager.AddOrUpdateAuthentication(guidUser, a_auth.Account, line.ProviderInfo, status, 3);
+      TelephonyUserService.FinishAuthentication(guidUser, auth?.Item2);
     }
 
     /// <summary> PBX state of the driver (data1 = line id, -1 = driver; data2 = enumLineStates): lines out of service, reopen when back </summary>

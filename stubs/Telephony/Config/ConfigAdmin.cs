@@ -203,13 +203,27 @@ namespace CALBEREL.Atlas.Telephony.Config
 
     public static class ATTPBXTypeExtensions
     {
-        public static string ToAuthenticationProviderInfo(this ATTPBXType a_type) { return "pbx:" + a_type; }
+        // the provider of a Broadsoft PBX's accounts, named as the module names its lines' providers ("bs;dlan", "bs;cloud", "bs;works")
+        public static string ToAuthenticationProviderInfo(this ATTPBXType a_type)
+        {
+            switch (a_type)
+            {
+                case ATTPBXType.BS_DLAN: return "bs;dlan";
+                case ATTPBXType.BS_CLOUD: return "bs;cloud";
+                case ATTPBXType.BS_WORKS: return "bs;works";
+                default: return null;
+            }
+        }
 
         public static ATTPBXType ToPBXType(this Authentication.ATTAuthentication a_auth)
         {
-            ATTPBXType t;
-            string s = a_auth?.ProviderInfo;
-            return s != null && s.StartsWith("pbx:") && Enum.TryParse(s.Substring(4), out t) ? t : ATTPBXType.None;
+            switch (a_auth?.ProviderInfo)
+            {
+                case "bs;dlan": return ATTPBXType.BS_DLAN;
+                case "bs;cloud": return ATTPBXType.BS_CLOUD;
+                case "bs;works": return ATTPBXType.BS_WORKS;
+                default: return ATTPBXType.None;
+            }
         }
     }
 }

@@ -202,7 +202,8 @@ namespace CALBEREL.Atlas.Telephony.Config
             }
         }
 
-        private (bool, ATTAuthentication) Upsert(ATGuid a_user, string a_account, string a_provider, string a_password, ATTAuthenticationStatus? a_status)
+        // a_onChanged sees the result before the change event is raised
+        private (bool, ATTAuthentication) Upsert(ATGuid a_user, string a_account, string a_provider, string a_password, ATTAuthenticationStatus? a_status, Action<(bool, ATTAuthentication)> a_onChanged = null)
         {
             bool changed;
             ATTAuthentication a;
@@ -216,6 +217,7 @@ namespace CALBEREL.Atlas.Telephony.Config
                 if (a_password != null && a.Password != a_password) { a.Password = a_password; changed = true; }
                 if (a_status.HasValue && a.Status != a_status.Value) { a.Status = a_status.Value; changed = true; }
             }
+            a_onChanged?.Invoke((changed, a));
             if (changed) RaiseUser(a_user, ATTConfigObjectChange.USS_AUTHENTICATIONS);
             return (changed, a);
         }
@@ -228,9 +230,7 @@ namespace CALBEREL.Atlas.Telephony.Config
         public (bool, ATTAuthentication)? UpdateAuthentication(ATGuid a_user, string a_account, string a_password, ATTAuthenticationStatus? a_status, Action<(bool, ATTAuthentication)> a_onChanged)
         {
             if (CALBEREL.Atlas.User.ATUserManager.Instance.Find(a_user) == null) throw new ArgumentException("user not found: " + a_user);
-            var r = Upsert(a_user, a_account, null, a_password, a_status);
-            a_onChanged?.Invoke(r);
-            return r;
+            return Upsert(a_user, a_account, null, a_password, a_status, a_onChanged);
         }
 
         public void DeleteAuthentication(ATGuid a_user, string a_account, string[] a_providers)

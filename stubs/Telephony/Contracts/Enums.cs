@@ -298,7 +298,7 @@ namespace CALBEREL.Atlas.Telephony
     [Flags]
     public enum enumLoginMode
     {
-        MXP_Authentication = 0x1
+        MXP_Authentication = 0x20   // the value of CALBEREL.Atlas.User.enumLoginMode, which ATUserSerial.LoginMode holds
     }
 
     [Flags]
