@@ -317,6 +317,13 @@ namespace CALBEREL.Atlas.Telephony.Tests
             journal.SetAutoSync(u.VirtualLine, u.Line, DateTime.MinValue);
             Assert.True(ModuleFixture.WaitFor(() => answers.Contains(u.Line)));
             journal.RemoveAutoSync(u.VirtualLine, u.Line);
+
+            // an MXP client's journal sync request is answered with the time its line's sync has reached
+            Assert.Equal(0, remote.GetLineState(m.User, null, out _, out _, true));
+            var since = DateTime.Now.AddHours(-1);
+            journal.SetAutoSync(m.VirtualLine, m.Line, since);
+            var mxpLine = (PBX.MXP.MXPLine)((PBX.MXP.MXPPbx)m.Driver).Lines[Line(m).LineID];
+            Assert.True(ModuleFixture.WaitFor(() => mxpLine.JournalSyncRequest() == since));
         }
 
         [Fact]

@@ -124,7 +124,35 @@ namespace CALBEREL.Atlas.Telephony.PBX.MXP
             SimpleState |= enMXPLineSimpleState.Open;
         }
 
-        #region raised by the client side (simulator, tests)
+        #region raised by the client side (simulator, tests): a mobile client's requests as they reach the line; the module's answers are returned
+
+        // the client's session begins (SessionEnd null) or ends
+        public void SessionChange(MXPSessionContextData a_context)
+        {
+            MXPSecurityContext = a_context.Security ?? MXPSecurityContext;
+            SimpleState = a_context.Active ? SimpleState | enMXPLineSimpleState.Registered : SimpleState & ~enMXPLineSimpleState.Registered;
+            OnMXPSessionChange?.Invoke(this, a_context);
+        }
+
+        // the client's journal has new entries
+        public void JournalChange(MXPJournalEntry[] a_entries)
+        {
+            OnMXPJournalChange?.Invoke(this, a_entries);
+        }
+
+        // the client answers a journal request
+        public void GetJournalResponse(uint a_reqID, MXPError a_error, MXPJournalEntry[] a_entries, bool a_moreData)
+        {
+            OnMXPGetJournalResponse?.Invoke(this, a_reqID, a_error, a_entries, a_moreData);
+        }
+
+        // the client asks from which time on its journal is to be synchronised
+        public DateTime? JournalSyncRequest()
+        {
+            DateTime? last = null;
+            OnMXPJournalSyncRequest?.Invoke(this, out last);
+            return last;
+        }
 
         public void Log(EnLogLevel a_level, EnLogType a_type, string a_src, string a_text)
         {

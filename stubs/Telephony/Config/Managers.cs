@@ -326,9 +326,32 @@ namespace CALBEREL.Atlas.Telephony.Config
     public class MXPSettingsManager
     {
         private readonly List<TMXPLogItem> m_log = new List<TMXPLogItem>();
+        private readonly Dictionary<string, TMXPLogItem> m_certDevices = new Dictionary<string, TMXPLogItem>();
 
-        public static void UpdateLogItem(TMXPLogItem a_item, object a_security) { }
-        public void UpdateCertDevice(TMXPLogItem a_item) { }
+        // the client device of the session's security context
+        public static void UpdateLogItem(TMXPLogItem a_item, PBX.MXP.MXPSecurityContext a_security)
+        {
+            if (a_security == null) return;
+            a_item.IMEI = a_security.IMEI; a_item.SIM = a_security.SIM; a_item.ATCertGuid = a_security.CertGuid; a_item.ModelType = a_security.Model;
+            a_item.OSVer = a_security.OSVer; a_item.MXPVer = a_security.MXPVer; a_item.CertCryptoVer = a_security.CertVer; a_item.Network = a_security.Network;
+        }
+
+        // the device of a certificate: kept from a log item that has one, given to a log item of the certificate without one
+        public void UpdateCertDevice(TMXPLogItem a_item)
+        {
+            if (string.IsNullOrEmpty(a_item.ATCertGuid)) return;
+            lock (m_log)
+            {
+                TMXPLogItem d;
+                if (!string.IsNullOrEmpty(a_item.IMEI) || !m_certDevices.TryGetValue(a_item.ATCertGuid, out d))
+                {
+                    m_certDevices[a_item.ATCertGuid] = a_item;
+                    return;
+                }
+                a_item.IMEI = d.IMEI; a_item.SIM = d.SIM; a_item.ModelType = d.ModelType;
+                a_item.OSVer = d.OSVer; a_item.MXPVer = d.MXPVer; a_item.CertCryptoVer = d.CertCryptoVer; a_item.Network = d.Network;
+            }
+        }
         public void AddLogData(TMXPLogItem a_item) { lock (m_log) m_log.Add(a_item); }
 
         public List<TMXPLogItem> QueryLogDataByOwner(ATGuid a_owner, ATGuid a_line)
