@@ -25,6 +25,7 @@ using CALBEREL.Atlas.Telephony.Config;
 using CALBEREL.Atlas.Template;
 using CALBEREL.Atlas.UMS;
 using CALBEREL.Atlas.User;
+using CALBEREL.Atlas.VDir;
 using Unity;
 
 public static class AtlasHost
@@ -39,13 +40,16 @@ public static class AtlasHost
         ATLoaderServices.RegisterObject(ATLoaderServices.ModuleIdAtlas, ATLoaderServices.ObjectNameUserLanguageManager, ATUserManager.Instance);
         ATLoaderServices.RegisterObject(ATLoaderServices.ModuleIdAtlas, ATLoaderServices.ObjectNameTemplateManager, new ATTemplateManager());
         ATLoaderServices.RegisterObject("ClientConfig", "ClientConfig.Manager", new ATCCSrvManager());
-        ATLoaderServices.RegisterObject("UMSModule", "UMS.UMSManagerServer", new UMSManagerConfig());
+        var ums = new UMSManagerConfig();
+        ums.Load(a_dataPath);
+        ATLoaderServices.RegisterObject("UMSModule", "UMS.UMSManagerServer", ums);
         var satellites = new SatelliteManager();
         satellites.AddSatellite(new ATGuid("5a7e0000-0000-0000-0000-000000000001"), "Satellite", "127.0.0.1", ATConnectionState.Connected);
         ATLoaderServices.RegisterObject("SatelliteManagement", "SatelliteManagementManager", satellites);
         ATObjectFactory.Instance.ServerObjects.RegisterType<ICCInfoContract, CCInfoService>();
         ATObjectFactory.Instance.ServerObjects.RegisterInstance<IConferenceContract>(new ConferenceService());
         ATUserManager.Load(a_dataPath);
+        VDServices.Load(a_dataPath);
         TelephonyConfigManager.Load(a_dataPath);
 
         var module = new TelephonyModuleInfo();

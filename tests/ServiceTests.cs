@@ -5,13 +5,16 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
+using CALBEREL.Atlas.CallCenter.Info;
 using CALBEREL.Atlas.Connection;
+using CALBEREL.Atlas.Loader;
 using CALBEREL.Atlas.Satellite;
 using CALBEREL.Atlas.Security;
 using CALBEREL.Atlas.Telephony.Authentication;
 using CALBEREL.Atlas.Telephony.Fmc;
 using Unity;
 using CALBEREL.Atlas.Telephony.Config;
+using CALBEREL.Atlas.UMS;
 using CALBEREL.Atlas.User;
 using Xunit;
 
@@ -228,6 +231,14 @@ namespace CALBEREL.Atlas.Telephony.Tests
             var g = ATGuid.NewGuid();
             TelephonyConfigManager.Instance.ApplyChange("create", "dialparam", $"{{ \"guid\": \"{g}\", \"name\": \"Berlin\", \"countryCode\": \"49\", \"areaCode\": \"30\" }}");
             Assert.True(ModuleFixture.WaitFor(() => callback.Events.Contains(g)));
+
+            // the UMS voicemail access of the data file is among the numbers; a change of its gateway reaches the client
+            Assert.Contains(service.GetWellknownNumbers(null), x => x.Item2 == ATTInternalNumberType.Voicemail && x.Item3 == ATTService.UMDialParamGuid);
+            var ums = (UMSManagerConfig)ATLoaderServices.GetObject("UMSModule", "UMS.UMSManagerServer");
+            ums.GetCacheCallToVoicemail(out var cache, out var gateway);
+            ums.SetCacheCallToVoicemail(cache, new UMSIsdnGateway { CountryCode = "49", AreaCode = "30", BaseNumbers = gateway.BaseNumbers, LengthOfInternalNumbers = 3 });
+            Assert.True(ModuleFixture.WaitFor(() => callback.Events.Contains(ATTService.UMDialParamGuid)));
+            ums.SetCacheCallToVoicemail(cache, gateway);
         }
 
         [Fact]
@@ -295,7 +306,15 @@ namespace CALBEREL.Atlas.Telephony.Tests
             Assert.True(ModuleFixture.WaitFor(() => DriverCallInfo(a, enumCallInfo.CI_ATT_CallData) != null));
             Assert.True(ModuleFixture.WaitFor(() => Convert.ToString(DriverCallInfo(a, enumCallInfo.ACI_CALLERNUMBERSVC))?.Contains("User 724") == true));
             Assert.True(ModuleFixture.WaitFor(() => CallTrackingService.Instance.FindTracking(DriverCallInfo(a, enumCallInfo.cicallid)) != null));
+            // the call-centre service's agent event for the call (matched by the number the call info service compares) gives it its queue
+            string number = a.Driver.GetSnapShot(Line(a).LineID).get_CallNumber(h, enumCallNumbers.cnCalled);
+            CCInfoService.RaiseAgentInfo(new ATCallCenterAgentOriginateInfoEventArgs { ID = a.User, QueueName = "Hotline", CalledQueueNumber = "0895551000", CallerNumber = number });
+            Assert.True(ModuleFixture.WaitFor(() => Convert.ToString(DriverCallInfo(a, enumCallInfo.CI_Redirecting))?.Contains("Hotline") == true));
             a.Driver.Hangup(h);
+            // a caller found in the host's directory
+            h = b.Driver.Incoming(Line(b).LineID, "+49895551234");
+            Assert.True(ModuleFixture.WaitFor(() => Convert.ToString(DriverCallInfo(b, enumCallInfo.ACI_CALLERNUMBERSVC))?.Contains("Mustermann") == true));
+            b.Driver.Hangup(h);
         }
 
         [Fact]

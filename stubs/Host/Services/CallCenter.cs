@@ -90,7 +90,8 @@ namespace CALBEREL.Atlas.CallCenter.Info
     }
 
     // The call-centre module stand-in: one object per connection, made (by ATContractWrapper<ICCInfoContract, ICCInfoCallbackContract>
-    // from the host's RegisterType<ICCInfoContract, CCInfoService>) with its callback. Connect() marks it connected.
+    // from the host's RegisterType<ICCInfoContract, CCInfoService>) with its callback. Connect() joins the callback to the agent and
+    // queue events the call-centre service raises (Raise*: the simulation inputs); a forced break-out ends the agent's part in the queue call.
     public class CCInfoService : ICCInfoContract
     {
         private static readonly List<ICCInfoCallbackContract> s_connected = new List<ICCInfoCallbackContract>();
@@ -110,6 +111,18 @@ namespace CALBEREL.Atlas.CallCenter.Info
 
         public void ForceAgentBreakOut(ATGuid a_agent, ATGuid a_containerId, ATGuid a_queueId, ATGuid a_callId, string a_redirectionNumber, ATCallCenterQueueEndCause a_reason)
         {
+            var args = new ATCallCenterQueueCallInfoEventArgs { QueueID = a_queueId, CallID = a_callId, EventChangedFlags = ATCallCenterEventChangedFlag.Agents };
+            args.QueueAgents.Add(a_agent);
+            RaiseQueueCallInfo(args);
+        }
+
+        private static void Raise(Action<ICCInfoCallbackContract> a_action)
+        {
+            ICCInfoCallbackContract[] list;
+            lock (s_connected)
+                list = s_connected.ToArray();
+            foreach (var cb in list)
+                a_action(cb);
         }
 
         public static void Reset()
@@ -117,5 +130,8 @@ namespace CALBEREL.Atlas.CallCenter.Info
             lock (s_connected)
                 s_connected.Clear();
         }
+
+        public static void RaiseAgentInfo(ATCallCenterAgentInfoEventArgs a_args) { Raise(cb => cb.OnAgentInfo(a_args)); }
+        public static void RaiseQueueCallInfo(ATCallCenterQueueCallInfoEventArgs a_args) { Raise(cb => cb.OnQueueCallInfo(a_args)); }
     }
 }

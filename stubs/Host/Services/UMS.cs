@@ -1,8 +1,10 @@
-// Stand-in for the Atlas UMS module's configuration (CALBEREL.Atlas.UMS): collaboration templates and the voicemail phone access, in memory.
+// Stand-in for the Atlas UMS module's configuration (CALBEREL.Atlas.UMS): collaboration templates and the voicemail phone access (from the data file), in memory.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using CALBEREL.Atlas.UMS.Config.User;
 
 namespace CALBEREL.Atlas.UMS
@@ -93,6 +95,37 @@ namespace CALBEREL.Atlas.UMS
             {
                 a_cache = m_cache;
                 a_isdnGateway = m_isdnGateway;
+            }
+        }
+
+        // the voicemail access changes (the UMS admin's change): raises OnCacheCallToVoicemailChanged
+        public void SetCacheCallToVoicemail(Tuple<string, string[]> a_cache, UMSIsdnGateway a_isdnGateway)
+        {
+            lock (m_templates)
+            {
+                m_cache = a_cache;
+                m_isdnGateway = a_isdnGateway;
+            }
+            OnCacheCallToVoicemailChanged?.Invoke(this, new UMCacheCallToVoicemailChangedEventArgs(a_cache, a_isdnGateway));
+        }
+
+        // section "voicemail" of the data file: { "numbers": [voicemail numbers, international without "+"], the gateway's
+        // "countryCode", "areaCode", "baseNumbers": [...], "internalLength" }
+        public void Load(string a_path)
+        {
+            using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(a_path)))
+            {
+                JsonElement v;
+                if (!doc.RootElement.TryGetProperty("voicemail", out v))
+                    return;
+                var gateway = new UMSIsdnGateway
+                {
+                    CountryCode = v.GetProperty("countryCode").GetString(),
+                    AreaCode = v.GetProperty("areaCode").GetString(),
+                    BaseNumbers = v.GetProperty("baseNumbers").EnumerateArray().Select(x => x.GetString()).ToList(),
+                    LengthOfInternalNumbers = v.GetProperty("internalLength").GetInt32()
+                };
+                SetCacheCallToVoicemail(Tuple.Create((string)null, v.GetProperty("numbers").EnumerateArray().Select(x => x.GetString()).ToArray()), gateway);
             }
         }
     }

@@ -1,8 +1,10 @@
-// Stand-in for the Atlas virtual directory (CALBEREL.Atlas.VDir): number searches over an in-memory list of records.
+// Stand-in for the Atlas virtual directory (CALBEREL.Atlas.VDir): number searches over an in-memory list of records (from the data file).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using CALBEREL.Atlas.Telephony;
@@ -73,6 +75,19 @@ namespace CALBEREL.Atlas.VDir
         private static readonly ConcurrentDictionary<ATGuid, CancellationTokenSource> s_pending = new ConcurrentDictionary<ATGuid, CancellationTokenSource>();
 
         public static void AddRecord(VDRecord a_record) { lock (s_records) s_records.Add(a_record); }
+
+        // section "directory" of the data file: one object a record, { attribute name: value }
+        public static void Load(string a_path)
+        {
+            using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(a_path)))
+            {
+                JsonElement section;
+                if (doc.RootElement.TryGetProperty("directory", out section))
+                    foreach (JsonElement r in section.EnumerateArray())
+                        AddRecord(r.EnumerateObject().Aggregate(new VDRecord(), (record, a) => record.Set(a.Name, a.Value.GetString())));
+            }
+        }
+
         public static void ClearRecords() { lock (s_records) s_records.Clear(); }
 
         // the digits without leading zeros (trunk / international prefixes)
