@@ -5,13 +5,16 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
+using CALBEREL.Atlas.CallCenter.Info;
 using CALBEREL.Atlas.Connection;
+using CALBEREL.Atlas.Loader;
 using CALBEREL.Atlas.Satellite;
 using CALBEREL.Atlas.Security;
 using CALBEREL.Atlas.Telephony.Authentication;
 using CALBEREL.Atlas.Telephony.Fmc;
 using Unity;
 using CALBEREL.Atlas.Telephony.Config;
+using CALBEREL.Atlas.UMS;
 using CALBEREL.Atlas.User;
 using Xunit;
 
@@ -239,6 +242,14 @@ namespace CALBEREL.Atlas.Telephony.Tests
             var g = ATGuid.NewGuid();
             TelephonyConfigManager.Instance.ApplyChange("create", "dialparam", $"{{ \"guid\": \"{g}\", \"name\": \"Berlin\", \"countryCode\": \"49\", \"areaCode\": \"30\" }}");
             Assert.True(ModuleFixture.WaitFor(() => callback.Events.Contains(g)));
+
+            // the UMS voicemail access of the data file is among the numbers; a change of its gateway reaches the client
+            Assert.Contains(service.GetWellknownNumbers(null), x => x.Item2 == ATTInternalNumberType.Voicemail && x.Item3 == ATTService.UMDialParamGuid);
+            var ums = (UMSManagerConfig)ATLoaderServices.GetObject("UMSModule", "UMS.UMSManagerServer");
+            ums.GetCacheCallToVoicemail(out var cache, out var gateway);
+            ums.SetCacheCallToVoicemail(cache, new UMSIsdnGateway { CountryCode = "49", AreaCode = "30", BaseNumbers = gateway.BaseNumbers, LengthOfInternalNumbers = 3 });
+            Assert.True(ModuleFixture.WaitFor(() => callback.Events.Contains(ATTService.UMDialParamGuid)));
+            ums.SetCacheCallToVoicemail(cache, gateway);
         }
 
         [Fact]
@@ -256,6 +267,14 @@ namespace CALBEREL.Atlas.Telephony.Tests
                 Assert.Equal(ATTAuthenticationStatus.Suspended, auth.Status);
                 Assert.Contains(service.GetAuthenticationsAsync(false, null).Result, x => x.Account == "sip-" + user);
                 Assert.True(ModuleFixture.WaitFor(() => callback.Events.OfType<List<ATTAuthentication>>().Any(l => l.Any(x => x.Account == "sip-" + user))));
+
+                // on a Broadsoft line the PBX registers the account, and its result answers the change
+                var bs = NewUserLine("725", "DLAN", "BroadsoftPbx", "Cfg_BroadsoftPbx");
+                Assert.Equal(0, Connect<ITelephonyRemote>().GetLineState(bs.User, null, out _, out _, true));   // opens the line
+                ATAuthenticationServices.PushIdentity(new ATClientIdentity(bs.User, "u725", null));
+                var bsService = ATContractWrapper<ITelephonyUserService, ITelephonyUserServiceCallback>.Create(ATObjectFactory.Instance.ServerObjects, callback).Interface;
+                Assert.Equal(ATTChangeAuthenticationResult.Success, bsService.ChangeAuthentication("sip-725", "secret", null, null).Result.Item1);
+                ATAuthenticationServices.PopAuthenticationToken();
 
                 // an authentication change for an unknown user
                 ATAuthenticationServices.PushIdentity(new ATClientIdentity(ATGuid.NewGuid(), "nobody", null));
@@ -298,7 +317,15 @@ namespace CALBEREL.Atlas.Telephony.Tests
             Assert.True(ModuleFixture.WaitFor(() => DriverCallInfo(a, enumCallInfo.CI_ATT_CallData) != null));
             Assert.True(ModuleFixture.WaitFor(() => Convert.ToString(DriverCallInfo(a, enumCallInfo.ACI_CALLERNUMBERSVC))?.Contains("User 724") == true));
             Assert.True(ModuleFixture.WaitFor(() => CallTrackingService.Instance.FindTracking(DriverCallInfo(a, enumCallInfo.cicallid)) != null));
+            // the call-centre service's agent event for the call (matched by the number the call info service compares) gives it its queue
+            string number = a.Driver.GetSnapShot(Line(a).LineID).get_CallNumber(h, enumCallNumbers.cnCalled);
+            CCInfoService.RaiseAgentInfo(new ATCallCenterAgentOriginateInfoEventArgs { ID = a.User, QueueName = "Hotline", CalledQueueNumber = "0895551000", CallerNumber = number });
+            Assert.True(ModuleFixture.WaitFor(() => Convert.ToString(DriverCallInfo(a, enumCallInfo.CI_Redirecting))?.Contains("Hotline") == true));
             a.Driver.Hangup(h);
+            // a caller found in the host's directory
+            h = b.Driver.Incoming(Line(b).LineID, "+49895551234");
+            Assert.True(ModuleFixture.WaitFor(() => Convert.ToString(DriverCallInfo(b, enumCallInfo.ACI_CALLERNUMBERSVC))?.Contains("Mustermann") == true));
+            b.Driver.Hangup(h);
         }
 
         [Fact]
@@ -320,6 +347,13 @@ namespace CALBEREL.Atlas.Telephony.Tests
             journal.SetAutoSync(u.VirtualLine, u.Line, DateTime.MinValue);
             Assert.True(ModuleFixture.WaitFor(() => answers.Contains(u.Line)));
             journal.RemoveAutoSync(u.VirtualLine, u.Line);
+
+            // an MXP client's journal sync request is answered with the time its line's sync has reached
+            Assert.Equal(0, remote.GetLineState(m.User, null, out _, out _, true));
+            var since = DateTime.Now.AddHours(-1);
+            journal.SetAutoSync(m.VirtualLine, m.Line, since);
+            var mxpLine = (PBX.MXP.MXPLine)((PBX.MXP.MXPPbx)m.Driver).Lines[Line(m).LineID];
+            Assert.True(ModuleFixture.WaitFor(() => mxpLine.JournalSyncRequest() == since));
         }
 
         [Fact]
