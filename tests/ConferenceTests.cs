@@ -131,7 +131,10 @@ namespace CALBEREL.Atlas.Telephony.Tests
             Assert.True(ModuleFixture.WaitFor(() => !States(simple, a).Contains(enumCallStates.CS_NOTACTIVE)
                 && States(simple, b).Contains(enumCallStates.csConnected) && States(simple, c).Contains(enumCallStates.csConnected)));
 
-            // a held and an active call transferred to each other
+            // a held and an active call transferred to each other, once the conference has ended
+            foreach (ArrayList call in simple.GetCallStatusList(a))
+                simple.Drop(a, (string)call[0], null);
+            Assert.True(ModuleFixture.WaitFor(() => new[] { a, b, c }.All(x => States(simple, x).All(s => s == enumCallStates.csIdle))));
             held = simple.Dial(a, "782", null);
             Assert.True(ModuleFixture.WaitFor(() => States(simple, a).Contains(enumCallStates.csConnected)));
             simple.Hold(a, null);

@@ -27,9 +27,10 @@ namespace CALBEREL.Atlas.Telephony.Tests
                 RedirectStandardError = true,
                 WorkingDirectory = Path.GetTempPath()
             };
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "atlas-data.json"), Path.Combine(Path.GetTempPath(), "lifecycle-data.json"), true);
+            string data = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());   // stop saves the configuration into it
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "atlas-data.json"), data, true);
             info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "AtlasHost.dll"));
-            info.ArgumentList.Add(Path.Combine(Path.GetTempPath(), "lifecycle-data.json"));
+            info.ArgumentList.Add(data);
             using (var host = Process.Start(info))
             {
                 host.ErrorDataReceived += (s, e) => { };
@@ -39,6 +40,7 @@ namespace CALBEREL.Atlas.Telephony.Tests
                 host.StandardInput.WriteLine("stop");
                 string output = host.StandardOutput.ReadToEnd();
                 Assert.True(host.WaitForExit(60000));
+                File.Delete(data);
 
                 Assert.Contains("PBX MXP", output);
                 Assert.Contains("PBX FreeSWITCH", output);
