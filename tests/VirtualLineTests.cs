@@ -166,6 +166,8 @@ namespace CALBEREL.Atlas.Telephony.Tests
             server.InitVirtualLine(vl, false, false, ATGuid.Empty, null);
             server.LineOpen(vl, line, new ATTEventFilter(), null);
             Assert.True(ModuleFixture.WaitFor(() => vlp.FindLC(line).Line.IsInService));
+            server.LineCommand(vl, line, "AgentLogoff", "AgentID=4711\r\nAsyncData=logoff-1");
+            Assert.True(ModuleFixture.WaitFor(() => rec.Of<TelephonyEventOnSuccess>().Any(e => e.AsyncData == "logoff-1")));   // the driver's answer reaches the client
             Assert.NotEqual(0, driver.Incoming(vlp.FindLC(line).Line.LineID, "0891234567"));
             Assert.True(ModuleFixture.WaitFor(() => CallerNumbers(vlp.FindLC(line).GetActiveSnapShot(false)).Contains("0891234567")));
 

@@ -344,7 +344,7 @@ namespace CALBEREL.Atlas.Telephony
 			var line = lc.Line;
 			ATGuid.TryParse(o.Get("Call"), out var call);
 			string key = o.Get("Key");
-			string async = o.Get("AsyncData");
+			string async = Services.BuildAsyncData(o.Get("AsyncData"), a_line, vlc);	// the driver's answers find this client by it
 			string uui = o.Get("UserUserInfo");
 			Log.Client.LOG_DEBUG(LogContext("LineCommand"), "{0}: {1}", a_command, a_options);
 			switch (a_command)
