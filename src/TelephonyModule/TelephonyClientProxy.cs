@@ -248,38 +248,33 @@ namespace CALBEREL.Atlas.Telephony
 			VirtualLineConnection vlc = FindVLC(a_guid);
 			if (vlc == null)
 				return;
-			bool valid;
-			ImpersonateState impState = Services.ImpersonateUser(m_identity);	// the rights checks as the client's user
-			try
-			{
-				valid = vlc.Update(ref a_vlc);
-			}
-			finally
-			{
-				Services.RevertUser(impState);
-			}
-			if (!valid)
+			enumVirtualLineChange change = a_vlc;
+			if (!AsClient(() => vlc.Update(ref change)))
 			{
 				Job_VirtualLineRemove(a_guid, a_nReason, null);
 				return;
 			}
-			FireOnTelephonyEvent(new TelephonyEventOnVirtualLineChange(a_guid, a_vlc));
+			FireOnTelephonyEvent(new TelephonyEventOnVirtualLineChange(a_guid, change));
 		}
 
 		public void Job_VirtualLineAdd(VirtualLineProxy a_vline, enumServiceChangeReason a_nReason, TelephonyEventBase a_event)
 		{
-			VirtualLineConnection vlc;
-			ImpersonateState impState = Services.ImpersonateUser(m_identity);	// the rights checks as the client's user
+			if (AsClient(() => CreateVLC(a_vline)) != null)
+				FireOnTelephonyEvent(a_event);
+		}
+
+		// runs as the client's user, so that the rights checks are the user's
+		private T AsClient<T>(Func<T> a_func)
+		{
+			ImpersonateState impState = Services.ImpersonateUser(m_identity);
 			try
 			{
-				vlc = CreateVLC(a_vline);
+				return a_func();
 			}
 			finally
 			{
 				Services.RevertUser(impState);
 			}
-			if (vlc != null)
-				FireOnTelephonyEvent(a_event);
 		}
 
 		public void Job_VirtualLineRemove(ATGuid a_guid, enumServiceChangeReason a_nReason, TelephonyEventBase a_event)

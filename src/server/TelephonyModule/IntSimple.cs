@@ -246,7 +246,7 @@ public class IntSimple : ITelephonySimple {
 	public string GetDialParam( string a_lineID ) {
 		var config = Config.TelephonyConfigManager.Instance;
 		var line = config.PBXLineManager.ACSys_Get(FindLine(a_lineID, null, false).Guid);
-		return config.DialParamManager.GetCnoServiceStream(line.DialParamGuid.IsEmptyGuid ? config.PBXManager.ACSys_Get(line.PBXGuid).DialParamGuid : line.DialParamGuid);
+		return config.DialParamManager.GetCnoServiceStream(config.PBXLineManager.FindDialParamGuid(line));
 		}
 	#endregion
 	}
