@@ -108,6 +108,7 @@ namespace CALBEREL.Atlas.Telephony
 			{
 				switch ( m_vline.VirtualLineType )
 				{
+					case enumVirtualLineType.FMC:
 					case enumVirtualLineType.SimpleVirtualLine:
 						if((m_vline.VirtualLineFlags & ATTVirtualLineFlags.GroupVirtualLine) != 0 &&
 						   (m_vline.VirtualLineFlags & ATTVirtualLineFlags.FixedPBXLine) == 0)

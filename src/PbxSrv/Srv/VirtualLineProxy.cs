@@ -933,6 +933,7 @@ namespace CALBEREL.Atlas.Telephony
 			enumVirtualLineType a_VirtualLineType = VirtualLineType;
 			switch (a_VirtualLineType)
 			{
+				case enumVirtualLineType.FMC:
 				case enumVirtualLineType.Static:
 					{
 						if (!PrimaryLine.IsEmptyGuid)

@@ -55,7 +55,7 @@ namespace CALBEREL.Atlas.Telephony.Config
         Lync = 10,
         MLPP_CSTA = 11,
         FreeSwitch_CSTA = 12,
-        Siemens = 13,
+        Siemens = CstaTel,
         AAA = 14,
     }
 
@@ -72,12 +72,12 @@ namespace CALBEREL.Atlas.Telephony.Config
         VoipAnlage = 32, BS_DLAN = VoipAnlage, DLAN = VoipAnlage,
         BroadsoftPBX = 33,
         BroadsoftPbxFSVM = 34,
-        MXP = 40, MXPPbx = MXP,
+        MXP = 40, MXPPbx = MXP, Mpi = MXP,
         ConferenceServerMXP = 41,
         FreeSwitch = 50, FreeSwitchPBX = FreeSwitch, FREESWITCH = FreeSwitch,
-        FreeSwitchGw = 51,
+        FreeSwitchGw = 51, FSF = FreeSwitchGw,
         FreeSwitchInternal = 52, FsInternalPbx = FreeSwitchInternal,
-        Mpi = 60, FSF, XbosProminet,
+        XbosProminet = 60,
     }
 
     public enum ATTPBXTapiMode

@@ -73,8 +73,6 @@ namespace CALBEREL.Atlas.Telephony.Config
                 case ATTPBXType.BroadCloud:
                 case ATTPBXType.VoipAnlage:
                 case ATTPBXType.BroadsoftPBX: return ATTPBXSystem.Broadsoft;
-                case ATTPBXType.Mpi:
-                case ATTPBXType.FSF:
                 case ATTPBXType.XbosProminet: return ATTPBXSystem.Innovaphone;
                 default: return ATTPBXSystem.CSTA;
             }
