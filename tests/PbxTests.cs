@@ -249,6 +249,12 @@ namespace CALBEREL.Atlas.Telephony.Tests
 
             Apply("modify", "dialparam", "{ 'guid': '" + dp + "', 'name': 'Berlin', 'countryCode': '49', 'areaCode': '30', 'homeNumber': '222', 'internalLength': 3 }");
             Assert.True(ModuleFixture.WaitFor(() => ((string)((IPhoneCmd3)driver).Lines[line.LineID]["CnoServiceStream"].Value).Contains("222")));
+
+            // a CSTA line moved to these dial parameters gets their device id prefix
+            var (csta, cstaDriver) = StartPbx("Hicom", "Csta", "Cfg_CstaTel");
+            var cstaLine = OpenLine(csta, "532").Line;
+            Apply("modify", "pbxline", "{ 'guid': '" + cstaLine.Guid + "', 'name': 'Line 532', 'pbx': '" + csta.Guid + "', 'address': '532', 'dialParam': '" + dp + "' }");
+            Assert.True(ModuleFixture.WaitFor(() => (string)((IPhoneCmd3)cstaDriver).Lines[cstaLine.LineID]["DeviceIDComp"].Value == "+4930222"));
         }
 
         [Fact]

@@ -354,6 +354,20 @@ namespace CALBEREL.Atlas.Telephony.Tests
             journal.SetAutoSync(m.VirtualLine, m.Line, since);
             var mxpLine = (PBX.MXP.MXPLine)((PBX.MXP.MXPPbx)m.Driver).Lines[Line(m).LineID];
             Assert.True(ModuleFixture.WaitFor(() => mxpLine.JournalSyncRequest() == since));
+
+            // an admin's debug watch of the MXP line turns the client's session log on, and the client's log lines reach its trace
+            var watcher = new WeakReference(answers);
+            Line(m).OpenWatch(watcher, ATTAdminObjectWatch.DebugTrace);
+            mxpLine.Log(PBX.MXP.EnLogLevel.Info, PBX.MXP.EnLogType.Info, "client", "registered on wlan");
+            var trace = Line(m).GetDebugTrace(watcher);
+            Assert.Equal("registered on wlan", trace.RowItem(4, trace.RowCount - 1));
+            Line(m).CloseWatch(watcher, ATTAdminObjectWatch.DebugTrace);
+
+            // the MXP client's assisted dial: its user's desk line dials the external number and answers with its own number
+            mxpLine.MXPSecurityContext.UserName = "u722";
+            Assert.Null(mxpLine.AssistedDial(1, "0891234", out string answer, out _, out _));
+            Assert.Equal("722", answer);
+            Assert.True(ModuleFixture.WaitFor(() => DriverCallInfo(m, enumCallInfo.cicallid) is int h2 && m.Driver.GetSnapShot(Line(m).LineID).get_CallNumber(h2, enumCallNumbers.CN_CALLEDPARTY) == "0891234"));
         }
 
         [Fact]

@@ -158,7 +158,7 @@ namespace CALBEREL.Atlas.Telephony
             };
             snap.get_LineProperty("LineAddress0").Value = GetLineAddress(a_lineID);
             snap.get_LineProperty("LineName").Value = bag.GetString("LineName");
-            snap.get_LineProperty("LineFlags").Value = 0;
+            snap.get_LineProperty("LineFlags").Value = (int)enumLineFlags.AssistedDial;   // the simulator dials assisted calls
             snap.get_LineProperty("Features").Value = (int)(enumFeatures.FT_CALLFORWARD | enumFeatures.FT_BUSY);
             snap.SetFeature(enumFeatures.FT_CALLFORWARD, enumFeatureStates.OFF, "");
             snap.SetFeature(enumFeatures.FT_BUSY, enumFeatureStates.OFF, null);
