@@ -281,6 +281,14 @@ namespace CALBEREL.Atlas.Telephony.Tests
 
             c.Drop(Call(c, enumCallStates.CS_CONNECTED_OR_ACTIVE), null, null);
             Assert.True(Has(b, enumCallStates.csIdle) && Has(c, enumCallStates.csIdle));
+
+            // an external call a redirects to c: the call tracking c's call publishes holds both lines' calls
+            driver.Incoming(a.LineID, "0891");
+            Assert.True(Has(a, enumCallStates.CS_OFFERED));
+            a.Transfer(Call(a, enumCallStates.CS_OFFERED), enumTransferModes.Redirect, c.LineAddressDevice, null, null);
+            var snap = driver.GetSnapShot(c.LineID);
+            Assert.True(ModuleFixture.WaitFor(() => ((int[])snap.get_Calls(enumSortMode.SM_NONE, enumFilterCalls.FC_ALL, enumCallChange.AC_ANYCHANGE)).Select(h => Convert.ToString(snap.get_CallInfo(h, enumCallInfo.CI_ATT_CallTracking)))
+                .Any(t => t.Contains(";" + a.Caps.LineAddress + ";") && t.Contains(";" + c.Caps.LineAddress + ";"))));
         }
 
         [Fact]

@@ -333,7 +333,7 @@ namespace CALBEREL.Atlas.Telephony
                         p.Partner = 0;
                         p.Numbers[RemoteKey(p)] = new[] { number, "" };
                     }
-                    Ring(p, number, p != null ? GetLineAddress(p.LineID) : call.Numbers[RemoteKey(call)][0], GetLineAddress(call.LineID));
+                    Ring(p, number, p != null ? GetLineAddress(p.LineID) : call.Numbers[RemoteKey(call)][0], GetLineAddress(call.LineID), call.Infos[enumCallInfo.cicallid]);
                     if (p != null)
                     {
                         FireSnapShot(p.LineID);
@@ -411,7 +411,7 @@ namespace CALBEREL.Atlas.Telephony
                     return;
                 }
                 var p = Partner(offered);
-                var call = NewCall(a_lineID, true, offered.Numbers[enumCallNumbers.CN_CALLERPARTY][0]);
+                var call = NewCall(a_lineID, true, offered.Numbers[enumCallNumbers.CN_CALLERPARTY][0], offered.Infos[enumCallInfo.cicallid]);
                 offered.Partner = 0;
                 EndCall(offered, false);
                 FireSnapShot(offered.LineID);
@@ -572,14 +572,15 @@ namespace CALBEREL.Atlas.Telephony
         #endregion
 
         #region call helpers
-        private PhoneSnapShotCall NewCall(int a_lineID, bool a_inbound, string a_remote)
+        // a_callID: the id of the existing call the new leg continues (a switch gives all devices of one call one id), none for a new call
+        private PhoneSnapShotCall NewCall(int a_lineID, bool a_inbound, string a_remote, object a_callID = null)
         {
             var call = new PhoneSnapShotCall { Handle = ++m_lastCall, LineID = a_lineID, Flags = CallCaps | (a_inbound ? enumCallStateFlags.cfInbound : 0) };
             string local = GetLineAddress(a_lineID);
             call.Numbers[enumCallNumbers.CN_CALLERPARTY] = new[] { a_inbound ? a_remote : local, "" };
             call.Numbers[enumCallNumbers.CN_CALLEDPARTY] = new[] { a_inbound ? local : a_remote, "" };
             call.Infos[enumCallInfo.ACI_GUID] = Guid.NewGuid().ToString();
-            call.Infos[enumCallInfo.cicallid] = call.Handle;
+            call.Infos[enumCallInfo.cicallid] = a_callID ?? call.Handle;
             call.Infos[enumCallInfo.cistarttime] = DateTime.Now;
             call.SetState(a_inbound ? enumCallStates.CS_OFFERED : enumCallStates.Dialtone);
             m_calls[call.Handle] = call;
@@ -604,8 +605,8 @@ namespace CALBEREL.Atlas.Telephony
         }
 
         // the number rings: an open line of this PBX with that address gets an offered call (a_redirecting: the line that passed it on), else the far end alerts;
-        // without a_call the caller is external
-        private void Ring(PhoneSnapShotCall a_call, string a_number, string a_from, string a_redirecting = null)
+        // without a_call the caller is external; the called leg carries the call's id (a_callID, else a_call's)
+        private void Ring(PhoneSnapShotCall a_call, string a_number, string a_from, string a_redirecting = null, object a_callID = null)
         {
             if (a_call != null)
             {
@@ -615,7 +616,7 @@ namespace CALBEREL.Atlas.Telephony
             int target = FindLine(a_number);
             if (target >= 0 && target != a_call?.LineID)
             {
-                var called = NewCall(target, true, a_from);
+                var called = NewCall(target, true, a_from, a_callID ?? a_call?.Infos[enumCallInfo.cicallid]);
                 if (a_redirecting != null)
                 {
                     called.Numbers[enumCallNumbers.CN_Redirecting] = new[] { a_redirecting, "" };
