@@ -10,6 +10,8 @@ using CALBEREL.Atlas.StunTurn;
 using CALBEREL.Atlas.Telephony.Config;
 using CALBEREL.Atlas.Telephony.PBX.Internal;
 using CALBEREL.Atlas.Telephony.WebRTC;
+using CALBEREL.Atlas.UMS;
+using CALBEREL.Atlas.UMS.Config.User;
 using CALBEREL.Atlas.User;
 using Xunit;
 
@@ -126,11 +128,15 @@ namespace CALBEREL.Atlas.Telephony.Tests
         public void ConfigHasTheDefaultStunServerAndTheOwnersTemplateTurnServer()
         {
             var stun = new ATStunTurnSetting { Guid = ATGuid.NewGuid(), Type = ATStunTurnType.STUN, Host = "127.0.0.2", IsDefault = true };
-            var turn = new ATStunTurnSetting { Guid = ATGuid.NewGuid(), Type = ATStunTurnType.TURN, Host = "127.0.0.3" };
+            var turn = new ATStunTurnSetting { Guid = ATGuid.NewGuid(), Type = ATStunTurnType.TURN, Host = "127.0.0.3", Description = "@+Munich" };
             ATStunTurnSettingsManager.Instance.SetSetting(stun);
             ATStunTurnSettingsManager.Instance.SetSetting(turn);
             try
             {
+                // the data file's branch Munich: its config group's collaboration template gets the TURN server
+                var ums = (UMSManagerConfig)ATLoaderServices.GetObject("UMSModule", "UMS.UMSManagerServer");
+                Assert.True(ModuleFixture.WaitFor(() => ums.QueryCollaborationTemplates(UMSTemplateQueryParam.GUID, "c0ab0000-0000-0000-0000-000000000001")
+                    .Cast<UMSCollaborationTemplateSerial>().Any(t => t.TurnServer == turn.Guid)));
                 ATGuid withTurn = NewUser(), withoutTurn = NewUser();
                 var templates = (ATCCSrvManager)ATLoaderServices.GetObject("ClientConfig", "ClientConfig.Manager");
                 templates.SetTelephonyTemplate(withTurn, new ATCCTelephonyTemplate { TurnServerEnabled = true, TurnServer = turn.Guid });

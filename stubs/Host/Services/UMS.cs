@@ -109,13 +109,17 @@ namespace CALBEREL.Atlas.UMS
             OnCacheCallToVoicemailChanged?.Invoke(this, new UMCacheCallToVoicemailChangedEventArgs(a_cache, a_isdnGateway));
         }
 
-        // section "voicemail" of the data file: { "numbers": [voicemail numbers, international without "+"], the gateway's
+        // section "collaborationTemplates" of the data file: [{ "guid", "name" }];
+        // section "voicemail": { "numbers": [voicemail numbers, international without "+"], the gateway's
         // "countryCode", "areaCode", "baseNumbers": [...], "internalLength" }
         public void Load(string a_path)
         {
             using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(a_path)))
             {
                 JsonElement v;
+                if (doc.RootElement.TryGetProperty("collaborationTemplates", out v))
+                    foreach (JsonElement t in v.EnumerateArray())
+                        TemplateSave(new UMSCollaborationTemplateSerial { Guid = new ATGuid(t.GetProperty("guid").GetString()), Name = t.GetProperty("name").GetString() }, false);
                 if (!doc.RootElement.TryGetProperty("voicemail", out v))
                     return;
                 var gateway = new UMSIsdnGateway

@@ -131,7 +131,9 @@ namespace CALBEREL.Atlas.User
     }
 
     // The host's user manager: users and passwords in memory, loaded from section "users" of the data file:
-    // [{ "guid", "account", "displayName", "password", "sid", "loginMode": "UseLinePassword, MXP_Authentication", "interlock", "web" }]
+    // [{ "guid", "account", "displayName", "password", "sid", "loginMode": "UseLinePassword, MXP_Authentication", "interlock", "web" }];
+    // branches and their config groups from section "branches":
+    // [{ "guid", "name", "configGroups": [{ "guid", "name", "functions": ["Collaboration"], "collaborationTemplate": "<guid>" }] }]
     public class ATUserManager : IATUserManager, IATWebUserManager, IATBranchManager, IATNetAuthentication, Language.IATUserLanguageManager
     {
         public static readonly ATUserManager Instance = new ATUserManager();
@@ -144,7 +146,7 @@ namespace CALBEREL.Atlas.User
 
         public event Action<ATGuid, string> OnConfigGroupTemplateChanged;
 
-        // Loads sections "users" and "rights" of the data file into Instance and ATAuthorisationServices.
+        // Loads sections "users", "branches" and "rights" of the data file into Instance and ATAuthorisationServices.
         public static void Load(string a_path)
         {
             using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(a_path)))
@@ -164,6 +166,27 @@ namespace CALBEREL.Atlas.User
                             IsWebUser = Bool(u, "web")
                         };
                         Instance.AddUser(user, Str(u, "password"));
+                    }
+                if (doc.RootElement.TryGetProperty("branches", out section))
+                    foreach (JsonElement b in section.EnumerateArray())
+                    {
+                        var branch = new ATBranchSerial { ObjectGuid = new ATGuid(Str(b, "guid")), Name = Str(b, "name") };
+                        lock (Instance.m_branches)
+                        {
+                            Instance.m_branches.Add(branch);
+                            foreach (JsonElement g in b.GetProperty("configGroups").EnumerateArray())
+                            {
+                                string tpl = Str(g, "collaborationTemplate");
+                                Instance.m_configGroups.Add(new ATConfigGroupSerial
+                                {
+                                    ObjectGuid = new ATGuid(Str(g, "guid")),
+                                    BranchGuid = branch.ObjectGuid,
+                                    Name = Str(g, "name"),
+                                    FunctionsIndividual = g.GetProperty("functions").EnumerateArray().Select(x => x.GetString()).ToList(),
+                                    GuidCollaboration = tpl == null ? ATGuid.Empty : new ATGuid(tpl)
+                                });
+                            }
+                        }
                     }
                 if (doc.RootElement.TryGetProperty("rights", out section))
                     foreach (JsonElement r in section.EnumerateArray())
