@@ -31,13 +31,13 @@ namespace CALBEREL.Atlas.Telephony.Tests
         }
 
         // a user with its own MXP PBX behind the licence check, one PBX line (a_address) and a virtual line on it
-        private (ATGuid User, ATGuid VirtualLine, ATGuid Line, PhoneCmdSimulator Driver) NewUserLine(string a_address, string a_type = "MXP", string a_instance = "MXPPbx", string a_cfg = "Cfg_MXPPbx")
+        private (ATGuid User, ATGuid VirtualLine, ATGuid Line, PhoneCmdSimulator Driver) NewUserLine(string a_address, string a_type = "MXP", string a_instance = "MXPPbx", string a_cfg = "Cfg_MXPPbx", string a_lineMore = "")
         {
             ATGuid user = ATGuid.NewGuid(), pbx = ATGuid.NewGuid(), line = ATGuid.NewGuid(), vl = ATGuid.NewGuid();
             ATUserManager.Instance.AddUser(new ATUserSerial { ObjectGuid = user, AccountName = "u" + a_address, DisplayName = "User " + a_address }, "pw");
             var config = TelephonyConfigManager.Instance;
             config.ApplyChange("create", "pbx", $"{{ \"guid\": \"{pbx}\", \"name\": \"MXP {a_address}\", \"type\": \"{a_type}\", \"host\": \"127.0.0.1\", \"port\": 5060, \"dialParam\": \"d1a10000-0000-0000-0000-000000000001\" }}");
-            config.ApplyChange("create", "pbxline", $"{{ \"guid\": \"{line}\", \"name\": \"Line {a_address}\", \"pbx\": \"{pbx}\", \"address\": \"{a_address}\" }}");
+            config.ApplyChange("create", "pbxline", $"{{ \"guid\": \"{line}\", \"name\": \"Line {a_address}\", \"pbx\": \"{pbx}\", \"address\": \"{a_address}\"{a_lineMore} }}");
             config.ApplyChange("create", "virtualline", $"{{ \"guid\": \"{vl}\", \"name\": \"User {a_address}\", \"type\": \"Static\", \"parent\": \"{user}\", \"primaryLine\": \"{line}\" }}");
             Assert.True(ModuleFixture.WaitFor(() => m_fixture.Module.PhoneCmdProxys.Contains(pbx) && m_fixture.Module.VirtualLineProxys.Contains(vl)));
             ModuleFixture.OnJobThread(() => { });
@@ -291,8 +291,26 @@ namespace CALBEREL.Atlas.Telephony.Tests
         [Fact]
         public void UserDataServiceKeepsMainLineFmcDevicesAndSoftphoneData()
         {
-            var u = NewUserLine("718");
+            var u = NewUserLine("718", "Hicom", "Csta", "Cfg_CstaTel", ", \"varConfig\": { \"AgentONDFlags\": \"1\" }");
+            Assert.Equal(0, Connect<ITelephonyRemote>().GetLineState(u.User, null, out _, out _, true));   // opens the CTI line
+            // the user's FMC line on a SIP gateway, its number as SIP account, opened before a device or softphone data is chosen
+            ATGuid gw = ATGuid.NewGuid(), fmcLine = ATGuid.NewGuid();
+            var config = TelephonyConfigManager.Instance;
+            config.ApplyChange("create", "pbx", $"{{ \"guid\": \"{gw}\", \"name\": \"Gateway 418\", \"type\": \"FreeSwitchGw\", \"port\": 5060, \"dialParam\": \"d1a10000-0000-0000-0000-000000000001\" }}");
+            config.ApplyChange("create", "pbxline", $"{{ \"guid\": \"{fmcLine}\", \"name\": \"FMC 418\", \"pbx\": \"{gw}\", \"address\": \"418\" }}");
+            config.ApplyChange("create", "virtualline", $"{{ \"guid\": \"{ATGuid.NewGuid()}\", \"name\": \"FMC 418\", \"type\": \"FMC\", \"flags\": \"NumberAsSipAccount\", \"parent\": \"{u.User}\", \"primaryLine\": \"{fmcLine}\", \"childIndex\": 1 }}");
+            Assert.True(ModuleFixture.WaitFor(() => m_fixture.Module.PhoneCmdProxys.Contains(gw)));
+            ModuleFixture.OnJobThread(() => { });
+            var gwDriver = ModuleFixture.StartBehindLicence((PhoneCmdProxy)m_fixture.Module.PhoneCmdProxys[gw], "FsGatewayPbx", "Cfg_FreeSwitchGwPbx");
+            Func<string> fmcData = () =>
+            {
+                object d = null;
+                gwDriver.GetSnapShot(((PhoneCmdProxy)m_fixture.Module.PhoneCmdProxys[gw]).FindLine(fmcLine)?.LineID ?? -1)?.GetFeature(enumFeatures.FEATURE_FORWARDDATA, out _, out d);
+                return Convert.ToString(d);
+            };
             var data = UserDataService.Instance;
+            data.SetFmcDevice(ATGuid.Empty, u.User, new ATTFmcDeviceSelection(ATTFmcDeviceTypes.None, false, ATTFmcDeviceTypes.None), null, null, default);
+            Assert.True(ModuleFixture.WaitFor(() => fmcData().Contains("FollowMeState=OFF")));   // the module opens the FMC line and pushes FMC off
             Assert.Equal(u.VirtualLine, data.SetUserMainLine(ATGuid.Empty, u.User, u.VirtualLine, null));
             Assert.True(data.IsUserMainLine(u.User, u.VirtualLine));
             var list = new ATTFmcDeviceList();
@@ -303,6 +321,11 @@ namespace CALBEREL.Atlas.Telephony.Tests
             Assert.Equal(ATTFmcDeviceTypes.Mobile, data.GetFmcDevice(u.User).Type);
             data.SetFmcSipSoftphoneData(ATGuid.Empty, u.User, new ATTFmcSipSoftphoneData { UserName = "sp718", Password = "x" }, null);
             Assert.Equal("sp718", data.GetFmcSipSoftphoneData(u.User).UserName);
+
+            // the chosen device reaches the gateway line's FMC data with the SIP account; the CTI line's agent OND keys carry its number
+            data.SetFmcDevice(ATGuid.Empty, u.User, new ATTFmcDeviceSelection(ATTFmcDeviceTypes.Mobile, false, ATTFmcDeviceTypes.Mobile), null, null, default);
+            Assert.True(ModuleFixture.WaitFor(() => fmcData().Contains("Number=0171") && fmcData().Contains("SipUserName=sp718")));
+            Assert.True(ModuleFixture.WaitFor(() => u.Driver.GetSnapShot(Line(u).LineID).AgentKeys.Any(k => k.EndsWith("=0171"))));
         }
 
         [Fact]

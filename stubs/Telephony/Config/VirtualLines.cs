@@ -180,7 +180,7 @@ namespace CALBEREL.Atlas.Telephony.Config
             SetOf(m_fmcDeviceLists, a_user, a_list, ATTConfigObjectChange.USS_FMC_DEVICE_LIST);
         }
 
-        public ATTFmcSipSoftphoneData GetFmcSipSoftphoneData(ATGuid a_user) { return GetOf(m_fmcSoftphone, a_user); }
+        public ATTFmcSipSoftphoneData GetFmcSipSoftphoneData(ATGuid a_user) { return GetOf(m_fmcSoftphone, a_user) ?? new ATTFmcSipSoftphoneData(); }
         public void SetFmcSipSoftphoneData(ATGuid a_user, ATTFmcSipSoftphoneData a_data) { SetOf(m_fmcSoftphone, a_user, a_data, ATTConfigObjectChange.USS_FMC_SIP_SOFTPHONE_DATA); }
 
         public string GetFmcForwarding(ATGuid a_user) { return GetOf(m_fmcForwarding, a_user) ?? string.Empty; }

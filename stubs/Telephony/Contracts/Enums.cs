@@ -214,7 +214,7 @@ namespace CALBEREL.Atlas.Telephony
     {
         None = 0,
         FT_CALLFORWARD = 0x10,
-        Forward = FT_CALLFORWARD,
+        Forward = FT_CALLFORWARD | FEATURE_FORWARDDATA,   // any forwarding: a gateway line reports its FMC data as a forwarding change
         Forwarding = FT_CALLFORWARD,
         SimpleForwarding = FT_CALLFORWARD,
         xpPhLines_FeatureCallForward = FT_CALLFORWARD,

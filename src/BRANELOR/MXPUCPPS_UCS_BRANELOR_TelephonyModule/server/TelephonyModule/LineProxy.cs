@@ -238,17 +238,17 @@ namespace CALBEREL.Atlas.Telephony
                     fmcData = new ATTFmcData(expectedState, LineAddressNumber, null, fmcDevice.GetFollowMe(), followMe, false);
                 }
 
+                if (expectedState == enumFeatureStates.UNKNOWN)
+                {
+                    expectedState = enumFeatureStates.OFF;
+                    fmcData = new ATTFmcData(expectedState, LineAddressNumber, null, false, followMe, false);
+                }
+
                 // Make sure that the SIP-Account is delivered with the FMC Data
                 if ((fmcLine.VirtualLineFlags & ATVirtualLine_Flags.XPO_NUMBER_AS_SIP_ACCOUNT) != 0)
                 {
                     fmcData.SipUserName = sipSoftphone.Value.UserName;
                     fmcData.SipPassword = sipSoftphone.Value.Password;
-                }
-
-                if (expectedState == enumFeatureStates.UNKNOWN)
-                {
-                    expectedState = enumFeatureStates.OFF;
-                    fmcData = new ATTFmcData(expectedState, LineAddressNumber, null, false, followMe, false);
                 }
                 var fmcSyncCounter = this.m_fmcSyncCounter + 1;
                 fmcData.Tag = string.Format("server{0}", fmcSyncCounter);
