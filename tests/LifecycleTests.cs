@@ -33,14 +33,26 @@ namespace CALBEREL.Atlas.Telephony.Tests
             info.ArgumentList.Add(data);
             using (var host = Process.Start(info))
             {
+                var lines = new System.Text.StringBuilder();
                 host.ErrorDataReceived += (s, e) => { };
                 host.BeginErrorReadLine();
-                host.StandardInput.WriteLine("state");
+                host.OutputDataReceived += (s, e) => { lock (lines) lines.AppendLine(e.Data); };
+                host.BeginOutputReadLine();
+                // the PBXes start after the module: the state is asked again until they have met their licence check
+                for (int i = 0; i < 100; i++)
+                {
+                    lock (lines)
+                        if (lines.ToString().Contains("No licence available."))
+                            break;
+                    host.StandardInput.WriteLine("state");
+                    System.Threading.Thread.Sleep(200);
+                }
                 host.StandardInput.WriteLine("object JournalSyncService GetSyncCaps");
                 host.StandardInput.WriteLine("stop");
-                string output = host.StandardOutput.ReadToEnd();
                 Assert.True(host.WaitForExit(60000));
+                host.WaitForExit();   // the output read to its end
                 File.Delete(data);
+                string output = lines.ToString();
 
                 Assert.Contains("PBX MXP", output);
                 Assert.Contains("PBX FreeSWITCH", output);
