@@ -30,15 +30,17 @@ namespace CALBEREL.Atlas.Telephony.Tests
             m_fixture = a_fixture;
         }
 
-        // a user with its own MXP PBX behind the licence check, one PBX line (a_address) and a virtual line on it
-        private (ATGuid User, ATGuid VirtualLine, ATGuid Line, PhoneCmdSimulator Driver) NewUserLine(string a_address, string a_type = "MXP", string a_instance = "MXPPbx", string a_cfg = "Cfg_MXPPbx", string a_lineMore = "")
+        // a user (new, or a_user) with its own MXP PBX behind the licence check, one PBX line (a_address) and a virtual line (a_vlType) on it
+        private (ATGuid User, ATGuid VirtualLine, ATGuid Line, PhoneCmdSimulator Driver) NewUserLine(string a_address, string a_type = "MXP", string a_instance = "MXPPbx", string a_cfg = "Cfg_MXPPbx",
+            string a_lineMore = "", ATGuid? a_user = null, string a_vlType = "Static", string a_vlMore = "")
         {
-            ATGuid user = ATGuid.NewGuid(), pbx = ATGuid.NewGuid(), line = ATGuid.NewGuid(), vl = ATGuid.NewGuid();
-            ATUserManager.Instance.AddUser(new ATUserSerial { ObjectGuid = user, AccountName = "u" + a_address, DisplayName = "User " + a_address }, "pw");
+            ATGuid user = a_user ?? ATGuid.NewGuid(), pbx = ATGuid.NewGuid(), line = ATGuid.NewGuid(), vl = ATGuid.NewGuid();
+            if (a_user == null)
+                ATUserManager.Instance.AddUser(new ATUserSerial { ObjectGuid = user, AccountName = "u" + a_address, DisplayName = "User " + a_address }, "pw");
             var config = TelephonyConfigManager.Instance;
             config.ApplyChange("create", "pbx", $"{{ \"guid\": \"{pbx}\", \"name\": \"MXP {a_address}\", \"type\": \"{a_type}\", \"host\": \"127.0.0.1\", \"port\": 5060, \"dialParam\": \"d1a10000-0000-0000-0000-000000000001\" }}");
             config.ApplyChange("create", "pbxline", $"{{ \"guid\": \"{line}\", \"name\": \"Line {a_address}\", \"pbx\": \"{pbx}\", \"address\": \"{a_address}\"{a_lineMore} }}");
-            config.ApplyChange("create", "virtualline", $"{{ \"guid\": \"{vl}\", \"name\": \"User {a_address}\", \"type\": \"Static\", \"parent\": \"{user}\", \"primaryLine\": \"{line}\" }}");
+            config.ApplyChange("create", "virtualline", $"{{ \"guid\": \"{vl}\", \"name\": \"User {a_address}\", \"type\": \"{a_vlType}\", \"parent\": \"{user}\", \"primaryLine\": \"{line}\"{a_vlMore} }}");
             Assert.True(ModuleFixture.WaitFor(() => m_fixture.Module.PhoneCmdProxys.Contains(pbx) && m_fixture.Module.VirtualLineProxys.Contains(vl)));
             ModuleFixture.OnJobThread(() => { });
             var driver = ModuleFixture.StartBehindLicence((PhoneCmdProxy)m_fixture.Module.PhoneCmdProxys[pbx], a_instance, a_cfg);
@@ -294,18 +296,11 @@ namespace CALBEREL.Atlas.Telephony.Tests
             var u = NewUserLine("718", "Hicom", "Csta", "Cfg_CstaTel", ", \"varConfig\": { \"AgentONDFlags\": \"1\" }");
             Assert.Equal(0, Connect<ITelephonyRemote>().GetLineState(u.User, null, out _, out _, true));   // opens the CTI line
             // the user's FMC line on a SIP gateway, its number as SIP account, opened before a device or softphone data is chosen
-            ATGuid gw = ATGuid.NewGuid(), fmcLine = ATGuid.NewGuid();
-            var config = TelephonyConfigManager.Instance;
-            config.ApplyChange("create", "pbx", $"{{ \"guid\": \"{gw}\", \"name\": \"Gateway 418\", \"type\": \"FreeSwitchGw\", \"port\": 5060, \"dialParam\": \"d1a10000-0000-0000-0000-000000000001\" }}");
-            config.ApplyChange("create", "pbxline", $"{{ \"guid\": \"{fmcLine}\", \"name\": \"FMC 418\", \"pbx\": \"{gw}\", \"address\": \"418\" }}");
-            config.ApplyChange("create", "virtualline", $"{{ \"guid\": \"{ATGuid.NewGuid()}\", \"name\": \"FMC 418\", \"type\": \"FMC\", \"flags\": \"NumberAsSipAccount\", \"parent\": \"{u.User}\", \"primaryLine\": \"{fmcLine}\", \"childIndex\": 1 }}");
-            Assert.True(ModuleFixture.WaitFor(() => m_fixture.Module.PhoneCmdProxys.Contains(gw)));
-            ModuleFixture.OnJobThread(() => { });
-            var gwDriver = ModuleFixture.StartBehindLicence((PhoneCmdProxy)m_fixture.Module.PhoneCmdProxys[gw], "FsGatewayPbx", "Cfg_FreeSwitchGwPbx");
+            var fmc = NewUserLine("418", "FreeSwitchGw", "FsGatewayPbx", "Cfg_FreeSwitchGwPbx", "", u.User, "FMC", ", \"flags\": \"NumberAsSipAccount\", \"childIndex\": 1");
             Func<string> fmcData = () =>
             {
                 object d = null;
-                gwDriver.GetSnapShot(((PhoneCmdProxy)m_fixture.Module.PhoneCmdProxys[gw]).FindLine(fmcLine)?.LineID ?? -1)?.GetFeature(enumFeatures.FEATURE_FORWARDDATA, out _, out d);
+                fmc.Driver.GetSnapShot(((VirtualLineProxy)m_fixture.Module.VirtualLineProxys[fmc.VirtualLine]).FindLC(fmc.Line)?.Line.LineID ?? -1)?.GetFeature(enumFeatures.FEATURE_FORWARDDATA, out _, out d);
                 return Convert.ToString(d);
             };
             var data = UserDataService.Instance;
