@@ -630,7 +630,7 @@ namespace CALBEREL.Atlas.Telephony
             if (vlGuids.Count > 0)
             {
                 var vLine = (VirtualLineProxy)VirtualLineProxys[vlGuids[0]];
-                if (vLine.ParentUser && vLine.ChildIndex == 0)
+                if (vLine != null && vLine.ParentUser && vLine.ChildIndex == 0)
                 {
                     return vLine.FindPrimaryLC();
                 }
