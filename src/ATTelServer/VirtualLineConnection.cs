@@ -139,7 +139,7 @@ namespace CALBEREL.Atlas.Telephony
 						break;
 					case enumVirtualLineType.SimulatedTapiVirtualLine:	
 						if ( TelephonyConfigManager.Instance.PBXLineManager.IsValid(m_vline.PrimaryLineActive) )
-							line = m_vline.PrimaryLine;
+							line = m_vline.PrimaryLineActive;
 						break;
 					case enumVirtualLineType.IPPhoneVirtualLine:
 						break;
