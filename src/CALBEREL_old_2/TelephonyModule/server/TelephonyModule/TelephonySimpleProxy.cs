@@ -448,7 +448,7 @@ namespace CALBEREL.Atlas.Telephony
 
         bool IATConnectionServerControlEvents.OnInit(IATConnectionClientControl a_client)
         {
-            if (this.Root.State != ATModuleState.Starting)
+            if (!ATLoaderServices.IsClientConnectAllowed(Root, a_client))
                 return false;
             m_interface  = TelephonySimple.Instance;
             return true;
