@@ -177,23 +177,13 @@ namespace CALBEREL.Atlas.Telephony
 				}
 
 				var session = new WebRTCSession(this, m_logContext, owner, a_type, a_target, target.Target, a_application);
+				if(m_sessions.TryAdd(session.Id, session) == false)
+				{
+					throw new InvalidOperationException("Invalid SessionId");
+				}
 				m_sessionsByOwner.AddOrUpdate(session.Owner,
-					k =>
-					{
-						if(m_sessions.TryAdd(session.Id, session) == false)
-						{
-							throw new InvalidOperationException("Invalid SessionId");
-						}
-						return ImmutableList<WebRTCSession>.Empty.Add(session);
-					},
-					(k, v) =>
-					{
-						if(m_sessions.TryAdd(session.Id, session) == false)
-						{
-							throw new InvalidOperationException("Invalid SessionId");
-						}
-						return v.Add(session);
-					});
+					k => ImmutableList<WebRTCSession>.Empty.Add(session),
+					(k, v) => v.Add(session));
 				if(ConfigServices.UserManager.UserConvertToXmppAddress(session.Owner, out owner) == false) // Final check again after we added the user to the collection
 				{
 					RemoveSession(session.Id);
