@@ -31,7 +31,7 @@ namespace CALBEREL.Atlas.Telephony.Tests
 
         private static string PbxJson(string a_guid, string a_type, string a_more = "")
         {
-            return "{ 'guid': '" + a_guid + "', 'name': 'PBX " + a_guid + "', 'type': '" + a_type + "', 'port': 5070, 'dialParam': '" + DialParam + "'" + a_more + " }";
+            return "{ 'guid': '" + a_guid + "', 'name': 'PBX {" + a_guid + "}', 'type': '" + a_type + "', 'port': 5070, 'dialParam': '" + DialParam + "'" + a_more + " }";
         }
 
         private PhoneCmdProxy AddPbx(string a_type, string a_more = "")
