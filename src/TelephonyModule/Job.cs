@@ -173,6 +173,7 @@ namespace CALBEREL.Atlas.Telephony
 		/// </summary>
 		public virtual void SetDone(bool a_bCancel)
 		{
+			Job[] sharedJobs;
 			lock (m_listSharedDone.SyncRoot)
 			{
 				if (m_nShareCount > 0)
@@ -180,10 +181,11 @@ namespace CALBEREL.Atlas.Telephony
 					m_nShareCount--;
 					return;
 				}
-				foreach (Job job in m_listSharedDone)
-					job.SetDone(a_bCancel);
+				sharedJobs = (Job[])m_listSharedDone.ToArray(typeof(Job));
 				m_listSharedDone.Clear();
 			}
+			foreach (Job job in sharedJobs)
+				job.SetDone(a_bCancel);
 			lock (m_csDone)
 			{
 				m_bDone = true;
