@@ -119,7 +119,7 @@ namespace CALBEREL.Atlas.Telephony
 		{
 			if (!IsUpdate)
 				return false;
-			if (a_enableConfMode == Line.IsConferenceLine)
+			if (a_enableConfMode && Line.IsConferenceLine)
 				return true;
 			if (a_oldEventIdx == -1)
 				return false;
