@@ -94,12 +94,13 @@ namespace CALBEREL.Atlas.Telephony
 
         public List<Tuple<ATTCallNumber, ATTInternalNumberType, ATGuid>> GetWellknownNumbers(object a_options)
         {
+            var items = m_wellknownNumbers ?? new List<Tuple<ATTCallNumber, ATTInternalNumberType, ATGuid>>();
             if (ATTCltRoot.GetOptionBool(a_options, "EnableNumberMatch", false) == false)
             {
-                return m_wellknownNumbers.Where(x => x.Item1.CnoType != enumCallNumbers.CNO_MATCH).ToList();
+                return items.Where(x => x.Item1.CnoType != enumCallNumbers.CNO_MATCH).ToList();
             }
 
-            return m_wellknownNumbers;
+            return items;
         }
 
         public Tuple<string, int> GetDialParam(ATGuid a_guid, int a_modifyTime, object a_options)
