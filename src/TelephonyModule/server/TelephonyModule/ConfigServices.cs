@@ -512,6 +512,8 @@ namespace CALBEREL.Atlas.Telephony
                         m_SoftphoneAutoDeviceSelectionTimeout = GetConfigTimeSpan(config, "SoftphoneAutoDeviceSelectionTimeout", m_SoftphoneAutoDeviceSelectionTimeout);
                     }
 
+                    config?.Close();
+
                     // load client connects
                     config = FindConfigNode("ClientEventConnects");
                     ArrayList listIPAddresses = new ArrayList();
@@ -527,6 +529,8 @@ namespace CALBEREL.Atlas.Telephony
                         listIPAddresses.Add(ipaddress);
                         listPorts.Add(GetConfigInt(config, "Port", ClientEventPort));
                     }
+
+                    config?.Close();
 
                     if (listIPAddresses.Count == 0)
                         InitClientEventConnect(listIPAddresses, listPorts);
