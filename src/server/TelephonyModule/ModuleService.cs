@@ -178,6 +178,7 @@ namespace CALBEREL.Atlas.Telephony
                 if (!task.Wait(5000))
                 {
                     Log.Module.ERROR("Operation timed out");
+                    return NatTypeTestResult.Fail;
                 }
 
                 return task.Result;
