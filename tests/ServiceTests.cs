@@ -124,6 +124,10 @@ namespace CALBEREL.Atlas.Telephony.Tests
                 && t != null && n.Contains("0899")));
             var fwd = remote.GetLineFeatureForwardAsync(u.User, null, null, null).Result;
             Assert.Contains(fwd, x => x.Type == enumFeatures.FT_CALLFORWARD);
+
+            // asked for the FMC line of a virtual line that has none, the search ends with an error
+            var fmcForward = remote.GetLineFeatureForwardAsync(u.User, "FindFirstAnyDeviceLine", u.VirtualLine, null);
+            Assert.Throws<AggregateException>(() => fmcForward.Wait(5000));
         }
 
         [Fact]

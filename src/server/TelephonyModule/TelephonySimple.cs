@@ -197,6 +197,8 @@ public class TelephonySimple : IntSimple, ITelephonyRemote {
 				throw new ATTCallException(ResX.Ids_Ex_call_NoLineForUserObj);
 			if ( a_bInit && !virtualLine.IsInitialized )
 				virtualLine.Init();
+			if ( a_filter!=null && !a_filter.Invoke(virtualLine) )
+				return null;
 			return virtualLine;
 			}
 		var lstVirtual = FindVirtualLines(a_guidUser, a_sLineAddress, a_query);
@@ -830,8 +832,8 @@ public class TelephonySimple : IntSimple, ITelephonyRemote {
 					a_arrType[n] = (int)it.Type;
 					a_arrState[n] = (int)it.State;
 					a_arrFlags[n] = (int)it.Flags | (int)it.Mode;
-					a_arrForwardNumber[n] = it.ForwardNumber.GetCallNumber();
-					a_arrCallerNumber[n] = it.CallerNumber.GetCallNumber();
+					a_arrForwardNumber[n] = it.ForwardNumber?.GetCallNumber();
+					a_arrCallerNumber[n] = it.CallerNumber?.GetCallNumber();
 					}
 				}
 			}
