@@ -816,9 +816,9 @@ public class TelephonySimple : IntSimple, ITelephonyRemote {
 		a_arrCallerNumber = null;
 		try {
 			var line = FindLine(null, a_guidUser, a_sLineAddress, true);
-			var fwd = line.GetFeatureForward((enumFeatures)48);
+			var fwd = line.GetFeatureForward(enumFeatures.FastFwd);
 			a_nFlags = (int)line.FeatureForwardFlags;
-			a_bReadonly = (line.FeaturesReadonly & (enumFeatures)48)!=0;
+			a_bReadonly = (line.FeaturesReadonly & enumFeatures.FastFwd)!=0;
 
 			var cnt = fwd!=null ? ((List<ATTForwardData>)fwd).Count : 0;
 			if ( cnt > 0 ) {
@@ -851,7 +851,7 @@ public class TelephonySimple : IntSimple, ITelephonyRemote {
 			var line = FindLine(null, a_guidUser, a_sLineAddress, true);
 			a_nFeatures = (int)line.Features & 48;
 			a_nFlags = (int)line.FeatureForwardFlags;
-			a_bReadonly = (line.FeaturesReadonly & (enumFeatures)48)!=0;
+			a_bReadonly = (line.FeaturesReadonly & enumFeatures.FastFwd)!=0;
 			}
 		catch ( Exception ex ) {
 			return LastErrorTable.AddError(ex, a_bEnableException);
