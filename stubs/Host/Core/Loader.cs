@@ -25,7 +25,6 @@ namespace CALBEREL.Atlas.Loader
         StateRunning = 3,
         INITED = StateRunning,
         ready = StateRunning,
-        Starting = StateRunning,
         StateDisabling = 4,
         StateStopping = 5,
         STOPPING = StateStopping,
