@@ -76,7 +76,7 @@ namespace CALBEREL.Atlas.Telephony.Tests
         }
 
         // A satellite that is not the FreeSWITCH's gets an empty rule set; adding and deleting a PBX of the kinds the
-        // rules rest on asks every satellite again (the delete too, ANALYSIS §9 #19).
+        // rules rest on asks every satellite again (the delete too).
         [Fact]
         public void OtherSatelliteGetsAnEmptySetAndPbxChangesAskForTheRulesAgain()
         {

@@ -86,7 +86,7 @@ namespace CALBEREL.Atlas.Telephony.Tests
             return (pbx, line, vl);
         }
 
-        // issue 4 too: each config change raises the module's registered event, whose job result the client sees
+        // each config change raises the module's registered event, whose job result the client sees
         [Fact]
         public void VirtualLineFromConfigIsAddedFoundUpdatedAndRemoved()
         {
