@@ -3,10 +3,10 @@ using System.Collections.Generic;
 
 namespace CALBEREL.Common
 {
-    internal class LambdaEqualityComparer1<TSource, TComparable> : IEqualityComparer<TSource>
+    internal class LambdaEqualityComparer<TSource, TComparable> : IEqualityComparer<TSource>
     {
         private readonly Func<TSource, TComparable> _keyGetter;
-        public LambdaEqualityComparer1(Func<TSource, TComparable> keyGetter)
+        public LambdaEqualityComparer(Func<TSource, TComparable> keyGetter)
         {
             _keyGetter = keyGetter;
         }
@@ -29,11 +29,11 @@ namespace CALBEREL.Common
             return key.GetHashCode();
         }
     }
-    internal class LambdaEqualityComparer2<TSource> : IEqualityComparer<TSource>
+    internal class LambdaEqualityComparer<TSource> : IEqualityComparer<TSource>
     {
         private readonly Func<TSource, TSource, bool> _equals;
         private readonly Func<TSource, int> _haschcode;
-        public LambdaEqualityComparer2(Func<TSource, TSource, bool> equals, Func<TSource, int> hashcode = null)
+        public LambdaEqualityComparer(Func<TSource, TSource, bool> equals, Func<TSource, int> hashcode = null)
         {
             _equals = equals;
             _haschcode = hashcode;
