@@ -167,7 +167,7 @@ namespace CALBEREL.Atlas.Telephony
 
 		public void SetLogContext(string a_name)
 		{
-			m_LogContextFmt = String.Format("CALBEREL.Atlas.Telephony.Job2({0})[{1}].", a_name.Replace("{", "{{").Replace("}", "}}"), m_id) + "{0}";
+			m_LogContextFmt = String.Format("CALBEREL.Atlas.Telephony.Job2({0})[{1}].", Services.EscapeFormat(a_name), m_id) + "{0}";
 		}
 
 		public string LogContext(string a_func)

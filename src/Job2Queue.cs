@@ -72,7 +72,7 @@ namespace CALBEREL.Atlas.Telephony
 				return;
 
 			m_logContextName = a_logContextName;
-			m_LogContextFmt = $"CALBEREL.Atlas.Telephony.Job2Queue({m_logContextName?.Replace("{", "{{").Replace("}", "}}")})." + "{0}";
+			m_LogContextFmt = $"CALBEREL.Atlas.Telephony.Job2Queue({Services.EscapeFormat(m_logContextName)})." + "{0}";
 			m_root2         = a_root2;
 
 			lock (m_jobs.SyncRoot)

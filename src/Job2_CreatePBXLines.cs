@@ -49,7 +49,7 @@ namespace CALBEREL.Atlas.Telephony
 
             m_caps = (ATTPBXObjectSerial)((ATTConfigObjectSerial)a_pbx.Caps).Clone();
             Guid = ((ATTConfigObjectSerial)m_caps).Guid;
-            m_LogContextFmt = $"CALBEREL.Atlas.Telephony.Job2_CreatePBXLines({((ATTConfigObjectSerial)m_caps).Name?.Replace("{", "{{").Replace("}", "}}")})." + "{0}";
+            m_LogContextFmt = $"CALBEREL.Atlas.Telephony.Job2_CreatePBXLines({Services.EscapeFormat(((ATTConfigObjectSerial)m_caps).Name)})." + "{0}";
 
             AppendProtocoll(Services.FormatTime(DateTime.Now) + ":");
             AppendProtocoll(ResX.Ids_Create_Started(((ATTConfigObjectSerial)m_caps).Name, PhoneCmdProxy.GetCapsDescription(m_caps)));

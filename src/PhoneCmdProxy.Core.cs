@@ -124,7 +124,7 @@ namespace CALBEREL.Atlas.Telephony
 
     private void SetLogContext()
     {
-      m_LogContextFmt = string.Format("CALBEREL.Atlas.Telephony.PhoneCmdProxy({0})[{1}].", (Name ?? "").Replace("{", "{{").Replace("}", "}}"), m_debugObjectID) + "{0}";
+      m_LogContextFmt = string.Format("CALBEREL.Atlas.Telephony.PhoneCmdProxy({0})[{1}].", Services.EscapeFormat(Name), m_debugObjectID) + "{0}";
     }
 
     private string LogContext(string a_func)

@@ -51,6 +51,13 @@ namespace CALBEREL.Atlas.Telephony
             return ATResourceString.CreateFormatString(a_format, args);
         }
 
+        /// <summary> Text with its braces doubled, to stand as literal text in a format string (a name in a log context).
+        /// </summary>
+        internal static string EscapeFormat(string a_text)
+        {
+            return a_text?.Replace("{", "{{").Replace("}", "}}");
+        }
+
     #endregion
 
         #region ATModuleState
