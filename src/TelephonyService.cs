@@ -125,7 +125,9 @@ namespace CALBEREL.Atlas.Telephony
                 return Tuple.Create<string, int>(null, a_modifyTime);
             }
 
-            return Tuple.Create(TelephonyConfigManager.Instance.DialParamManager.GetCnoServiceStream(a_guid, false,
+            return Tuple.Create(a_guid == m_umsDP.Guid
+                ? TelephonyConfigManager.Instance.DialParamManager.GetCnoServiceStream(m_umsDP, false, ATTCltRoot.GetOptionInt(a_options, "DataVersion", 1))
+                : TelephonyConfigManager.Instance.DialParamManager.GetCnoServiceStream(a_guid, false,
                 ATTCltRoot.GetOptionInt(a_options, "DataVersion", 1)), s.ModifyTime);
         }
 

@@ -255,6 +255,7 @@ namespace CALBEREL.Atlas.Telephony.Tests
             ums.GetCacheCallToVoicemail(out var cache, out var gateway);
             ums.SetCacheCallToVoicemail(cache, new UMSIsdnGateway { CountryCode = "49", AreaCode = "30", BaseNumbers = gateway.BaseNumbers, LengthOfInternalNumbers = 3 });
             Assert.True(ModuleFixture.WaitFor(() => callback.Events.Contains(ATTService.UMDialParamGuid)));
+            Assert.Contains("\"areaCode\":\"30\"", service.GetDialParam(ATTService.UMDialParamGuid, 0, null).Item1);   // and its dial parameters
             ums.SetCacheCallToVoicemail(cache, gateway);
         }
 

@@ -288,8 +288,13 @@ namespace CALBEREL.Atlas.Telephony.Config
         // the dial parameters as a stream (JSON) for clients and drivers
         public string GetCnoServiceStream(ATGuid a_guid, bool a_b = false, int a_version = 1)
         {
-            var d = ACSys_Get(a_guid);
-            return d != null ? JsonSerializer.Serialize(ConfigData.ToJson(d)) : null;
+            return GetCnoServiceStream(ACSys_Get(a_guid), a_b, a_version);
+        }
+
+        // ... of dial parameters that the configuration does not hold
+        public string GetCnoServiceStream(ATTDialParamObjectSerial a_dp, bool a_b = false, int a_version = 1)
+        {
+            return a_dp != null ? JsonSerializer.Serialize(ConfigData.ToJson(a_dp)) : null;
         }
 
         // the hash of the number as the server's internal number (first dial parameters)
